@@ -1,0 +1,210 @@
+using System.Collections.Generic;
+using System.Linq;
+using TORVALIX.Data.Documents.Structure;
+using TORVALIX.Messaging;
+using Microsoft.Practices.ServiceLocation;
+
+namespace TORVALIX.Data.Documents.Settings
+{
+    /// <summary>
+    /// Highlights and notes for one book. Items with a Note are never merged, split or erased by
+    /// the highlight logic below.
+    /// </summary>
+    public class AnnotationCollection : BookLocationCollection<AnnotationInfo>
+    {
+        private readonly IEventAggregator _eventAggregator;
+
+        public AnnotationCollection()
+        {
+            _eventAggregator = ServiceLocator.Current.GetInstance<IEventAggregator>();
+        }
+
+        /// <summary>
+        /// Each insertion prunes note-less items with an invalid range, including the one just
+        /// added if its range is invalid.
+        /// </summary>
+        protected override void InsertItem(int index, AnnotationInfo item)
+        {
+            base.InsertItem(index, item);
+            RemoveDeadAnnotations();
+        }
+        /// <summary>
+        /// Order matters: overlaps are merged or trimmed first. A transparent item then removes any
+        /// note-less highlight on its page that still intersects it, and removes itself too, so it
+        /// acts as an eraser and is never kept.
+        /// </summary>
+        public void MergeHighlight(AnnotationInfo item)
+        {
+            if (item.Note != null)
+                return;
+            
+            if (OverlapsWithExistingHighlights(item))
+                MergeHighlights(item);
+
+            if (item.Color.Equals(System.Windows.Media.Colors.Transparent))
+            {
+
+                var intersectingHighlights = Items.Where(info => info.PageIndex.Equals(item.PageIndex)
+                                         && !info.Equals(item)
+                                         && info.Note == null
+                                         && item.TextRange.Intersects(info.TextRange))
+                                         .ToList();
+                intersectingHighlights.ForEach(highlight => Remove(highlight));
+                // Collection removal compares by Created (AnnotationInfo.Equals), not by
+                // reference.
+                Remove(item);
+            }
+            
+        }
+
+        /// <summary>
+        /// An invalid range never overlaps anything. Uses the same filter as MergeHighlights, so
+        /// the two always agree.
+        /// </summary>
+        protected bool OverlapsWithExistingHighlights(AnnotationInfo item)
+        {
+           if (item.TextRange.IsInvalid) return false;
+
+           var overlapping = Items.Where(info => info.PageIndex.Equals(item.PageIndex)
+                                          && !info.Equals(item)
+                                          && info.Note == null
+                                          && item.TextRange.Intersects(info.TextRange));
+           return overlapping.Any();
+        }
+
+        protected void MergeHighlights(AnnotationInfo item)
+        {
+            var overlappingList = Items.Where(info => info.PageIndex.Equals(item.PageIndex)
+                                          && !info.Equals(item)
+                                          && info.Note == null
+                                          && item.TextRange.Intersects(info.TextRange))
+                                          .ToList();
+            // Same-colour merging runs first and widens item's range. SeparateDifferent then trims
+            // against the widened range.
+            var overlappingSame = overlappingList.Where(info => info.Color == item.Color);
+            var overlappingDiff = overlappingList.Where(info => info.Color != item.Color);
+
+            MergeSame(item, overlappingSame.ToList());
+            SeparateDifferent(item, overlappingDiff.ToList());
+        }
+
+        /// <summary>
+        /// For each different-colour highlight: it is dropped if item strictly covers it. It is
+        /// split in two if it strictly covers item. Otherwise the end that item overlaps is cut
+        /// off. Text is cut by space-separated words, so each word index is assumed to be one word
+        /// of Text.
+        /// </summary>
+        private void SeparateDifferent(AnnotationInfo item, List<AnnotationInfo> overlappingDiff)
+        {
+            if (overlappingDiff.Count == 0)
+                return;
+            var deleteList = overlappingDiff.Where(info => IsCompletelyOverlapping(item, info)).ToList();
+
+            overlappingDiff.RemoveAll(m => deleteList.Contains(m));
+            foreach (var annot in overlappingDiff)
+            {
+                var originalText = annot.Text;
+
+                TextPosition updateStart;
+                if (IsCompletelyOverlapping(annot, item))
+                {
+                    // The clone keeps Created, so it compares equal to annot. Items.Add and
+                    // Items.Remove write to the inner list and do not pass through InsertItem.
+                    AnnotationInfo oldAnnot = annot.Clone();
+                    var newAnnot = annot;
+                    updateStart = new TextPosition(item.TextRange.Start.PartIndex, item.TextRange.Start.BlockIndex,
+                                                   item.TextRange.Start.WordIndex - 1, 0);
+                    oldAnnot.TextRange = new TextRange(oldAnnot.TextRange.Start, updateStart);
+                    // Example: annot covers words 3..10 and item covers 5..6. The first part
+                    // becomes 3..4 and takes 5-3 = 2 words.
+                    oldAnnot.Text = string.Join(" ", originalText.Split(new[] {' '}, System.StringSplitOptions.RemoveEmptyEntries)
+                                          .Take(item.TextRange.Start.WordIndex - oldAnnot.TextRange.Start.WordIndex)
+                                          .ToArray());
+              
+                    Items.Add(oldAnnot);
+                    updateStart = new TextPosition(item.TextRange.End.PartIndex, item.TextRange.End.BlockIndex,
+                                                   item.TextRange.End.WordIndex+1, 0);
+                    newAnnot.TextRange = new TextRange(updateStart, newAnnot.TextRange.End);
+                    // oldAnnot kept annot's original start. Continuing the example: index = 6-3+1
+                    // = 4, so the second part is 7..10 and skips 4 words.
+                    var index = item.TextRange.End.WordIndex - oldAnnot.TextRange.Start.WordIndex + 1;
+                    newAnnot.Text = string.Join(" ", originalText.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries)
+                                                 .Skip(index).ToArray());
+                    _eventAggregator.Publish(new InvalidateHighlightMessage(oldAnnot));
+                    _eventAggregator.Publish(new InvalidateHighlightMessage(newAnnot));
+                }
+                else if (item.TextRange.End < annot.TextRange.End && item.TextRange.End >= annot.TextRange.Start)
+                {
+                    // Example: annot 3..10 and item 1..5. index = 5-3+1 = 3, so annot becomes
+                    // 6..10 and drops its first 3 words.
+                    var index = item.TextRange.End.WordIndex - annot.TextRange.Start.WordIndex + 1;
+                    updateStart = new TextPosition(item.TextRange.End.PartIndex, item.TextRange.End.BlockIndex,
+                                                   item.TextRange.End.WordIndex + 1, 0);
+                    annot.TextRange = new TextRange(updateStart, annot.TextRange.End);
+                    annot.Text = string.Join(" ", originalText.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries)
+                              .Skip(index).ToArray());
+                    _eventAggregator.Publish(new InvalidateHighlightMessage(annot));
+
+                }
+                else if (item.TextRange.Start > annot.TextRange.Start && item.TextRange.Start <= annot.TextRange.End)
+                {
+                    updateStart = new TextPosition(item.TextRange.Start.PartIndex, item.TextRange.Start.BlockIndex,
+                                                   item.TextRange.Start.WordIndex - 1, 0);
+                    annot.TextRange = new TextRange(annot.TextRange.Start, updateStart);
+                    // annot's start is unchanged at this point. Example: annot 3..10 and item
+                    // 7..12 gives 3..6, taking 7-3 = 4 words.
+                    annot.Text = string.Join(" ",
+                                             originalText.Split(new[] {' '}, System.StringSplitOptions.RemoveEmptyEntries)
+                                                         .Take(item.TextRange.Start.WordIndex -
+                                                               annot.TextRange.Start.WordIndex)
+                                                         .ToArray());
+                    _eventAggregator.Publish(new InvalidateHighlightMessage(annot));
+                }
+            }
+            // Deleted only after the loop, so the list being iterated is never modified.
+            foreach( var a in deleteList)
+                Items.Remove(a);
+        }
+
+        /// <summary>
+        /// Item absorbs the union of all same-colour ranges. The absorbed highlights are then
+        /// removed.
+        /// </summary>
+        private void MergeSame(AnnotationInfo item, List<AnnotationInfo> overlappingSame)
+        {
+            if (overlappingSame.Count == 0) return;
+
+            foreach (var annot in overlappingSame)
+            {
+                item.TextRange = TextRange.Union(item.TextRange, annot.TextRange);
+            }
+            _eventAggregator.Publish(new InvalidateHighlightMessage(item));
+
+            foreach (var annot in overlappingSame)
+            {
+                Items.Remove(annot);
+            }
+        }
+
+        /// <summary>
+        /// Notes are kept even when their range is invalid.
+        /// </summary>
+        protected void RemoveDeadAnnotations()
+        {
+            AnnotationInfo[] deadItems = Items.Where(info => info.Note == null && info.TextRange.IsInvalid).ToArray();
+            foreach (AnnotationInfo item in deadItems)
+                Items.Remove(item);
+        }
+
+        /// <summary>
+        /// True only when newHighlight lies inside originalHighlight and shares neither its start
+        /// nor its end. A range touching either edge is trimmed, not deleted or split.
+        /// </summary>
+        private static bool IsCompletelyOverlapping(AnnotationInfo originalHighlight, AnnotationInfo newHighlight)
+        {
+            return originalHighlight.TextRange.Contains(newHighlight.TextRange) &&
+                   (originalHighlight.TextRange.Start != newHighlight.TextRange.Start &&
+                    originalHighlight.TextRange.End != newHighlight.TextRange.End);
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+namespace TORVALIX.Windows.Navigation
+{
+	public class NavigationItem
+    {
+		/// <summary>
+		/// Each item starts with a fresh GUID string as its ResourceId and does not retain its
+		/// control.
+		/// </summary>
+		public NavigationItem()
+        {
+            RetainControl = false;
+            ResourceId = Guid.NewGuid().ToString();
+        }
+
+        public string ResourceId { get; set; }
+
+		public Type Type { get; set; }
+        public Dictionary<string, object> Parameters { get; set; }
+
+        public string Title { get; set; }
+
+        public bool RetainControl { get; set; }
+
+        public NavigationTransition Transition { get; set; }
+    }
+}
