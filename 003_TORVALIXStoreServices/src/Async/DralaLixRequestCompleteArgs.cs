@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using TORVALIX.Data;
-using DAISY.ContentReader;
 using TORVALIX.Store.Data;
 
 namespace TORVALIX.Store.Services.Async {

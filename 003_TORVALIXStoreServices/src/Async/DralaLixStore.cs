@@ -15,6 +15,9 @@ namespace TORVALIX.Store.Services.Async {
         All,
         Physical,
         EBook,
-        FreeBook
+        FreeBook,
+        eBooksOnly,
+        myAxisOnly,
+        myFreeBooksOnly
     }
 }

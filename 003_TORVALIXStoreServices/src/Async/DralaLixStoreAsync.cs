@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Cache;
 using System.Text;
-using Midezo.BaseLib.Util;
 using System.Xml.Linq;
 using TORVALIX.Store.Services.CatalogBrowse;
 

@@ -11,5 +11,10 @@ namespace TORVALIX.Store.Services.DTO
         public List<Category> Rank { get; set; }
         public List<Category> Genre { get; set; }
 
+        /// <summary>
+        /// The facets of a search reply.
+        /// </summary>
+        public List<Facet> Facets { get; set; }
+
     }
 }

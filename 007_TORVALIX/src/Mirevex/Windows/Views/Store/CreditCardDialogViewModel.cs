@@ -91,7 +91,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
             {
                 // A new list is built on each read, and the order added is the order shown.
                 List<CreditCardAccountType.CardCompany> suppportedCards = new List<CreditCardAccountType.CardCompany>();
-                suppportedCards.Add(CreditCardAccountType.CardCompany.AmericanExpress);
+                suppportedCards.Add(CreditCardAccountType.CardCompany.Amex);
                 suppportedCards.Add(CreditCardAccountType.CardCompany.Discover);
                 suppportedCards.Add(CreditCardAccountType.CardCompany.MasterCard);
                 suppportedCards.Add(CreditCardAccountType.CardCompany.Visa);
