@@ -8,12 +8,7 @@ using TORVALIX.Windows;
 using TORVALIX.Windows.Views;
 using Microsoft.Practices.Prism.Regions;
 using TORVALIX.Windows.Controls;
-using TORVALIX.HardwareButtons;
-using TORVALIX.Mirevex.Blace.Source;
 using TORVALIX.Globalization;
-using TORVALIX.Mirevex.Reading.Menus;
-using TORVALIX.Device;
-using TORVALIX.Reading.HardwareButtons;
 using TORVALIX.Mirevex.Windows.Views.Reading.Viewer;
 using TORVALIX.Diagnostics;
 

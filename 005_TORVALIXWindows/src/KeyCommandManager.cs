@@ -4,7 +4,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using TORVALIX.Windows.Configuration;
 using TORVALIX.Configuration;
 using TORVALIX.Windows.Views.Shared;
 

@@ -13,7 +13,6 @@ using TORVALIX.Windows.Controls;
 using System.Runtime.InteropServices;
 using TORVALIX.Globalization;
 using System.Reflection;
-using TORVALIX.Linq;
 
 namespace TORVALIX.Configuration
 {

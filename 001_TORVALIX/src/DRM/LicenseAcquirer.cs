@@ -9,7 +9,6 @@ namespace TORVALIX.DRM
     using System.ComponentModel;
     using System.Windows;
     using TORVALIX.Diagnostics;
-    using TORVALIX.Extensions;
 
     #endregion
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using TORVALIX.Configuration;
-using TORVALIX.Localization;
 using TORVALIX.Models;
 
 namespace TORVALIX.Security

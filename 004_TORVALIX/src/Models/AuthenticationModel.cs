@@ -12,7 +12,6 @@ using TORVALIX.Bloomberg;
 using TORVALIX.Configuration;
 using TORVALIX.Diagnostics.Extensions;
 using TORVALIX.Events;
-using TORVALIX.Extensions;
 using TORVALIX.Models;
 using TORVALIX.Models.Primitives;
 using TORVALIX.Mvvm;

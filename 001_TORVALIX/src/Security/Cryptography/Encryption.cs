@@ -110,7 +110,7 @@ namespace TORVALIX.Security.Cryptography
 
         }
 
-        static string StringFromFile(string infile)
+        internal static string StringFromFile(string infile)
         {
 
             StreamReader sr = new StreamReader(infile);

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.ComponentModel.Composition;
-using TORVALIX.Windows.Input;
 using System.Collections.ObjectModel;
 using TORVALIX.Windows.Media.Animation;
 using TORVALIX.Navigation;

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using TORVALIX;
 using TORVALIX.Models;
 using TORVALIX.Configuration;
-using TORVALIX.Localization;
 using TORVALIX.Navigation;
 
 using TORVALIX.Mirevex.Windows.Views.GetStarted;
@@ -20,7 +19,6 @@ using TORVALIX.Store.Services.DTO;
 using System.Windows.Input;
 using TORVALIX.Windows.Views.Shared;
 using TORVALIX.Security;
-using TORVALIX.Windows.Input;
 using TORVALIX.Windows.Views.Application;
 using TORVALIX.Net;
 using System.ComponentModel.Composition;

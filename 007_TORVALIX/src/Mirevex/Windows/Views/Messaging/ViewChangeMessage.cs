@@ -1,4 +1,3 @@
-using TORVALIX.Mirevex.Windows.Views.Reading.Content;
 using System.Windows;
 
 namespace TORVALIX.Mirevex.Windows.Views.Messaging

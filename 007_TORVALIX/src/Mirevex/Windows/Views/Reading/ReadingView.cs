@@ -4,7 +4,6 @@ using TORVALIX.Mirevex.Windows.Views;
 using TORVALIX.Mirevex.Windows.Views.Messaging;
 using TORVALIX.Configuration;
 using TORVALIX.Messaging;
-using TORVALIX.Windows.Input;
 using TORVALIX.Data.Libraries;
 using Microsoft.Practices.ServiceLocation;
 
