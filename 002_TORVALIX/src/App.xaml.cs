@@ -68,7 +68,7 @@ namespace TORVALIX
             CuttingEdge.ServiceLocation.SimpleServiceLocator container = new CuttingEdge.ServiceLocation.SimpleServiceLocator();
 
             //Register Prism Keyed IRegionManager
-            container.Register<IRegionManager>(() => new RegionManager());
+            container.Register<IRegionManager>(() => new Microsoft.Practices.Prism.Regions.RegionManager());
 
             //MEF instance to find other assemblies.
             MEF.MefBootstrapper.Initialize();

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 
 using TORVALIX;
 using TORVALIX.Navigation;

@@ -4,7 +4,7 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 
 using TORVALIX.Windows.Views;
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 
 namespace TORVALIX.Mirevex.Windows.Views.Library
 {

@@ -39,7 +39,6 @@ using Point = System.Windows.Point;
 using Microsoft.Practices.ServiceLocation;
 using TORVALIX.Videogram.Streaming;
 using TORVALIX.Windows.UI.MVVM;
-using Microsoft.Practices.Prism.Commands;
 using TORVALIX.Navigation;
 using TORVALIX.Mirevex.Windows.Views.Store;
 using TORVALIX.Data.Documents.Writing;

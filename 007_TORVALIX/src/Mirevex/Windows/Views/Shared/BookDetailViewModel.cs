@@ -29,7 +29,6 @@ using System.Windows.Input;
 using System.ComponentModel;
 using System.IO;
 using System.Web;
-using Microsoft.Practices.Prism;
 using System.Printing;
 using TORVALIX.Windows.Views.Shared.Library;
 

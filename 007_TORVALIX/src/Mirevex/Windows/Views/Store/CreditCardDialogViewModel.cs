@@ -7,8 +7,6 @@ using System.Linq;
 using System.Windows.Controls;
 using System.Windows;
 using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Regions;
 using TORVALIX;
 using TORVALIX.Windows.Views;

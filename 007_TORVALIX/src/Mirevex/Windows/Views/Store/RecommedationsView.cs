@@ -11,7 +11,6 @@ using TORVALIX.Windows.Media.Animation;
 using TORVALIX.Windows.Views;
 using TORVALIX.Windows.Views.Shared;
 
-using Microsoft.Practices.Prism.ViewModel;
 
 namespace TORVALIX.Mirevex.Windows.Views.Store
 {

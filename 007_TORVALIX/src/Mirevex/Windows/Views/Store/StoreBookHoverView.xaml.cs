@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
-using Microsoft.Practices.Prism.Events;
 using TORVALIX;
 using TORVALIX.Controls;
 using TORVALIX.Controls.Store;

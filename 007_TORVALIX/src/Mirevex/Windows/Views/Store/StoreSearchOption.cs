@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TORVALIX.Globalization;
 
-using Microsoft.Practices.Prism.Logging;
 
 namespace TORVALIX.Mirevex.Windows.Views.Store
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TORVALIX.Globalization;
 using TORVALIX.Store.Services.DTO;
-using Microsoft.Practices.Prism.Logging;
 
 namespace TORVALIX.Mirevex.Windows.Views.Store
 {
