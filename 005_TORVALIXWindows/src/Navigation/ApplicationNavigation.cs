@@ -3,26 +3,43 @@ using System.ComponentModel;
 using System.Linq;
 using System;
 
-namespace TORVALIX.Windows.Navigation
+namespace TORVALIX.Navigation
 {
     public class ApplicationNavigation : IApplicationNavigation, INotifyPropertyChanged
     {
-        private readonly Stack<NavigationItem> stack = new Stack<NavigationItem>();
-        private readonly Stack<NavigationItem> forwardQueue = new Stack<NavigationItem>();
+        private readonly Stack<INavigationItem> stack = new Stack<INavigationItem>();
+        private readonly Stack<INavigationItem> forwardQueue = new Stack<INavigationItem>();
 
         public static IApplicationNavigation Instance;
 
         public ApplicationNavigation()
         {
-            // The last constructed instance wins, and events from every instance use it as sender
-            // rather than this.
+            // The last constructed instance wins, and the progress and PropertyChanged events of
+            // every instance use it as sender rather than this.
             ApplicationNavigation.Instance = this;
+        }
+
+        /// <summary>
+        /// Starts with an empty history, so the first Navigate is raised even for the item that
+        /// was current before.
+        /// </summary>
+        public void Initialize()
+        {
+            this.ClearHistory();
+        }
+
+        /// <summary>
+        /// Drops the history.
+        /// </summary>
+        public void Release()
+        {
+            this.ClearHistory();
         }
 
         public void ClearHistory()
         {
-            // Neither the cached flags nor Navigating are updated here, so CanGoBack and
-            // CanGoForward keep their old values until next read.
+            // Neither the cached flags nor Navigating are updated here, so CanNavigateBackward and
+            // CanNavigateForward keep their old values until next read.
             while (this.stack.Count > 0)
             {
                 this.stack.Pop();
@@ -36,17 +53,17 @@ namespace TORVALIX.Windows.Navigation
             this.Previous = null;
         }
 
-        public NavigationItem Previous
+        public INavigationItem Previous
         {
             get;
             set;
         }
 
-        public NavigationItem Current
+        public INavigationItem CurrentItem
         {
             get
             {
-                // Current is null only before the first Navigate or after ClearHistory.
+                // CurrentItem is null only before the first Navigate or after ClearHistory.
                 if (this.stack.Count > 0)
                 {
                     return this.stack.Peek();
@@ -58,7 +75,7 @@ namespace TORVALIX.Windows.Navigation
             }
         }
 
-        public bool IsSameItems(NavigationItem item1, NavigationItem item2)
+        public bool IsSameItems(INavigationItem item1, INavigationItem item2)
         {
             // Reference equality also makes two nulls equal, so the null check below only sees one
             // null.
@@ -85,16 +102,16 @@ namespace TORVALIX.Windows.Navigation
                    TORVALIX.Windows.Data.IsbnMapper.Map(item2.ResourceId);
         }
 
-        public void Navigate(NavigationItem item)
+        public void Navigate(INavigationItem item)
         {
             // if same item, do not navigate.
-            if (this.Current != null && this.IsSameItems(this.Current, item))
+            if (this.CurrentItem != null && this.IsSameItems(this.CurrentItem, item))
             {
                 return;
             }
 
-            // Previous is taken before the push, while Current is still the page being left.
-            this.Previous = this.Current;
+            // Previous is taken before the push, while CurrentItem is still the page being left.
+            this.Previous = this.CurrentItem;
 
             this.stack.Push(item);
 
@@ -102,7 +119,7 @@ namespace TORVALIX.Windows.Navigation
             // rest of the forward history survives; any other page discards all forward history.
             if (this.forwardQueue.Count > 0)
             {
-                NavigationItem forwardTop = this.forwardQueue.Peek();
+                INavigationItem forwardTop = this.forwardQueue.Peek();
                 if (this.IsSameItems(item, forwardTop))
                 {
                     this.forwardQueue.Pop();
@@ -121,7 +138,7 @@ namespace TORVALIX.Windows.Navigation
         /// Raised when the current page's view model needs to navigate (e.g. tapping an item in a
         /// list item opens a page detail for the item.
         /// </summary>
-        public event NavigatingEventHandler Navigating;
+        public event EventHandler<NavigationEventArgs> Navigating;
 
         public void UpdateProgress(string msg)
         {
@@ -172,7 +189,7 @@ namespace TORVALIX.Windows.Navigation
         /// </summary>
         /// <param name="item">The new navigation item</param>
         /// <param name="direction">The direction of navigation</param>
-        private void OnNavigating(NavigationItem item, NavigationDirection direction)
+        private void OnNavigating(INavigationItem item, NavigationDirection direction)
         {
             var handler = this.Navigating;
             if (handler != null)
@@ -183,12 +200,13 @@ namespace TORVALIX.Windows.Navigation
                         Item = item,
                         Direction = direction,
                     };
-                handler(e);
+                handler(this, e);
 
                 // Reading both properties refreshes their cached flags and raises PropertyChanged
-                // for any that changed. Because of &&, CanGoForward is only read when CanGoBack is
+                // for any that changed. Because of &&, CanNavigateForward is only read when
+                // CanNavigateBackward is
                 // true, and none of this runs when Navigating has no handlers.
-                if (this.CanGoBack && this.CanGoForward)
+                if (this.CanNavigateBackward && this.CanNavigateForward)
                 {
                 }
             }
@@ -199,7 +217,7 @@ namespace TORVALIX.Windows.Navigation
         /// <summary>
         /// Gets a value indicating whether the current page can navigate to a previous page.
         /// </summary>
-        public bool CanGoBack
+        public bool CanNavigateBackward
         {
             // PropertyChanged fires only from this getter, when a read finds the stack count
             // disagrees with the cached flag; changing the stack alone raises nothing.
@@ -214,7 +232,7 @@ namespace TORVALIX.Windows.Navigation
                     var handler = this.PropertyChanged;
                     if (handler != null)
                     {
-                        handler(ApplicationNavigation.Instance, new PropertyChangedEventArgs("CanGoBack"));
+                        handler(ApplicationNavigation.Instance, new PropertyChangedEventArgs("CanNavigateBackward"));
                     }
                 }
                 return this.canGoBack;
@@ -226,7 +244,7 @@ namespace TORVALIX.Windows.Navigation
         /// <summary>
         /// Gets a value indicating whether the current page can navigate to its next page.
         /// </summary>
-        public bool CanGoForward
+        public bool CanNavigateForward
         {
             get
             {
@@ -238,7 +256,7 @@ namespace TORVALIX.Windows.Navigation
                     var handler = this.PropertyChanged;
                     if (handler != null)
                     {
-                        handler(ApplicationNavigation.Instance, new PropertyChangedEventArgs("CanGoForward"));
+                        handler(ApplicationNavigation.Instance, new PropertyChangedEventArgs("CanNavigateForward"));
                     }
                 }
                 return this.canGoForward;
@@ -248,21 +266,21 @@ namespace TORVALIX.Windows.Navigation
         /// <summary>
         /// Go back to the previous NavigationItem (if one exists).
         /// </summary>
-        public void GoBack()
+        public void NavigateBack()
         {
-            // Ignore if GoBack is called erroneously and we don't have anywhere to go.
+            // Ignore if NavigateBack is called erroneously and we don't have anywhere to go.
             if (this.stack.Count > 1)
             {
-                this.Previous = this.Current;
+                this.Previous = this.CurrentItem;
 
                 // Move current item from Items to Forward
-                NavigationItem forwardItem = this.stack.Pop();
-                // The page being left becomes the top of the forward stack, so GoForward returns
-                // to it first.
+                INavigationItem forwardItem = this.stack.Pop();
+                // The page being left becomes the top of the forward stack, so NavigateForward
+                // returns to it first.
                 this.forwardQueue.Push(forwardItem);
 
                 // Raise OnNavigating event for the newly selected item
-                NavigationItem backwardItem = this.stack.Peek();
+                INavigationItem backwardItem = this.stack.Peek();
                 backwardItem.Transition = NavigationTransition.SlideRight;
                 this.OnNavigating(backwardItem, NavigationDirection.Back);
             }
@@ -271,15 +289,15 @@ namespace TORVALIX.Windows.Navigation
         /// <summary>
         /// Go forward to the next NavigationItem (if one exists).
         /// </summary>
-        public void GoForward()
+        public void NavigateForward()
         {
-            // Ignore if GoForwards is called erroneously and we don't have anywhere to go.
+            // Ignore if NavigateForward is called erroneously and we don't have anywhere to go.
             if (this.forwardQueue.Count > 0)
             {
-                this.Previous = this.Current;
+                this.Previous = this.CurrentItem;
 
                 // Move current item from Queue to Backwards stack
-                NavigationItem backwardItem = this.forwardQueue.Pop();
+                INavigationItem backwardItem = this.forwardQueue.Pop();
                 this.stack.Push(backwardItem);
 
                 // Raise OnNavigating event for the newly selected item

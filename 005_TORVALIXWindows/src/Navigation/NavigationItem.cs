@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-namespace TORVALIX.Windows.Navigation
+namespace TORVALIX.Navigation
 {
-	public class NavigationItem
+	public class NavigationItem : INavigationItem
     {
 		/// <summary>
 		/// Each item starts with a fresh GUID string as its ResourceId and does not retain its
@@ -17,7 +17,7 @@ namespace TORVALIX.Windows.Navigation
         public string ResourceId { get; set; }
 
 		public Type Type { get; set; }
-        public Dictionary<string, object> Parameters { get; set; }
+        public object Parameters { get; set; }
 
         public string Title { get; set; }
 

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using TORVALIX.Windows.Media.Animation;
 
-namespace TORVALIX.Windows.Navigation
+namespace TORVALIX.Navigation
 {
     /// <summary>
     /// Static helpers that animate views in and out and find views among a panel's children by
