@@ -1,17 +1,11 @@
-// Stand-in for Microsoft.Practices.Prism.Regions.IRegionManager (Prism 4), with only the members
-// the program calls.
-using System.Collections.Generic;
-
+// Stand-in for Microsoft.Practices.Prism.Regions.IRegionManager (Prism 4). The program only
+// registers it in the service locator and never resolves it, so it has no members here.
 namespace Microsoft.Practices.Prism.Regions
 {
     /// <summary>
-    /// Keeps the regions of one part of the UI by name.
+    /// Keeps the regions of one part of the UI.
     /// </summary>
     public interface IRegionManager
     {
-        /// <summary>
-        /// Gets the regions by name.
-        /// </summary>
-        IDictionary<string, IRegion> Regions { get; }
     }
 }

@@ -1,22 +1,11 @@
-// Stand-in for Microsoft.Practices.Prism.Regions.RegionManager (Prism 4), with only the members
-// the program calls.
-using System.Collections.Generic;
-
+// Stand-in for Microsoft.Practices.Prism.Regions.RegionManager (Prism 4). The program only
+// creates it (App registers a factory for IRegionManager), so it has no members here.
 namespace Microsoft.Practices.Prism.Regions
 {
     /// <summary>
-    /// Keeps the regions of one part of the UI by name.
+    /// Keeps the regions of one part of the UI.
     /// </summary>
     public class RegionManager : IRegionManager
     {
-        private readonly Dictionary<string, IRegion> _regions = new Dictionary<string, IRegion>();
-
-        /// <summary>
-        /// Gets the regions by name.
-        /// </summary>
-        public IDictionary<string, IRegion> Regions
-        {
-            get { return _regions; }
-        }
     }
 }
