@@ -80,10 +80,8 @@ namespace ObvoRa
                 {
                     using (CryptoStream csEncrypt = new CryptoStream(msEncrypt, encTransform, CryptoStreamMode.Write))
                     {
-                        using (var swEncrypt = new StreamWriter(csEncrypt))
-                        {
-                            swEncrypt.Write(clearData.ConvertToString());
-                        }
+                        csEncrypt.Write(clearData, 0, clearData.Length);
+                        csEncrypt.FlushFinalBlock();
                         encryptedBytes = msEncrypt.ToArray();
                     }
                 }

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using Newtonsoft.Json.Linq;
@@ -18,7 +19,7 @@ namespace ObvoRa {
         }
 
         public DeviceDeregisterer(string drmHost) {
-            this.defaultDeregisterEndpoint = "http://" + drmHost + "/DeregistrationHandler.ashx";
+            this.defaultDeregisterEndpoint = drmHost + "/DeregistrationHandler.ashx";
             this.LicenseStore = ObvoRa.LicenseStore.Instance;
         }
 
@@ -53,7 +54,7 @@ namespace ObvoRa {
                 var dict = new {
                     HardwareHash = hw,
                     UserToken = userToken,
-                    Timestamp = DateTime.UtcNow.ToString()
+                    Timestamp = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture)
                 };
 
                 string jsonRegistrationPayload = JsonConvert.SerializeObject(dict);
@@ -70,10 +71,12 @@ namespace ObvoRa {
                 Stream requestStream = webReq.GetRequestStream();
                 byte[] buffer = jws.Serialize().ConvertToByteArray();
                 requestStream.Write(buffer, 0, buffer.Length);
+                requestStream.Close();
 
                 WebResponse webResp = webReq.GetResponse();
 
                 var reader = new StreamReader(webResp.GetResponseStream()).ReadToEnd();
+                webResp.Close();
 
                 var jResponse = JObject.Parse(reader);
 

@@ -75,7 +75,7 @@ namespace ObvoRa
 
         public static JwsMessage Create(string message, Func<byte[], byte[]> signFunc)
         {
-            var headerJson = "{\"typ\":\"JWT\", \"alg\":\"HS256\"}";
+            var headerJson = "{\"typ\":\"JWT\", \"alg\":\"RS256\"}";
 
             return Create(headerJson, message, signFunc);
         }

@@ -72,7 +72,7 @@ namespace ObvoRa
             var succeeded = JwsMessage.TryParse(licenseData, out jws);
 
             if (!succeeded) {
-                throw new ArgumentException("Invalid license", licenseData);
+                throw new ArgumentException("Invalid license", nameof(licenseData));
             }
 
             try {
@@ -155,7 +155,7 @@ namespace ObvoRa
         }
 
         public bool ExpiresAfter(License license) {
-            if (ExpirationDate == null || ExpirationDate.Value.CompareTo(license.ExpirationDate) >= 0) {
+            if (ExpirationDate == null || ExpirationDate.Value.CompareTo(license.ExpirationDate ?? DateTime.MaxValue) >= 0) {
                 return true;
             }
             return false;

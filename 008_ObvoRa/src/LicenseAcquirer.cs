@@ -4,6 +4,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.IO;
 using System.ComponentModel;
+using System.Globalization;
 using System.Windows;
 using Newtonsoft.Json.Linq;
 
@@ -39,13 +40,12 @@ namespace ObvoRa
                 // Create the request
                 string host = defaultHost;
                 string hwid = LicenseStore.GetHardwareHash();
-                // ReqTime is formatted with the current culture's date format.
                 var reqrec = new
                 {                
                     HardwareHash = hwid,
                     UserToken = userToken,
                     ISBN = isbn,
-                    ReqTime = DateTime.UtcNow.ToString(),
+                    ReqTime = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture),
                     ReqDevicePubKey = LicenseStore.GetDevicePublicKey(),
                     Version = "1.0"
                 };
@@ -62,6 +62,7 @@ namespace ObvoRa
                 var reqStream = request.GetRequestStream();
                 byte[] jwsData = jws.Serialize().ConvertToByteArray();
                 reqStream.Write(jwsData, 0, jwsData.Length);
+                reqStream.Close();
 
                 // Get the response
                 WebResponse response = null;
@@ -81,26 +82,34 @@ namespace ObvoRa
                         return;
                     }
 
-                    var sr = new StreamReader(response.GetResponseStream());
-                    string responseText = sr.ReadToEnd();
-
-                    // Extract the License from the response
-                    JObject deserializedRes = JObject.Parse(responseText);                        
-                    // A nonzero StatusCode reports StatusMessage as the failure and stores no
-                    // license.
-                    int statusCode = (int)deserializedRes["StatusCode"];
-                    string statusMsg = (string)deserializedRes["StatusMessage"];
-                    if (statusCode != 0)
+                    try
                     {
-                        OnProgressChanged(LicenseAcquirerState.Failed, statusMsg);
-                        return;
+                        var sr = new StreamReader(response.GetResponseStream());
+                        string responseText = sr.ReadToEnd();
+                        response.Close();
+
+                        // Extract the License from the response
+                        JObject deserializedRes = JObject.Parse(responseText);
+                        // A nonzero StatusCode reports StatusMessage as the failure and stores no
+                        // license.
+                        int statusCode = (int)deserializedRes["StatusCode"];
+                        string statusMsg = (string)deserializedRes["StatusMessage"];
+                        if (statusCode != 0)
+                        {
+                            OnProgressChanged(LicenseAcquirerState.Failed, statusMsg);
+                            return;
+                        }
+
+                        // Persist the license for future use
+                        License license = License.Parse((string)deserializedRes["License"]);
+                        LicenseStore.ImportLicense(license);
+
+                        OnProgressChanged(LicenseAcquirerState.Completed, null);
                     }
-
-                    // Persist the license for future use
-                    License license = License.Parse((string)deserializedRes["License"]);
-                    LicenseStore.ImportLicense(license);
-
-                    OnProgressChanged(LicenseAcquirerState.Completed, null);
+                    catch (Exception ex)
+                    {
+                        OnProgressChanged(LicenseAcquirerState.Failed, "Error acquiring license.  " + ex.Message);
+                    }
                 };
                 worker.RunWorkerAsync();                
             }
