@@ -1,0 +1,34 @@
+using ObvoRa;
+using Xunit;
+
+namespace Midezo.Tests.Drm
+{
+    public class JwsMessageTests
+    {
+        [Fact]
+        public void SerializedMessageParsesAndVerifiesWithTheSigningKey()
+        {
+            JwsMessage sent = JwsMessage.Create("{\"ISBN\":\"9780000000002\"}", DrmTestKeys.Sign);
+
+            JwsMessage received;
+            Assert.True(JwsMessage.TryParse(sent.Serialize(), out received));
+
+            Assert.Equal("{\"typ\":\"JWT\", \"alg\":\"RS256\"}", received.Header);
+            Assert.Equal("{\"ISBN\":\"9780000000002\"}", received.Message);
+            Assert.True(received.ValidateSignature((data, signature) =>
+                DrmTestKeys.Key.VerifyData(data, signature, System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1)));
+        }
+
+        [Fact]
+        public void AlteredMessageFailsTheSignatureCheck()
+        {
+            string[] parts = JwsMessage.Create("{\"ISBN\":\"1\"}", DrmTestKeys.Sign).Serialize().Split('.');
+            parts[1] = "{\"ISBN\":\"2\"}".ConvertToByteArray().EncodeBase64();
+
+            JwsMessage received;
+            Assert.True(JwsMessage.TryParse(string.Join(".", parts), out received));
+            Assert.False(received.ValidateSignature((data, signature) =>
+                DrmTestKeys.Key.VerifyData(data, signature, System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1)));
+        }
+    }
+}
