@@ -15,8 +15,6 @@ namespace ObvoRa
     /// </summary>
     public sealed class LicenseStore
     {
-        #region Hidden values
-
         /// <summary>
         /// Hidden value: the app's RSA private key (base64 PKCS#1 DER). Not held in this repository.
         /// </summary>
@@ -40,8 +38,6 @@ namespace ObvoRa
             }
             return request;
         }
-
-        #endregion
 
         private static readonly Lazy<LicenseStore> instance = new Lazy<LicenseStore>(() => new LicenseStore());
 

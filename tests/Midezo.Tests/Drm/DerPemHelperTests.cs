@@ -9,7 +9,11 @@ namespace Midezo.Tests.Drm
         [Fact]
         public void PublicKeyRoundTripsThroughX509()
         {
-            RSAParameters original = DrmTestKeys.Key.ExportParameters(false);
+            RSAParameters original;
+            lock (DrmTestKeys.Key)
+            {
+                original = DrmTestKeys.Key.ExportParameters(false);
+            }
 
             byte[] der = DER_PEM_Helper.RSAParametersToX509PublicKey(original);
             RSAParameters decoded = DER_PEM_Helper.DecodeX509PublicKey(der).ExportParameters(false);
@@ -21,9 +25,13 @@ namespace Midezo.Tests.Drm
         [Fact]
         public void DecodedPrivateKeyDecryptsForItsPublicKey()
         {
-            RSACryptoServiceProvider key = DER_PEM_Helper.DecodeRSAPrivateKey(DrmTestKeys.Pkcs1(DrmTestKeys.Key.ExportParameters(true)));
-
-            byte[] encrypted = DrmTestKeys.Key.Encrypt("abcd".ConvertToByteArray(), false);
+            RSACryptoServiceProvider key;
+            byte[] encrypted;
+            lock (DrmTestKeys.Key)
+            {
+                key = DER_PEM_Helper.DecodeRSAPrivateKey(DrmTestKeys.Pkcs1(DrmTestKeys.Key.ExportParameters(true)));
+                encrypted = DrmTestKeys.Key.Encrypt("abcd".ConvertToByteArray(), false);
+            }
 
             Assert.Equal("abcd", key.Decrypt(encrypted, false).ConvertToString());
         }

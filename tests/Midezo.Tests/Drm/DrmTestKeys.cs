@@ -10,11 +10,32 @@ namespace Midezo.Tests.Drm
     /// </summary>
     internal static class DrmTestKeys
     {
-        internal static readonly RSACryptoServiceProvider Key = new RSACryptoServiceProvider(1024);
+        /// <summary>
+        /// Generated once; test classes run in parallel, so every use locks it.
+        /// </summary>
+        internal static readonly RSACryptoServiceProvider Key = Generate();
 
         internal static byte[] Sign(byte[] data)
         {
-            return Key.SignData(data, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            lock (Key)
+            {
+                return Key.SignData(data, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            }
+        }
+
+        internal static bool Verify(byte[] data, byte[] signature)
+        {
+            lock (Key)
+            {
+                return Key.VerifyData(data, signature, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            }
+        }
+
+        private static RSACryptoServiceProvider Generate()
+        {
+            var key = new RSACryptoServiceProvider(1024);
+            key.ExportParameters(true);
+            return key;
         }
 
         /// <summary>

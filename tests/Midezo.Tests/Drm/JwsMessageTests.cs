@@ -15,8 +15,7 @@ namespace Midezo.Tests.Drm
 
             Assert.Equal("{\"typ\":\"JWT\", \"alg\":\"RS256\"}", received.Header);
             Assert.Equal("{\"ISBN\":\"9780000000002\"}", received.Message);
-            Assert.True(received.ValidateSignature((data, signature) =>
-                DrmTestKeys.Key.VerifyData(data, signature, System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1)));
+            Assert.True(received.ValidateSignature(DrmTestKeys.Verify));
         }
 
         [Fact]
@@ -27,8 +26,7 @@ namespace Midezo.Tests.Drm
 
             JwsMessage received;
             Assert.True(JwsMessage.TryParse(string.Join(".", parts), out received));
-            Assert.False(received.ValidateSignature((data, signature) =>
-                DrmTestKeys.Key.VerifyData(data, signature, System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1)));
+            Assert.False(received.ValidateSignature(DrmTestKeys.Verify));
         }
     }
 }
