@@ -8,7 +8,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 
 using TORVALIX.Data.Documents.Access;
-using TORVALIX.Data.Documents.Ion;
 
 
 namespace TORVALIX.Data.Documents

@@ -256,7 +256,7 @@ namespace TORVALIX.Data.Documents.Access
         {
             if (this.Metadata.HasEpubContent)
             {
-                if (!this.Metadata.HasXpsContent || preferredViewType == PageViewType.FlowText)
+                if (!this.Metadata.HasXpsContent || preferredViewType == PageViewType.FlowOptimized)
                 {
                     return new EpubPageRenderer(this);
                 }

@@ -129,9 +129,9 @@ namespace TORVALIX.Data.Documents.Settings
 
             settings.SettingsFilename = filename;
 
-            // GuidedZoom is never restored. The book reopens in OriginalLayout.
-            if (settings.CurrentPageViewType == PageViewType.GuidedZoom)
-                settings.CurrentPageViewType = PageViewType.OriginalLayout;
+            // Guided zoom (ReadLogic) is never restored. The book reopens in Original.
+            if (settings.CurrentPageViewType == PageViewType.ReadLogic)
+                settings.CurrentPageViewType = PageViewType.Original;
 
             // Handlers are attached after deserialization, so filling the collections during load
             // triggers no save. After this, every collection or item change writes the file.

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TORVALIX.Data.Documents.Elements;
 
 namespace TORVALIX.Data.Documents.Structure
 {

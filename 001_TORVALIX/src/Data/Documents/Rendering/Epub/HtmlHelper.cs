@@ -6,12 +6,8 @@ using System.Xml.Linq;
 using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows;
-using Midezo.Properties;
 using System.Speech.Synthesis;
 using System.Windows.Threading;
-using TORVALIX.Data.Documents.Enumerate.PageBreak;
-using Midezo.Rendering;
-using TORVALIX.WPF.Rendering;
 
 namespace TORVALIX.Data.Documents.Rendering.Epub
 {

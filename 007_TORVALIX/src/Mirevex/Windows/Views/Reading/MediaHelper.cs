@@ -42,7 +42,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading
 
         public bool HasVideo
         {
-            get { return (MediaInfo.MediaType == MediaType.Movie); }
+            get { return (MediaInfo.MediaType == MediaType.Video); }
         }
 
         public string MediaFilename

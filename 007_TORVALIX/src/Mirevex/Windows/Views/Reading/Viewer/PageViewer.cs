@@ -82,7 +82,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
             // transitioning to normal could be from anything
             switch (pvtNew)
             {
-                case PageViewType.Normal:
+                case PageViewType.Original:
                     if (pvtOld == PageViewType.ReadLogic)
                     {
                         pageViewer.pageCanvas.ClearReadLogicRect();
@@ -327,7 +327,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
             "PageView", 
             typeof(PageViewType), 
             typeof(PageViewer),
-            new FrameworkPropertyMetadata(PageViewType.Normal, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, PageViewPropertyChanged));
+            new FrameworkPropertyMetadata(PageViewType.Original, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, PageViewPropertyChanged));
 
         /// <summary>
         /// Dependency property for the zoom level
@@ -959,12 +959,12 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
         /// </summary>
         void TogglePlayPause(object sender, ExecutedRoutedEventArgs args)
         {
-            // In ReadLogic the view returns to Normal first. The flag makes the reset callback in
+            // In ReadLogic the view returns to Original first. The flag makes the reset callback in
             // PageViewPropertyChanged toggle playback once the zoom-out has finished.
             if (IsReadLogicActive)
             {
                 _playTogglePauseAudioOnLayoutChange = true;
-                PageView = PageViewType.Normal;
+                PageView = PageViewType.Original;
             }
             else
             {
@@ -1804,7 +1804,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
             // Any view change message leaves ReadLogic, whatever its action.
             if (IsReadLogicActive)
             {
-                PageView = PageViewType.Normal;
+                PageView = PageViewType.Original;
             }
             else if (viewChangeMessage.ViewChangeAction == ViewChangeAction.ToggleGuidedZoom)
             {
