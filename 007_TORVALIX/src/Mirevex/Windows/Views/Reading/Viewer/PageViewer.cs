@@ -1699,8 +1699,9 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
 
         public void HandleEvent(PartCacheLoadingStatus partCacheLoadingStatus)
         {
-            // Any status other than Cached leaves the flag as it is.
-            if (partCacheLoadingStatus.status == PartCacheLoadingStatus.PartStatus.Cached)
+            // Idle (the cache has paginated and rendered what it needs) allows playback; any other
+            // status leaves the flag as it is.
+            if (partCacheLoadingStatus.status == PartCacheLoadingStatus.PartCacheActions.Idle)
             {
                 _bAudioPlaybackOk = true;
             }
