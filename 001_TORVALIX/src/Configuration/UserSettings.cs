@@ -19,7 +19,7 @@ using TORVALIX.Speech;
 
 namespace TORVALIX.Configuration
 {
-    public class UserSettings : INotifyPropertyChanged
+    public class UserSettings : TORVALIX.Models.ApplicationUser, INotifyPropertyChanged
     {
         private static string workingDirectory;
         public static string WorkingDirectory
@@ -66,11 +66,11 @@ namespace TORVALIX.Configuration
         public bool HasReadingTourRunForFixed { get; set; }
         public bool HasReadingTourRunForFlow { get; set; }
 
-		public string Username { get; set; }
-        public string Password { get; set; }
+		public override string Username { get; set; }
+        public override string Password { get; set; }
         public bool RememberPassword { get; set; }
         public bool RememberCard { get; set; }
-        public string LibraryId { get; set; }
+        public override string LibraryId { get; set; }
         public bool LibraryPinRequired { get; set; }
 
         public WindowState WindowState { get; set; }

@@ -131,8 +131,6 @@ namespace TORVALIX.Data
         /// These are NonSerialized fields, so subscribers are not captured by binary serialization.
         /// </summary>
         [field: NonSerialized]
-        public event PropertyChangedEventHandler PropertyChanged;
-        [field: NonSerialized]
         public event EventHandler<DownloadCompletedEventArgs> DownloadCompleted;
         [field: NonSerialized]
         public event EventHandler<DownloadProgressEventArgs> DownloadProgressChange;
@@ -341,13 +339,12 @@ namespace TORVALIX.Data
             }
         }
 
+        /// <summary>
+        /// Raises Book's PropertyChanged, the one event that bindings and the tile listen to.
+        /// </summary>
         protected void NotifyPropertyChanged(string name)
         {
-            var propChanged = PropertyChanged;
-            if (propChanged != null)
-            {
-                propChanged(this, new PropertyChangedEventArgs(name));
-            }
+            RaisePropertyChanged(name);
         }
     }
 

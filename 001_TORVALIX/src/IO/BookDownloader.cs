@@ -12,7 +12,6 @@ using System.Reflection;
 using ObvoRa;
 using TORVALIX.Net;
 using TORVALIX.Models;
-using TORVALIX.MobileAccess;
 using TORVALIX.Data.Documents.Access;
 using TORVALIX.Diagnostics;
 using System.Net;
@@ -138,7 +137,7 @@ namespace TORVALIX.IO
             // completion handler removes it.
             CurrentDownloads.Add(this);
 
-            if (book.Source != LibrarySource.Bookshare)
+            if (book.Source != BookSources.Bookshare)
             {
                 DownloadEpub(book);
                 return;

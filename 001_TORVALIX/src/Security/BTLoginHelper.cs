@@ -3,7 +3,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using TORVALIX.Configuration;
-using TORVALIX.Localization;
 using TORVALIX.Models;
 
 namespace TORVALIX.Security
@@ -52,6 +51,9 @@ namespace TORVALIX.Security
                 LoginState = LoginState.LoggedOut;
                 if (ex is LoginException)
                     throw;
+                // The vendor API answers 403 for a wrong card number or PIN.
+                if (ex is UnauthorizedAccessException)
+                    throw new LoginException(LoginErrorType.BV_InvalidCredentials, ex.Message, ex);
 
                 throw new LoginException(LoginErrorType.Default,
                     string.Format(LocalStringExtension.Lookup("bookvault_login_error"), ex.Message), ex);
