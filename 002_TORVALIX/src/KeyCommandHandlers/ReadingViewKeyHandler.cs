@@ -75,7 +75,7 @@ namespace TORVALIX.KeyCommandHandlers
         {
             // Play publishes a play/pause message instead of calling a player directly;
             // subscribers choose the action.
-            _eventAggregator.Publish<BookActionMessage>(new BookActionMessage(BookActions.AudioPlayPause));
+            _eventAggregator.Publish<BookActionMessage>(new BookActionMessage(BookActions.ToggleAudio));
         }
 
         /// <summary>

@@ -204,8 +204,6 @@ namespace TORVALIX.Windows.Controls
                 Result = MessageDialogResult.Cancel;
             }
 
-            Result = MessageDialogResult.Cancel;
-
             Close(_closeFast);
         }
 
