@@ -29,7 +29,7 @@ namespace TORVALIX.Windows.Controls
         /// <summary>
         /// The required flag is not checked; a missing or wrongly typed part returns null.
         /// </summary>
-        protected T GetTemplateChild<T>(string name, bool required) where T : FrameworkElement
+        protected T GetTemplateChild<T>(string name, bool required = true) where T : FrameworkElement
         {
             var templateChild = GetTemplateChild(name) as T;
 
