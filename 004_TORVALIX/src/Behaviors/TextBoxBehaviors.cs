@@ -5,8 +5,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Data;
 using System.Windows.Threading;
-using TORVALIX.Extensions;
-using TORVALIX.Windows.Extensions;
 using TORVALIX.Windows.Media.Animation;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Key = System.Windows.Input.Key;

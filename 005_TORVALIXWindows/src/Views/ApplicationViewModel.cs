@@ -1,5 +1,4 @@
 using TORVALIX.Models;
-using Microsoft.Practices.Prism.Commands;
 using System;
 
 namespace TORVALIX.Windows.Views
