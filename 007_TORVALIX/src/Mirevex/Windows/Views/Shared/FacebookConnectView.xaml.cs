@@ -8,7 +8,6 @@ using System.Windows.Navigation;
 
 using Facebook;
 
-using TORVALIX.Mirevex.Windows.Configuration;
 using TORVALIX.Windows.Views;
 using TORVALIX.Windows.Views.Shared;
 using TORVALIX.Configuration;

@@ -1,4 +1,3 @@
-using TORVALIX.Mirevex.Windows.Views.Controls;
 using TORVALIX.Data.Documents.Settings;
 using System.Windows;
 using System.Windows.Controls;

@@ -191,7 +191,7 @@ namespace TORVALIX.Windows.Views.Reading.SideBar {
         }
         
         private static bool Compare(string text, string searchPattern) {
-            return _comparer.Compare(text, searchPattern) > -1;
+            return _comparer.Compare(text, searchPattern) == 0;
         }
         /// <summary>
         /// Builds an array. That array contains, for each position in the passed array,

@@ -30,8 +30,8 @@ namespace TORVALIX.Windows.Views.Reading.SideBar
         /// </summary>
         private readonly BackgroundWorker _searchWorker;
         /// <summary>
-        /// Set whenever SearchWorkerDoWork returns, on every path. Stop resets it when it asks a
-        /// running search to cancel.
+        /// Set whenever SearchWorkerDoWork returns, on every path. Stop waits on it while a
+        /// cancelled search winds down.
         /// </summary>
         private readonly AutoResetEvent _resetEvent = new AutoResetEvent(false);
 
@@ -587,12 +587,17 @@ namespace TORVALIX.Windows.Views.Reading.SideBar
         /// </summary>
         public void Stop()
         {
-            // This only requests cancellation. The worker stops at its next CancellationPending
-            // check.
+            // The worker stops at its next CancellationPending check. IsBusy clears only when its
+            // completion has run on this thread, so the dispatcher is pumped until then; a new
+            // search can then start without the worker being busy.
             if (_searchWorker.IsBusy && _searchWorker.WorkerSupportsCancellation)
             {
                 _searchWorker.CancelAsync();
-                _resetEvent.Reset();
+                while (_searchWorker.IsBusy)
+                {
+                    _resetEvent.WaitOne(10);
+                    System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => { }));
+                }
             }
 
             // The panel is put into the NotLoading state even when no search was running.

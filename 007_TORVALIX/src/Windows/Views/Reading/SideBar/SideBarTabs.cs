@@ -1,10 +1,7 @@
 using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Controls;
-using TORVALIX.Data.Documents.Annotations;
-using TORVALIX.Windows.Annotations.Search;
 using TORVALIX.Windows.Views;
-using TORVALIX.Data.Documents.Search;
 
 namespace TORVALIX.Windows.Views.Reading.SideBar
 {    

@@ -1,0 +1,40 @@
+using TORVALIX.Windows.Views.Reading.SideBar;
+using Xunit;
+
+namespace Midezo.Tests.Reading
+{
+    /// <summary>
+    /// Search in the book: the word-by-word KMP search that the search panel runs over each block.
+    /// </summary>
+    public class ToolsSearchTests
+    {
+        private static readonly string[] Block = "The quick, brown fox jumps over the lazy dog.".Split(' ');
+
+        [Fact]
+        public void AWordOrPhraseInTheBlockIsFoundAtItsFirstWord()
+        {
+            // Case and punctuation are ignored; a single word may sit inside a text word.
+            Assert.Equal(1, KmpSearch.IndexOf(Block, new[] { "QUICK" }));
+            Assert.Equal(2, KmpSearch.IndexOf(Block, new[] { "brown", "fox", "jumps" }));
+            Assert.Equal(4, KmpSearch.IndexOf(Block, new[] { "ump" }));
+        }
+
+        [Fact]
+        public void AWordNotInTheBookIsNotFound()
+        {
+            Assert.Equal(-1, KmpSearch.IndexOf(Block, new[] { "zebra" }));
+            Assert.Equal(-1, KmpSearch.IndexOf(Block, new[] { "fox", "dog" }));
+            Assert.Equal(-1, KmpSearch.IndexOf(new string[0], new[] { "fox" }));
+        }
+
+        [Fact]
+        public void AFallbackAfterAMismatchDoesNotTakeAGreaterWordForAMatch()
+        {
+            // "zebra" sorts after "apple": a failure table built on "greater or equal" let the
+            // search fall back onto "apple apple dog" and report it as "zebra apple dog".
+            var words = new[] { "zebra", "apple", "apple", "dog" };
+            Assert.Equal(-1, KmpSearch.IndexOf(words, new[] { "zebra", "apple", "dog" }));
+            Assert.Equal(1, KmpSearch.IndexOf(new[] { "a", "zebra", "apple", "dog" }, new[] { "zebra", "apple", "dog" }));
+        }
+    }
+}
