@@ -355,8 +355,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Reader
         public void HandleEvent(PartPaginatedMessage partPaginatedMessage)
         {
             // _partInfo is set only by the speech path, so this stops speech when the part being
-            // spoken is repaginated.
-            if (State == ReadAlongState.Reading && partPaginatedMessage.PartIndex == _partInfo.PartIndex)
+            // spoken is repaginated; audio reading leaves it null and goes on.
+            if (State == ReadAlongState.Reading && _partInfo != null && partPaginatedMessage.PartIndex == _partInfo.PartIndex)
                 StopReading();
         }
 
@@ -404,6 +404,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Reader
                 else if (SupportsTextToSpeech)
                 {
                     speechSynthesizer = new SpeechSynthesizer();
+                    // The speech settings' master rate; their volume and mute act on the device.
+                    speechSynthesizer.Rate = ReadingState.Instance.GetRate(0);
                     // SelectVoice throws when the named voice is not installed. The error is
                     // logged and the default voice is kept.
                     try
@@ -442,6 +444,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Reader
                 _eventAggregator.Unsubscribe<DocumentStructureReadyMessage>(this);
                 _eventAggregator.Unsubscribe<PartPaginatedMessage>(this);
                 _eventAggregator.Unsubscribe<StopReadingMessage>(this);
+                _eventAggregator.Unsubscribe<ApplicationClosing>(this);
 
                 // StopReading runs before the player is released so the rendering handler is
                 // detached first.

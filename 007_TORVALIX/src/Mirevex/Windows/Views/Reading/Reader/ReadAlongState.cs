@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using TORVALIX.Data.Documents.ReadingList;
-using TORVALIX.Windows.Audio;
 
 namespace TORVALIX.Mirevex.Windows.Views.Reading.Reader
 {
