@@ -114,12 +114,17 @@ namespace TORVALIX
             // English UI cultures, or a platform whose name contains "Toshiba", get the platform
             // splash image; every other language gets the image without a tag line.
             string file = (language.StartsWith("en") || Configuration.Platform.Instance.Name.Contains("Toshiba")) ? Configuration.Platform.Instance.SplashScreenFileName : "SplashNoTagLine.png";
-            SplashScreen splash = new SplashScreen("../../Images/" + file);
+            SplashScreen splash = new SplashScreen("Images/" + file);
             // Passing false keeps the splash open until Startup closes it below, instead of
             // closing automatically.
             splash.Show(false);
 
-            if(environmentOverride != EnvironmentOverride.Normal)
+            if (environmentOverride == EnvironmentOverride.Normal)
+            {
+                // The "Environment" application setting: "Test" selects the test services.
+                IsUsingProduction = !"Test".Equals(ConfigurationManager.AppSettings["Environment"], StringComparison.OrdinalIgnoreCase);
+            }
+            else
             {
                 switch(environmentOverride)
                 {

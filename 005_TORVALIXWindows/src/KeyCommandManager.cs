@@ -235,7 +235,7 @@ namespace TORVALIX.Windows
             var keyCombination = _keyCommands.FirstOrDefault(routedCommand => e.Command == routedCommand.Value.Command).Key;
             // The current navigation view takes priority, then the open dialog, then the main
             // window.
-            var viewType = ApplicationModel.Current.Navigation.CurrentItem.Type;
+            var viewType = ApplicationModel.Current.Navigation.CurrentItem != null ? ApplicationModel.Current.Navigation.CurrentItem.Type : null;
             
             if (!CheckKeyCombinations(viewType, keyCombination))
             {

@@ -189,8 +189,8 @@ namespace TORVALIX.Configuration
             catch (Exception e)
             {
                 // If ANY exception occurs, default to fallback.
+                // The culture is applied below, once Instance exists.
                 uiCulture = "en-US";
-                LocalizationHelper.SetCurrentUiCulture(uiCulture);
                 LogHelper.WriteToLog(e);
             }
 

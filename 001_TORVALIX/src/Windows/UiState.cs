@@ -28,9 +28,9 @@ namespace TORVALIX.Windows {
         public const string ORIENTATION = "Orientation";
         public const string PASSWORD = "Password";
         public const string INVERSE_SYSTEM_SCALE = "InverseSystemScale";
-        public const string USER_NAME = "UserName";
+        public const string USER_NAME = "Username";
         public const string LIBRARY_ID = "LibraryId";
-        public const string USEHAPTICFEEDBACK = "UseHapticFeedback";
+        public const string USEHAPTICFEEDBACK = "Usehapticfeedback";
         public const string USEPAGEFLIPPING = "UsePageFlipping";
         public const string APPINTERFACEDEVICE = "AppInterfaceDevice";
         public const string SHOULDSHOWSCROLLBARS = "ShouldShowScrollBars";

@@ -60,7 +60,7 @@ namespace TORVALIX.KeyCommandHandlers
             switch (keyCombination)
             {
                 case KeyCombination.Tool1:
-                    return ApplicationModel.Current.Navigation.CurrentItem.Type != typeof(SettingsView);
+                    return !(DialogViewModel.Instance.CurrentView is SettingsView);
                 case KeyCombination.Tool2:
                     return ApplicationModel.Current.Navigation.CurrentItem.Type != typeof(LibraryView);
                 case KeyCombination.Tool3:
@@ -74,6 +74,7 @@ namespace TORVALIX.KeyCommandHandlers
 
         private static void GoToStoreView()
         {
+            ApplicationModel.Current.Navigation.Navigate(new Navigation.NavigationItem<StoreView>());
         }
 
         /// <summary>

@@ -18,6 +18,11 @@ namespace TORVALIX.Windows.Views
         ApplicationViewLifetime Lifetime { get; }
 
         /// <summary>
+        /// How long the view waits before it is put on screen.
+        /// </summary>
+        TimeSpan DelayCreation { get; }
+
+        /// <summary>
         /// Passes the navigation parameters to the view and its view model.
         /// </summary>
         void Load(object parameters);

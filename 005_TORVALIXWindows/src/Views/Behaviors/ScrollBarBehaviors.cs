@@ -68,13 +68,13 @@ namespace TORVALIX.Windows.Views.Behaviors
 			private void OnPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 			{
 				// Stylus input is ignored so pen or touch use does not bring the bar back.
-				if (!Application.Current.MainWindow.IsStylusOver)
+				if (!System.Windows.Application.Current.MainWindow.IsStylusOver)
 					ShowScrollBar();
 			}
 
 			private void OnPreviewMouseMove(object sender, MouseEventArgs e)
 			{
-				if (!Application.Current.MainWindow.IsStylusOver)
+				if (!System.Windows.Application.Current.MainWindow.IsStylusOver)
 				{
 					ShowScrollBar();
 					_hideScrollBarTimer.Start();

@@ -170,13 +170,13 @@ namespace TORVALIX.Windows.Views.Shared
             IRegion modalRegion = RegionView.GetRegion(this, "ModalRegion");
             // Focus is captured only when the region is empty, on first open. Later pages keep the
             // control that was focused before the dialog appeared.
-            if (modalRegion.Views.Count() == 0 && Application.Current != null)
+            if (modalRegion.Views.Count() == 0 && System.Windows.Application.Current != null)
             {
-                _lastFocusedElement = FocusManager.GetFocusedElement(Application.Current.MainWindow);
+                _lastFocusedElement = FocusManager.GetFocusedElement(System.Windows.Application.Current.MainWindow);
             }
 
             // Without a running Application, a DialogView is created but added to no region.
-            if (Application.Current == null) // We have no app
+            if (System.Windows.Application.Current == null) // We have no app
             {
                 dialogView = new DialogView();
             }

@@ -18,6 +18,7 @@ namespace TORVALIX.Windows.Views
         private const string OverlayRegionName = "OverlayRegion";
 
         private static readonly IRegionManager _regionManager = new RegionManager();
+        private static readonly System.Collections.Generic.Dictionary<string, IRegion> _regions = new System.Collections.Generic.Dictionary<string, IRegion>();
 
         #region RegionName
 
@@ -55,10 +56,10 @@ namespace TORVALIX.Windows.Views
         public static IRegion GetRegion(object viewModel, string regionName)
         {
             IRegion region;
-            if (!_regionManager.Regions.TryGetValue(regionName, out region))
+            if (!_regions.TryGetValue(regionName, out region))
             {
                 region = new Region(regionName, _regionManager);
-                _regionManager.Regions.Add(regionName, region);
+                _regions.Add(regionName, region);
             }
             return region;
         }

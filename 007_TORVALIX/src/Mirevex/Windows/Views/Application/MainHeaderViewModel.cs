@@ -244,9 +244,12 @@ namespace TORVALIX.Mirevex.Windows.Views.Application
         {
             get
             {
-                // The cart button's top-left corner in main-window coordinates.
-                // CartButtonLoadedCommand must have run first, because the field is used without a
-                // check.
+                // The cart button's top-left corner in main-window coordinates; the window's corner
+                // until CartButtonLoadedCommand has run.
+                if (_shoppingCartButton == null)
+                {
+                    return new Point(0, 0);
+                }
                 return _shoppingCartButton.TransformToVisual(System.Windows.Application.Current.MainWindow).Transform(new Point(0, 0));
             }
         }

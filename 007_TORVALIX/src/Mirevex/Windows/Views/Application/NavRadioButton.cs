@@ -82,7 +82,10 @@ namespace TORVALIX.Mirevex.Windows.Views.Application
             // Focus alone selects the button, so moving onto it with the keyboard checks it and
             // runs its command.
             this.IsChecked = true;
-            this.Command.Execute(null);
+            if (this.Command != null)
+            {
+                this.Command.Execute(null);
+            }
         }
 
         protected override void OnChecked(RoutedEventArgs e)
