@@ -11,6 +11,7 @@ namespace Midezo.Tests.Account
     /// BTLoginHelper signs in through BookVault.Login and LibraryModel lists books through
     /// GetUserBooks; the proxy must send the call and read the vault's answer.
     /// </summary>
+    [Collection("BookVault")]
     public class BookVaultClientTests
     {
         private static string Serve(string body, out Task<string> request)

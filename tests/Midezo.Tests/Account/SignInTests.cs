@@ -10,6 +10,7 @@ namespace Midezo.Tests.Account
     /// The sign-in chain of BTLoginHelper.LoginBV and the library choice of the start screen,
     /// against the stand-in vendor API and book vault.
     /// </summary>
+    [Collection("BookVault")]
     public class SignInTests
     {
         private static StandInServer Start()
