@@ -31,6 +31,15 @@ namespace TORVALIX.Models
 
     #region Constructor(s)
 
+    /// <summary>
+    /// The current user is the saved settings (UserSettings is an ApplicationUser), so the
+    /// start screen's library choice and the saved credentials are what Login signs in.
+    /// </summary>
+    public AuthenticationModel()
+    {
+      _Principal = new GenericPrincipal(UserSettings.Instance, null);
+    }
+
     public static IAuthenticationModel Current
     {
         get
@@ -380,6 +389,9 @@ namespace TORVALIX.Models
       UiState.Instance.Username = null;
       UiState.Instance.Password = null;
       UiState.Instance.LibraryId = null;
+
+      NotifyPropertyChanged(() => IsAuthenticated);
+      RaiseLogoutCompletedEvent();
     }
 
     #endregion
