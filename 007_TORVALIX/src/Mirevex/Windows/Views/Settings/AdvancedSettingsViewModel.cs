@@ -147,6 +147,13 @@ namespace TORVALIX.Mirevex.Windows.Views.Settings
 
             set
             {
+                // Turning parental control off asks for its PIN, as the parental controls page does.
+                if (!value && UserSettings.Instance.EnableParentalControl
+                    && MessageDialog.AlertForPin(LocalStringExtension.Lookup(@"advanced_settings_pin_enter_prompt")) != UserSettings.Instance.ParentalControlPin)
+                {
+                    NotifyPropertyChanged(() => IsParentalControlEnabled);
+                    return;
+                }
                 UserSettings.Instance.EnableParentalControl = value;
             }
         }
