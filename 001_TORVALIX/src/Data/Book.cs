@@ -534,9 +534,10 @@ namespace TORVALIX.Data
             }
             
             _frontCover = ImageCoverAccessor.FindCover(this.Isbn, this.FrontCoverSize);
-            if (_frontCover != null)
+            RaisePropertyChanged("FrontCover");
+            // FindCover gives the web URL when the cover is not cached yet: fetch it into the cache.
+            if (_frontCover.IsFile)
             {
-                RaisePropertyChanged("FrontCover");
                 return;
             }
 

@@ -122,8 +122,8 @@ namespace TORVALIX.ImageCovers
         private void DecrementConcurrentIsbsBeingProcessed()
         {
             System.Threading.Interlocked.Decrement(ref concurrentDownloadCount);
-            if (concurrentDownloadCount < 1)
-                concurrentDownloadCount = 1;
+            if (concurrentDownloadCount < 0)
+                concurrentDownloadCount = 0;
         }
 
         /// <summary>

@@ -247,8 +247,8 @@ namespace TORVALIX.Models
                 DownloadUri = book.DownloadUri.ToString(),
                 IsArchived = false,
                 IsLocal = true,
-                BookTransaction = BookTransaction.Owned,
-                BookSourceType = BookSourceType.FreeBook,
+                BookTransaction = BookTransaction.Free,
+                BookSourceType = BookSourceType.Free,
                 PurchasedDate = DateTime.Now,
                 LastAccess = DateTime.Now
             };

@@ -13,18 +13,18 @@ namespace TORVALIX.IO.Compression
     {
         public static ReadOnlyCollection<string> GetZipEntryFileNames(string zipFilePath)
         {
-            using (ZipFile zip = ZipFile.Read(zipFilePath))
+            using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(zipFilePath))
             {
-                return zip.EntryFileNames;
+                return zip.EntryFileNames.ToList().AsReadOnly();
             }
         }
 
         public static Stream GetZipEntryStream(string zipFilePath, string entryFileName, string password)
         {
-            using (ZipFile zip = ZipFile.Read(zipFilePath))
+            using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(zipFilePath))
             {
-                int entryIndex = zip.EntryFileNames.IndexOf(entryFileName);
-                ZipEntry entry = zip.Entries[entryIndex];
+                int entryIndex = zip.EntryFileNames.ToList().IndexOf(entryFileName);
+                ZipEntry entry = zip.Entries.ToList()[entryIndex];
                 // A null or empty password opens the entry without one.
                 return String.IsNullOrEmpty(password)
                     ? entry.OpenReader()
@@ -34,7 +34,7 @@ namespace TORVALIX.IO.Compression
 
         public static void ListZipContents(string zipFilePath)
         {
-            using (ZipFile zip1 = ZipFile.Read(zipFilePath))
+            using (Ionic.Zip.ZipFile zip1 = Ionic.Zip.ZipFile.Read(zipFilePath))
             {
                 foreach (ZipEntry entry in zip1.Entries)
                 {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-using TORVALIX.Mirevex.Windows.Configuration;
 using TORVALIX.Mirevex.Windows.Views.Library;
 using TORVALIX.Windows.Media.Animation;
 using TORVALIX.Data;

@@ -50,7 +50,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
         public bool ShowDialog(string displayMessage)
         {
             string strFull = TORVALIX.Globalization.LocalizationHelper.GetLocalizedStringResource("library_error_downloading_book") + "\n\n" + displayMessage;
-            var result = (Application.Current.MainWindow as TORVALIX.Windows.Controls.IMirevexMainWindow).ShowErrorMessage(strFull, TORVALIX.Windows.Controls.MessageDialogButtons.RetryYes);
+            var result = (System.Windows.Application.Current.MainWindow as TORVALIX.Windows.Controls.IMirevexMainWindow).ShowErrorMessage(strFull, TORVALIX.Windows.Controls.MessageDialogButtons.RetryYes);
 
             if (result == TORVALIX.Windows.Controls.MessageDialogResult.Yes)
             {

@@ -401,7 +401,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
                 {
                     // A failed login is reported on the UI thread, and the download is not
                     // started.
-                    Execute.OnUIThread(() => (Application.Current as TORVALIX.Windows.Controls.IMirevexApplication).Alert(ex.Message));
+                    Execute.OnUIThread(() => (System.Windows.Application.Current as TORVALIX.Windows.Controls.IMirevexApplication).Alert(ex.Message));
                 }
 
                 if (!TORVALIX.Security.LoginHelper.Instance.IsLoggedIn)

@@ -119,7 +119,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
         {
             get
             {
-                Application app = Application.Current;
+                System.Windows.Application app = System.Windows.Application.Current;
 
                 // The offset moves the point 50 to the left of the window centre; a 1000x700
                 // window gives (450, 350). Without an application or main window the origin is
@@ -359,7 +359,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
                 {
                     // Something bad happens, show the error.
                     Execute.OnUIThread(
-                        () => (Application.Current as TORVALIX.Windows.Controls.IMirevexApplication).Alert(ex.Message));
+                        () => (System.Windows.Application.Current as TORVALIX.Windows.Controls.IMirevexApplication).Alert(ex.Message));
                 }
             }
         }
