@@ -3,7 +3,6 @@
 // asked) or a one-chapter EPUB. Covers are a 1x1 JPEG at the cover service's path.
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Net;
 using System.Security;
 using System.Text;
@@ -57,24 +56,51 @@ namespace StandIns.Servers
             return true;
         }
 
+        /// <summary>
+        /// A zip of stored (uncompressed) entries, version 2.0, as EPUB readers and the program's
+        /// EPUB sniffing expect of the leading mimetype entry.
+        /// </summary>
         private static byte[] Zip(params string[] namesAndTexts)
         {
-            using (var stream = new MemoryStream())
+            var stream = new MemoryStream();
+            var central = new MemoryStream();
+            var writer = new BinaryWriter(stream);
+            var directory = new BinaryWriter(central);
+            for (int i = 0; i < namesAndTexts.Length; i += 2)
             {
-                using (var zip = new ZipArchive(stream, ZipArchiveMode.Create))
-                {
-                    for (int i = 0; i < namesAndTexts.Length; i += 2)
-                    {
-                        // An EPUB's mimetype entry is stored, not compressed.
-                        var entry = zip.CreateEntry(namesAndTexts[i], namesAndTexts[i] == "mimetype" ? CompressionLevel.NoCompression : CompressionLevel.Optimal);
-                        using (var writer = new StreamWriter(entry.Open(), new UTF8Encoding(false)))
-                        {
-                            writer.Write(namesAndTexts[i + 1]);
-                        }
-                    }
-                }
-                return stream.ToArray();
+                byte[] name = Encoding.ASCII.GetBytes(namesAndTexts[i]);
+                byte[] body = new UTF8Encoding(false).GetBytes(namesAndTexts[i + 1]);
+                uint crc = Crc32(body), offset = (uint)stream.Position;
+                writer.Write(0x04034b50u);
+                writer.Write((ushort)20); writer.Write((ushort)0); writer.Write((ushort)0); writer.Write(0u);
+                writer.Write(crc); writer.Write(body.Length); writer.Write(body.Length);
+                writer.Write((ushort)name.Length); writer.Write((ushort)0); writer.Write(name); writer.Write(body);
+                directory.Write(0x02014b50u); directory.Write((ushort)20);
+                directory.Write((ushort)20); directory.Write((ushort)0); directory.Write((ushort)0); directory.Write(0u);
+                directory.Write(crc); directory.Write(body.Length); directory.Write(body.Length);
+                directory.Write((ushort)name.Length); directory.Write((ushort)0); directory.Write((ushort)0);
+                directory.Write((ushort)0); directory.Write((ushort)0); directory.Write(0u); directory.Write(offset); directory.Write(name);
             }
+            uint directoryOffset = (uint)stream.Position;
+            writer.Write(central.ToArray());
+            ushort count = (ushort)(namesAndTexts.Length / 2);
+            writer.Write(0x06054b50u); writer.Write((ushort)0); writer.Write((ushort)0); writer.Write(count); writer.Write(count);
+            writer.Write((uint)central.Length); writer.Write(directoryOffset); writer.Write((ushort)0);
+            return stream.ToArray();
+        }
+
+        private static uint Crc32(byte[] data)
+        {
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in data)
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++)
+                {
+                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+                }
+            }
+            return ~crc;
         }
 
         private static byte[] Xps(StandInBook book, bool drm)

@@ -423,7 +423,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
                     {
                         AutomaticDownloadStarted(this, EventArgs.Empty);
                     }
-                    DownloadProgress = e.ProgressPercentage.Value;
+                    DownloadProgress = e.ProgressPercentage.Value * 100;
                     DownloadProgressIsIndeterminate = false;
                     // Spoken as a whole percent, so 0.425 becomes Math.Round(42.5), which rounds
                     // to even: 42.

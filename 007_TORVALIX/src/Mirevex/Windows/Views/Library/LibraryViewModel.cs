@@ -32,8 +32,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
         /// </summary>
         private bool _didLogOut = true;
         private OptimizedObservableCollection<LibraryBookViewModel> _bookViewModels;
-        private List<LibraryBookViewModel> _bookViewModelsCache;
-        private SafeObservableCollection<LibraryBookViewModel> _recentReads;
+        private List<LibraryBookViewModel> _bookViewModelsCache = new List<LibraryBookViewModel>();
+        private SafeObservableCollection<LibraryBookViewModel> _recentReads = new SafeObservableCollection<LibraryBookViewModel>();
         private LibraryBookViewModel _selectedBookViewModel;
 
         private LibraryLayout _layout;
@@ -408,7 +408,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
 
         private void OnSettingsPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName.Equals("LibrarySorting"))
+            if (e.PropertyName.Equals("EnableAccessibleMode"))
             {
                 SwitchToListLayoutInAccessibleMode();
             }
@@ -474,7 +474,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
                     {
                         // Larger batches go through the cache, followed by a full refill of
                         // BookViewModels.
-                        AddItemsDelayed(items as List<LibraryBook>);
+                        AddItemsDelayed(items.Cast<LibraryBook>().ToList());
                         NotifyPropertyChanged(() => RecentBooks);
                     }
                     break;

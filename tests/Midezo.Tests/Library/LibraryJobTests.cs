@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Threading;
+using StandIns.Servers;
+using TORVALIX.Configuration;
+using TORVALIX.Data;
+using TORVALIX.ImageCovers;
+using TORVALIX.IO;
+using TORVALIX.Models;
+using TORVALIX.Security;
+using Xunit;
+
+namespace Midezo.Tests.Library
+{
+    /// <summary>
+    /// Library jobs whose code runs without WPF: covers through ImageCoverAccessor, downloads through
+    /// BookDownloader against the stand-in vault and file host. (LibraryCache and LibraryModel read
+    /// UserSettings, whose fields need PresentationFramework, so they do not load under Mono.)
+    /// </summary>
+    [Collection("Library")]
+    public class LibraryJobTests : IDisposable
+    {
+        private const string XpsIsbn = "9780000000028";   // "Harbour Lights", Ada Marsh
+        private const string EpubIsbn = "9780000000059";  // "Cooking with Rain", free
+        private readonly StandInServer _server = new StandInServer();
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "midezo-library-" + Guid.NewGuid().ToString("N"));
+
+        private class VaultSettings : IBookVaultSettings
+        {
+            public string BookVaultUrl { get; set; }
+            public string MidezoVendorUrl { get { return null; } }
+            public string SolmeliaAuthority { get { return null; } }
+        }
+
+        public LibraryJobTests()
+        {
+            _server.Start();
+            LibraryHelper.LibraryDirectory = Directory.CreateDirectory(Path.Combine(_root, "Library"));
+            LibraryHelper.PublicLibraryDirectory = Directory.CreateDirectory(Path.Combine(_root, "Public"));
+            // The vault request names the platform in its client information.
+            if (Platform.Instance == null)
+            {
+                Platform.Instance = new Platform { Name = "Midezo" };
+            }
+        }
+
+        public void Dispose()
+        {
+            _server.Dispose();
+        }
+
+        private string SignIn(params string[] owned)
+        {
+            var account = new StandInAccount { Username = "reader" + Guid.NewGuid().ToString("N") };
+            account.OwnedIsbns.AddRange(owned);
+            _server.Data.Accounts[account.Username] = account;
+            string token = _server.Data.CreateSession(account.Username);
+            LoginHelper.Instance.Token = token;
+            return account.Username;
+        }
+
+        private static List<DownloadProgressEventArgs> RunToEnd(BookDownloader downloader, Action start)
+        {
+            var seen = new List<DownloadProgressEventArgs>();
+            var done = new ManualResetEventSlim();
+            downloader.DownloadProgressChanged += (s, e) =>
+            {
+                lock (seen)
+                {
+                    seen.Add(e);
+                }
+                if (e.State == DownloadProgressState.Completed)
+                {
+                    done.Set();
+                }
+            };
+            start();
+            Assert.True(done.Wait(TimeSpan.FromSeconds(30)), "the download never completed");
+            Thread.Sleep(200);
+            return seen;
+        }
+
+        [Fact]
+        public void CoverIsReadFromTheCacheOnceWritten()
+        {
+            string isbn = "97800000" + new Random().Next(10000, 99999);
+            string cached = ImageCoverAccessor.GenerateImageCoverCacheFileName(isbn, CoverSize.Medium);
+            new WebClient().DownloadFile(_server.BaseUrl + "cc2images/Image.aspx?IdentifierValue=" + XpsIsbn + "&Size=M", cached);
+
+            Assert.Equal(new Uri(cached), ImageCoverAccessor.FindCover(isbn, CoverSize.Medium));
+        }
+
+        [Fact]
+        public void FreeEpubIsDownloadedIntoTheLibrary()
+        {
+            var book = new LibraryBook { Title = "Cooking with Rain", Author = "Lena Ost", Isbn = EpubIsbn, Source = BookSources.Gutenberg,
+                DownloadUri = _server.BaseUrl + "files/books/" + EpubIsbn + ".epub" };
+            var downloader = new BookDownloader();
+
+            var seen = RunToEnd(downloader, () => downloader.Download(book, new VaultSettings { BookVaultUrl = _server.BaseUrl }));
+
+            Assert.All(seen, e => Assert.Null(e.Error));
+            Assert.Contains(seen, e => e.State == DownloadProgressState.Downloading);
+            Assert.Equal(".epub", Path.GetExtension(book.FilePath));
+            Assert.True(new FileInfo(book.FilePath).Length > 0);
+        }
+
+        [Fact]
+        public void VaultRefusesAnExpiredLoanAndNoPartFileIsLeft()
+        {
+            string user = SignIn();
+            _server.Data.LoansOf(user)[XpsIsbn] = DateTime.UtcNow.AddDays(-1);
+            var book = new LibraryBook { Title = "Harbour Lights", Author = "Ada Marsh", Isbn = XpsIsbn, BookTransaction = BookTransaction.Loan };
+            var downloader = new BookDownloader();
+
+            var seen = RunToEnd(downloader, () => downloader.Download(book, new VaultSettings { BookVaultUrl = _server.BaseUrl }));
+
+            Assert.Contains(seen, e => e.Error != null && e.Error.Message.Contains("410"));
+            Assert.Empty(LibraryHelper.LibraryDirectory.GetFiles("*.part"));
+        }
+    }
+}
