@@ -515,10 +515,9 @@ namespace TORVALIX.Models
 
             foreach (string key in LibraryCache.Instance.BookVaultCache.Keys)
             {
-                // SingleOrDefault throws if Books holds two entries with this ISBN. ISBNs already
-                // in the library are dropped from the BookVaultCache, and the rest are added as
-                // archived entries.
-                if (Books.Where(b => b.Isbn == key).SingleOrDefault() != null)
+                // ISBNs already in the library (once or more) are dropped from the BookVaultCache,
+                // and the rest are added as archived entries.
+                if (Books.Any(b => b.Isbn == key))
                 {
                     entriesToRemove.Add(key);
                 }
