@@ -32,8 +32,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
         /// </summary>
         private bool _didLogOut = true;
         private OptimizedObservableCollection<LibraryBookViewModel> _bookViewModels;
-        private List<LibraryBookViewModel> _bookViewModelsCache;
-        private SafeObservableCollection<LibraryBookViewModel> _recentReads;
+        private List<LibraryBookViewModel> _bookViewModelsCache = new List<LibraryBookViewModel>();
+        private SafeObservableCollection<LibraryBookViewModel> _recentReads = new SafeObservableCollection<LibraryBookViewModel>();
         private LibraryBookViewModel _selectedBookViewModel;
 
         private LibraryLayout _layout;
@@ -119,7 +119,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
         {
             get
             {
-                Application app = Application.Current;
+                System.Windows.Application app = System.Windows.Application.Current;
 
                 // The offset moves the point 50 to the left of the window centre; a 1000x700
                 // window gives (450, 350). Without an application or main window the origin is
@@ -359,7 +359,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
                 {
                     // Something bad happens, show the error.
                     Execute.OnUIThread(
-                        () => (Application.Current as TORVALIX.Windows.Controls.IMirevexApplication).Alert(ex.Message));
+                        () => (System.Windows.Application.Current as TORVALIX.Windows.Controls.IMirevexApplication).Alert(ex.Message));
                 }
             }
         }
@@ -408,7 +408,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
 
         private void OnSettingsPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName.Equals("LibrarySorting"))
+            if (e.PropertyName.Equals("EnableAccessibleMode"))
             {
                 SwitchToListLayoutInAccessibleMode();
             }
@@ -474,7 +474,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
                     {
                         // Larger batches go through the cache, followed by a full refill of
                         // BookViewModels.
-                        AddItemsDelayed(items as List<LibraryBook>);
+                        AddItemsDelayed(items.Cast<LibraryBook>().ToList());
                         NotifyPropertyChanged(() => RecentBooks);
                     }
                     break;
