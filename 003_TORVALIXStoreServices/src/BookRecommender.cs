@@ -60,11 +60,17 @@ namespace TORVALIX.Store.Services
 		}
 
 		/// <summary>
-		/// The books argument is ignored here; the callback always receives the shared what's-new
-		/// list, which may be null.
+		/// Owned books are sent to the recommendation engine; with none, the callback receives the
+		/// shared what's-new list, which may be null.
 		/// </summary>
 		public void GetRecommendationsAsync(List<Book> books)
 		{
+			if (books != null && books.Count > 0)
+			{
+				GetRecommendationsInternalAsync(books);
+				return;
+			}
+
 			ThreadPool.QueueUserWorkItem((state) =>
 			{
 

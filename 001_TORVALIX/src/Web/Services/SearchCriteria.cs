@@ -1,0 +1,9 @@
+namespace TORVALIX.Web.Services
+{
+    /// <summary>
+    /// What a book source is asked to search for.
+    /// </summary>
+    public class SearchCriteria
+    {
+    }
+}
