@@ -1075,6 +1075,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
 			if (Book != null)
 			{
 			    Book.PropertyChanged += OnBookPropertyChanged;
+			    // The dialog asks for its own book's details; BookDetailsRetrieved ends Loading.
+			    StoreModelRef.LoadBookDetailsAsync(Book);
 			}
 		}
 

@@ -330,7 +330,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                     purchaseResult = StoreModelRef.Purchase(CreditCard, Book, PromoCode);
                 }
 
-                if (purchaseResult.Response.IsError)
+                // In proxy mode nothing is bought and purchaseResult stays null.
+                if (purchaseResult != null && purchaseResult.Response.IsError)
                 {
                     ConfirmEnabled = "false";
                     NotifyPropertyChanged<string>(() => ConfirmEnabled);
@@ -341,7 +342,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                 {
                     // At purchase time, an OK reply with a comment does not stop completion. The
                     // message is shown and the flow still finishes.
-                    if (purchaseResult.Response.IsOkButHasComment)
+                    if (purchaseResult != null && purchaseResult.Response.IsOkButHasComment)
                     {
                         MessageDialog.Alert(purchaseResult.Response.ErrorMessage);
                     }

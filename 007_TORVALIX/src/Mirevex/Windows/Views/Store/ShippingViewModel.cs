@@ -82,21 +82,18 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
         private bool _canFillForm;
 
         /// <summary>
-        /// Every read of this getter runs FillForm. When the flag is true, each read reloads the
-        /// form from a fresh clone of the saved card, replacing typed edits. When false, it only
-        /// raises LoadingComplete.
+        /// The first read runs FillForm: with the flag true it fills the form from a clone of the
+        /// saved card; with it false it only raises LoadingComplete.
         /// </summary>
         public bool CanFillForm
         {
             get
             {
-                if (_canFillForm)
+                // The form is filled on the first read only, so later reads keep the user's edits.
+                if (!_formFilled)
                 {
-                    FillForm(true);
-                }
-                else
-                {
-                    FillForm(false);
+                    _formFilled = true;
+                    FillForm(_canFillForm);
                 }
                 return _canFillForm;
             }
@@ -243,6 +240,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
         }
         public string ShipMethod { get; set; }
         private bool _updateContent;
+        private bool _formFilled;
 
         #endregion
 
@@ -254,25 +252,17 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
             {
                 return new RelayCommand(param =>
                 {
-                    // Without a saved card, the details are sent first and navigation waits for
-                    // completion. With a saved card, the cloned Card goes straight to checkout.
-                    if (!CanFillForm)
-                    {
-                        NotifyStateChanged(LoadingStates.OperationCompletedSuccessfully, true);
-                        // The handler is attached before the request so a fast completion is not
-                        // missed.
-                        StoreModel.Instance.UpdateShippingInfoCompleted +=
-                            Instance_UpdateShippingInfoCompleted;
-                        StoreModel.Instance.UpdateShippingInfo(Name, Address1, Address2,
-                            City,
-                            State.ToString(), Zip, Phone,
-                            ShipMethod, Country.CountryCode.ToString());
-                    }
-                    else
-                    {
-                        DialogViewModel.Instance.Navigate(
-                            new NavigationItem<CheckOutView>(Card));
-                    }
+                    // The details (edited or not) are sent first and navigation waits for
+                    // completion; the store keeps the state's code.
+                    NotifyStateChanged(LoadingStates.OperationCompletedSuccessfully, true);
+                    // The handler is attached before the request so a fast completion is not
+                    // missed.
+                    StoreModel.Instance.UpdateShippingInfoCompleted +=
+                        Instance_UpdateShippingInfoCompleted;
+                    StoreModel.Instance.UpdateShippingInfo(Name, Address1, Address2,
+                        City,
+                        State.StateCode, Zip, Phone,
+                        ShipMethod, Country.CountryCode.ToString());
                 });
             }
         }
