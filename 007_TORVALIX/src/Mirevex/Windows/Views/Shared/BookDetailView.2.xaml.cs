@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using TORVALIX.Windows.Views.Shared.Behaviors;
 
 namespace TORVALIX.Mirevex.Windows.Views.Shared
 {

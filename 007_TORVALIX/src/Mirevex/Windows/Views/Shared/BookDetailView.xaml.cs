@@ -4,14 +4,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using TORVALIX.Mirevex.Windows.Configuration;
-using TORVALIX.Mirevex.Windows.IO;
 using TORVALIX.Mirevex.Windows.Views.Shared;
 using TORVALIX.Mirevex.Windows.Views.Store;
 using TORVALIX.Configuration;
 using TORVALIX.Data;
 using TORVALIX.MEF;
-using TORVALIX.Windows.IO;
 using TORVALIX.Windows.Media.Animation;
 using TORVALIX.Windows.Views;
 

@@ -4,7 +4,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Linq;
 using System.ComponentModel.Composition;
 using TORVALIX.Mirevex.Windows.Views.Application;
-using TORVALIX.Mirevex.Windows.Views.Application.Collections;
 using TORVALIX.Mirevex.Windows.Views.Store;
 using TORVALIX.Configuration;
 using TORVALIX.Data;
@@ -30,7 +29,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Web;
 using System.Printing;
-using TORVALIX.Windows.Views.Shared.Library;
 
 namespace TORVALIX.Mirevex.Windows.Views.Shared
 {

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 
-using TORVALIX.Windows.Graphics;
 
 namespace TORVALIX.Mirevex.Windows.Views.Shared
 {

@@ -1,7 +1,6 @@
 using System.Windows;
 using Microsoft.Practices.Prism.Regions;
 using TORVALIX.Mirevex.Windows.Views.Shared;
-using TORVALIX.Mirevex.Windows.Configuration;
 
 using TORVALIX.Windows.Views;
 using TORVALIX.Windows.Views.Shared;

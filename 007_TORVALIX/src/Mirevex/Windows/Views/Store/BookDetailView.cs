@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using TORVALIX.Mirevex.Windows.Views.Shared;
 using TORVALIX.Windows.Views;
-using TORVALIX.DataAccess;
 using TORVALIX.Data;
 
 namespace TORVALIX.Mirevex.Windows.Views.Store

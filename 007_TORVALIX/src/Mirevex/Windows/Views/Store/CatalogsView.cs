@@ -4,7 +4,6 @@ using TORVALIX.Windows.Views;
 using TORVALIX.Mirevex.Windows.Views.Shared;
 using TORVALIX.Mirevex.Windows.Views.Library;
 using TORVALIX.Data;
-using TORVALIX.DataAccess;
 using TORVALIX.Windows.Controls;
 
 namespace TORVALIX.Mirevex.Windows.Views.Store

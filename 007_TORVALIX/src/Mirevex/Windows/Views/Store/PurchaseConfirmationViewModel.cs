@@ -4,7 +4,6 @@ using TORVALIX.Data;
 using TORVALIX.Globalization;
 using TORVALIX.Models.Primitives;
 using TORVALIX.Navigation;
-using TORVALIX.Services.Interfaces;
 using TORVALIX.Store.Data;
 using TORVALIX.Store.Services;
 using TORVALIX.Store.Services.Async;

@@ -1,7 +1,6 @@
 using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Controls;
-using TORVALIX.Mirevex.Windows.Views.Store.Behaviors;
 
 
 namespace TORVALIX.Mirevex.Windows.Views.Store

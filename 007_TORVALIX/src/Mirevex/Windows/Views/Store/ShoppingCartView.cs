@@ -10,7 +10,6 @@ using System.Windows.Threading;
 using TORVALIX.Data;
 using TORVALIX.Globalization;
 using TORVALIX.Messaging;
-using TORVALIX.Messaging.Events;
 using TORVALIX.Models;
 using TORVALIX.Store.Services;
 using TORVALIX.Store.Services.DTO;

@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using TORVALIX;
-using TORVALIX.Controls;
-using TORVALIX.Controls.Store;
 using TORVALIX.Data;
 using TORVALIX.Windows.Views;
 

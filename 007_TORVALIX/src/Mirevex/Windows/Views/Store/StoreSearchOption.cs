@@ -4,12 +4,7 @@ using TORVALIX.Globalization;
 
 namespace TORVALIX.Mirevex.Windows.Views.Store
 {
-    public enum StoreSearchOptions
-    {
-        EBooks,
-        FreeBooks,
-        PhysicalBooks,
-    }
+    // StoreSearchOptions is declared once, in SearchView.xaml.cs (its order indexes the search box).
 
     /// <summary>
     /// A store search choice whose display name is localized once, at construction.

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using TORVALIX.Mirevex.Views.Controls;
 using TORVALIX.Configuration;
 using TORVALIX.MEF;
 using TORVALIX.Windows.Media.Animation;

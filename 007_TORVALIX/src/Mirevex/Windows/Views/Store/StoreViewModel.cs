@@ -14,7 +14,6 @@ using TORVALIX.Data;
 using TORVALIX.Globalization;
 using TORVALIX.MEF;
 using TORVALIX.Models.Primitives;
-using TORVALIX.Services;
 using TORVALIX.Store.Data;
 using TORVALIX.Store.Services;
 using TORVALIX.Store.Services.Async;
