@@ -73,13 +73,13 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
         /// </summary>
         CustomPopupPlacement[] OnGetPopupPlacement(Size popupSize, Size targetSize, Point offset)
         {
-            var matrix = (TransformToVisual(Application.Current.MainWindow) as Transform).Value;
+            var matrix = (TransformToVisual(System.Windows.Application.Current.MainWindow) as Transform).Value;
             // Matrix.Scale also scales the offsets. For example, with InverseSystemScale 0.5 an
             // offset of (100, 40) becomes (200, 80).
             matrix.Scale(1 / TORVALIX.Windows.UiState.Instance.InverseSystemScale, 1 / TORVALIX.Windows.UiState.Instance.InverseSystemScale);
 
             var verticalPlacement = new CustomPopupPlacement(new Point(matrix.OffsetX, matrix.OffsetY), PopupPrimaryAxis.Vertical);
-            var horizontalPlacement = new CustomPopupPlacement(Mouse.GetPosition(Application.Current.MainWindow), PopupPrimaryAxis.Horizontal);
+            var horizontalPlacement = new CustomPopupPlacement(Mouse.GetPosition(System.Windows.Application.Current.MainWindow), PopupPrimaryAxis.Horizontal);
 
             return new CustomPopupPlacement[] { verticalPlacement, horizontalPlacement };
         }
