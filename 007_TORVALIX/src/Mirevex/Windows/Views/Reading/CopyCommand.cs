@@ -4,10 +4,8 @@ using System.Windows;
 using System.Windows.Input;
 using TORVALIX.Mirevex.Windows.Views.Reading.Viewer;
 using TORVALIX.Data.Documents.Access;
-using TORVALIX.Tools;
 using TORVALIX.Windows.Controls;
 using Microsoft.Practices.ServiceLocation;
-using DataConstants = TORVALIX.Data.Help.Constants;
 
 namespace TORVALIX.Mirevex.Windows.Views.Reading
 {

@@ -4,7 +4,6 @@ using TORVALIX.Mirevex.Windows.Views;
 using TORVALIX.Mirevex.Windows.Views.Messaging;
 using TORVALIX.Configuration;
 using TORVALIX.Messaging;
-using TORVALIX.Data.Libraries;
 using Microsoft.Practices.ServiceLocation;
 
 namespace TORVALIX.Mirevex.Windows.Views.Reading
@@ -58,7 +57,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading
         /// Makes the protected template lookup public for code that holds this view, such as the
         /// tour.
         /// </summary>
-        public new T GetTemplateChild<T>(string name, bool required) where T : FrameworkElement
+        public new T GetTemplateChild<T>(string name, bool required = true) where T : FrameworkElement
         {
             return base.GetTemplateChild<T>(name, required);
         }

@@ -25,27 +25,22 @@ using TORVALIX.Error;
 using TORVALIX.Globalization;
 using TORVALIX.Messaging;
 using TORVALIX.Net;
-using TORVALIX.Resources;
 using TORVALIX.Security;
 using TORVALIX.Windows;
 using TORVALIX.Windows.Controls;
 using TORVALIX.Windows.Media.Animation;
-using TORVALIX.Windows.UI;
-using TORVALIX.Windows.UI.Reading;
-using TORVALIX.Windows.UI.Common.Utils;
 using TORVALIX.Windows.Views;
 using TORVALIX.Windows.Views.Reading;
 using Point = System.Windows.Point;
 using Microsoft.Practices.ServiceLocation;
-using TORVALIX.Videogram.Streaming;
-using TORVALIX.Windows.UI.MVVM;
 using TORVALIX.Navigation;
 using TORVALIX.Mirevex.Windows.Views.Store;
-using TORVALIX.Data.Documents.Writing;
 
 
 namespace TORVALIX.Mirevex.Windows.Views.Reading
 {
+  using Application = System.Windows.Application;
+
   /// <summary>
   /// Reading screen view model. It subscribes to the reading messages in the constructor and
   /// unsubscribes in Release.
@@ -1702,9 +1697,9 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading
         /// <param name="viewChangeMessage">The message being handled.</param>
         public void HandleEvent(ViewChangeMessage viewChangeMessage)
         {
-            // In a fixed-format book "increase font size" toggles between fitting width and height
+            // In a fixed-format book the size-constraint toggle switches between fitting width and height
             // and fitting width only. Otherwise it is ignored here.
-            if(viewChangeMessage.ViewChangeAction == ViewChangeAction.IncreaseFontSize && HasFixedFormatOptions)
+            if(viewChangeMessage.ViewChangeAction == ViewChangeAction.ToggleSizeConstraint && HasFixedFormatOptions)
                 SizeConstraint = SizeConstraint == SizeConstraint.FitWidthAndHeight ? SizeConstraint.FitWidth : SizeConstraint.FitWidthAndHeight;
         }
 
@@ -1793,7 +1788,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading
                     break;
             }
 
-            if (visibility != ControlsVisibility.None || visibility != ControlsVisibility.All)
+            if (visibility != ControlsVisibility.None && visibility != ControlsVisibility.All)
                 _hideControlsTimer.Start();
         }
 
@@ -1887,7 +1882,6 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading
                 if (exception is MirevexFormatException)
                 {
                     MessageDialog.Alert(exception.Message);
-                    ApplicationModel.Current.Navigation.NavigateBack();
                 }
                 else if (exception is LicenseMissingException)
                 {
@@ -1896,10 +1890,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading
                     if (dialogResult != null && dialogResult == true)
                     {
                         TryToOpen();
-                    }
-                    else
-                    {
-                        ApplicationModel.Current.Navigation.NavigateBack();
+                        return;
                     }
                 }
                 else if (exception is MirevexFeatureException)

@@ -1,9 +1,5 @@
 using System;
-using TORVALIX.Mirevex.Audio;
-using TORVALIX.Data.Documents.ReadingList;
 using TORVALIX.Data.Documents.Access;
-using TORVALIX.Data.Documents.Layout;
-using TORVALIX.Data.Documents.Search;
 using TORVALIX.Data.Documents.Settings;
 using TORVALIX.Data.Documents.Structure;
 

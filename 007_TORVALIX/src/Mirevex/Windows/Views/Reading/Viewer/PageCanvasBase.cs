@@ -12,13 +12,9 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using TORVALIX.Mirevex.Windows.Views.Messaging;
-using TORVALIX.Mirevex.Windows.Views.Reading.PageAccessibility;
-using TORVALIX.Mirevex.Windows.Views.Reading.TextAccessibility;
-using TORVALIX.Mirevex.Windows.Views.Reading.UserInput;
 using TORVALIX.Data.Documents.Rendering;
 using TORVALIX.Data.Documents.Structure;
 using TORVALIX.Messaging;
-using TORVALIX.Util.Windows;
 using Microsoft.Practices.ServiceLocation;
 
 #endregion

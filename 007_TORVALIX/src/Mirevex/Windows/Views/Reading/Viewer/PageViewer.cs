@@ -33,7 +33,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
     /// </summary>
     [TemplatePart(Name = "PART_ScrollViewer", Type = typeof(ScrollViewer))]
     [TemplatePart(Name = "PART_PageCanvas", Type = typeof(PageCanvas))]
-    public class PageViewer : Control, IEventSink<DocumentStructureReadyMessage>, 
+    public class PageViewer : System.Windows.Controls.Control, IEventSink<DocumentStructureReadyMessage>, 
         IEventSink<BookActionMessage>, IBlockNavigatable, IEventSink<PartCacheLoadingStatus>, IEventSink<ViewChangeMessage>
     {
         /// <summary>
