@@ -1627,7 +1627,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading
             LogHelper.WriteToLog(partCacheErrorMessage.Error);
             Execute.OnUIThread(() =>
             {
-                ((Application.Current as IMirevexApplication).Alert(LocalizedStrings.Lookup("reading_general_error")));
+                (Application.Current as IMirevexApplication).Alert(LocalizedStrings.Lookup("reading_general_error"));
                 ApplicationModel.Current.Navigation.NavigateBack();
             });
         }
@@ -1898,7 +1898,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading
                     if(exception.Message.StartsWith("DRMP"))
                         MessageDialog.Alert(LocalizedStrings.Lookup("reading_view_playready_book_unsupported"));
                     else if(!ConnectionHelper.IsConnected)
-                        ((Application.Current as IMirevexApplication).Alert(LocalizedStrings.Lookup("reading_view_feature_unsupported_nointernet")));
+                        (Application.Current as IMirevexApplication).Alert(LocalizedStrings.Lookup("reading_view_feature_unsupported_nointernet"));
                     else
                     {
                         var result = MessageDialog.AlertYesNo(LocalizedStrings.Lookup("reading_view_feature_unsupported"));
@@ -1925,7 +1925,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading
                 }
                 else
                 {
-                    ((Application.Current as IMirevexApplication).Alert(LocalizedStrings.Lookup("reading_open_failed")));
+                    (Application.Current as IMirevexApplication).Alert(LocalizedStrings.Lookup("reading_open_failed"));
                 }
 
                 ApplicationModel.Current.Navigation.NavigateBack();
