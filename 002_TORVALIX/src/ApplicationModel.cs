@@ -46,8 +46,8 @@ namespace TORVALIX
         /// <summary>Raised when Subtitle changes.</summary>
         public event EventHandler SubtitleChanged;
 
-        /// <summary>Raised when IsBusy changes.</summary>
-        public event EventHandler IsBusyChanged;
+        /// <summary>Raised when IsBusy changes, with the old and the new value.</summary>
+        public event System.Windows.RoutedPropertyChangedEventHandler<bool> IsBusyChanged;
 
         /// <summary>Raised when HideMainHeader changes.</summary>
         public event EventHandler HideMainHeaderChanged;
@@ -135,7 +135,11 @@ namespace TORVALIX
                 if (_isBusy != value)
                 {
                     _isBusy = value;
-                    Raise(IsBusyChanged);
+                    var handler = IsBusyChanged;
+                    if (handler != null)
+                    {
+                        handler(this, new System.Windows.RoutedPropertyChangedEventArgs<bool>(!value, value));
+                    }
                 }
             }
         }

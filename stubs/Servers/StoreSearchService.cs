@@ -52,7 +52,8 @@ namespace StandIns.Servers
                     new XElement("FacetIndex", f.Key),
                     new XElement("Title", f.Key),
                     new XElement("Constraints", list.GroupBy(f.Value).Select(g => new XElement("Constraint",
-                        new XElement("FacetIndex", f.Key), new XElement("Value", g.Key), new XElement("Title", g.Key), new XElement("Count", g.Count()))))))));
+                        new XElement("FacetIndex", f.Key), new XElement("Value", g.Key), new XElement("Title", g.Key), new XElement("Count", g.Count()),
+                        refine == f.Key + ":" + g.Key ? new XElement("selected", "true") : null)))))));
             StandInServer.Reply(context, 200, "text/xml; charset=utf-8", reply.ToString());
             return true;
         }

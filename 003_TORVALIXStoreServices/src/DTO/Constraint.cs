@@ -24,5 +24,10 @@ namespace TORVALIX.Store.Services.DTO
         /// The number of results with this value.
         /// </summary>
         public int Count { get; set; }
+
+        /// <summary>
+        /// Set when the search was refined by this value.
+        /// </summary>
+        public string selected { get; set; }
     }
 }

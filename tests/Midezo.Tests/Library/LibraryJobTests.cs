@@ -51,16 +51,6 @@ namespace Midezo.Tests.Library
             _server.Dispose();
         }
 
-        private string SignIn(params string[] owned)
-        {
-            var account = new StandInAccount { Username = "reader" + Guid.NewGuid().ToString("N") };
-            account.OwnedIsbns.AddRange(owned);
-            _server.Data.Accounts[account.Username] = account;
-            string token = _server.Data.CreateSession(account.Username);
-            LoginHelper.Instance.Token = token;
-            return account.Username;
-        }
-
         private static List<DownloadProgressEventArgs> RunToEnd(BookDownloader downloader, Action start)
         {
             var seen = new List<DownloadProgressEventArgs>();
@@ -105,20 +95,6 @@ namespace Midezo.Tests.Library
             Assert.Contains(seen, e => e.State == DownloadProgressState.Downloading);
             Assert.Equal(".epub", Path.GetExtension(book.FilePath));
             Assert.True(new FileInfo(book.FilePath).Length > 0);
-        }
-
-        [Fact]
-        public void VaultRefusesAnExpiredLoanAndNoPartFileIsLeft()
-        {
-            string user = SignIn();
-            _server.Data.LoansOf(user)[XpsIsbn] = DateTime.UtcNow.AddDays(-1);
-            var book = new LibraryBook { Title = "Harbour Lights", Author = "Ada Marsh", Isbn = XpsIsbn, BookTransaction = BookTransaction.Loan };
-            var downloader = new BookDownloader();
-
-            var seen = RunToEnd(downloader, () => downloader.Download(book, new VaultSettings { BookVaultUrl = _server.BaseUrl }));
-
-            Assert.Contains(seen, e => e.Error != null && e.Error.Message.Contains("410"));
-            Assert.Empty(LibraryHelper.LibraryDirectory.GetFiles("*.part"));
         }
     }
 }

@@ -237,7 +237,7 @@ namespace TORVALIX.Windows.Controls
             else
             {
                 // A licence already in the store means no request is made.
-                License l = LicenseStore.Instance.GetStoredLicense(isbn13);
+                ObvoRa.License l = LicenseStore.Instance.GetStoredLicense(isbn13);
                 if (l == null)
                 {
                     licenseAcquirer.AcquireLicense(isbn13, LoginHelper.Instance.Token);

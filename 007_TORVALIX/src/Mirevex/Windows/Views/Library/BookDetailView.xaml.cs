@@ -33,7 +33,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
                 // the view model read from DataContext at that moment.
                 value.NewPurchaseView = (book) =>
                 {
-                    var purchaseConfirmationView = ExportFactory<PurchaseConfirmationView>.CreateExport().Value;
+                    var purchaseConfirmationView = MEF.ExportFactory<PurchaseConfirmationView>.CreateExport().Value;
                     purchaseConfirmationView.Load(new object[] { book, ViewModelInstance });
 
                     return purchaseConfirmationView;

@@ -1980,7 +1980,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading
         {
             _hideControlsTimer.Stop();
 
-            _eventAggregator.Publish(new SideBarMessage(SideBar.SideBarTabs.None, false));
+            _eventAggregator.Publish(new SideBarMessage(TORVALIX.Windows.Views.Reading.SideBar.SideBarTabs.None, false));
             UpdateVisualState(ControlsVisibility.None);
         }
                     

@@ -212,7 +212,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Settings
                 return new RelayCommand(
                     delegate
                     {
-                        (Application.Current.MainWindow as IMirevexMainWindow).SetScreenLayout();
+                        (System.Windows.Application.Current.MainWindow as IMirevexMainWindow).SetScreenLayout();
                     });
             }
         }
@@ -241,7 +241,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Settings
                         // Setting Scale alone does not lay the screen out again, so the layout is
                         // reapplied here.
                         Scale = defaultScale;
-                        (Application.Current.MainWindow as IMirevexMainWindow).SetScreenLayout();
+                        (System.Windows.Application.Current.MainWindow as IMirevexMainWindow).SetScreenLayout();
                     });
             }
         }
@@ -263,7 +263,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Settings
 
             // FolderBrowserDialog needs an IWin32Window owner; the shim makes the WPF main window
             // its modal parent.
-            var dialogWindow = new WindowShim(Application.Current.MainWindow);
+            var dialogWindow = new WindowShim(System.Windows.Application.Current.MainWindow);
             var dialogResult = folderBrowserDialog.ShowDialog(dialogWindow);
 
             // Only change the location if they actually clicked OK

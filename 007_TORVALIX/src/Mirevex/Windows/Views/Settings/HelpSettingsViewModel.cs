@@ -27,7 +27,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Settings
                         return;
                     }
 
-                    (Application.Current.MainWindow as IMirevexMainWindow).CheckForUpdates(true);
+                    (System.Windows.Application.Current.MainWindow as IMirevexMainWindow).CheckForUpdates(true);
                 });
             }
         }

@@ -7,6 +7,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Settings
     using TORVALIX.Navigation;
     using TORVALIX.Windows.Controls;
     using TORVALIX.Windows.Views;
+    using TORVALIX.Windows.Views.Shared;
 
     public class ParentalControlsViewModel : ApplicationViewModel
     {
