@@ -238,6 +238,8 @@ namespace TORVALIX
             UiState.Instance.MasterBrightness = UserSettings.Instance.MasterBrightness;
 
             Directories.Init();
+            Data.LibraryHelper.LibraryDirectory = Directory.CreateDirectory(UserSettings.Instance.LibraryDirectory);
+            Data.LibraryHelper.PublicLibraryDirectory = Directory.CreateDirectory(UserSettings.Instance.PublicLibraryDirectory);
 
             AuthenticationModel.Current = new AuthenticationModel();
         }

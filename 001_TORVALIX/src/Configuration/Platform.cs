@@ -881,27 +881,36 @@ namespace TORVALIX.Configuration
                 }
 
                 /// <summary>
-                /// The cover URLs do not depend on the environment and always point at the same
-                /// image host. The shopping-cart and small variants both request Size=S.
+                /// The host of an outside service (cover images, ContentCafe). Every set but Test
+                /// uses the given host; Test serves them from its own CDN base.
+                /// </summary>
+                protected virtual string OutsideUri(string host)
+                {
+                    return host;
+                }
+
+                /// <summary>
+                /// The cover URLs point at the image host given by OutsideUri. The shopping-cart
+                /// and small variants both request Size=S.
                 /// </summary>
                 public string GetImageCoverForShoppingCartUrl(string isbn)
                 {
-                    return string.Format("http://images.distributor.example/cc2images/Image.aspx?SystemID=torvalix&IdentifierID=I&IdentifierValue={0}&Source=BT&Category=FC&Sequence=1&Size=S&NotFound=L", isbn);
+                    return string.Format(OutsideUri("http://images.distributor.example/") + "cc2images/Image.aspx?SystemID=torvalix&IdentifierID=I&IdentifierValue={0}&Source=BT&Category=FC&Sequence=1&Size=S&NotFound=L", isbn);
                 }
 
                 public string GetImageCoverSmallUrl(string isbn)
                 {
-                    return string.Format("http://images.distributor.example/cc2images/Image.aspx?SystemID=torvalix&IdentifierID=I&IdentifierValue={0}&Source=BT&Category=FC&Sequence=1&Size=S&NotFound=L", isbn);
+                    return string.Format(OutsideUri("http://images.distributor.example/") + "cc2images/Image.aspx?SystemID=torvalix&IdentifierID=I&IdentifierValue={0}&Source=BT&Category=FC&Sequence=1&Size=S&NotFound=L", isbn);
                 }
 
                 public string GetImageCoverMediumUrl(string isbn)
                 {
-                    return string.Format("http://images.distributor.example/cc2images/Image.aspx?SystemID=torvalix&IdentifierID=I&IdentifierValue={0}&Source=BT&Category=FC&Sequence=1&Size=M&NotFound=L", isbn);
+                    return string.Format(OutsideUri("http://images.distributor.example/") + "cc2images/Image.aspx?SystemID=torvalix&IdentifierID=I&IdentifierValue={0}&Source=BT&Category=FC&Sequence=1&Size=M&NotFound=L", isbn);
                 }
 
                 public string GetImageCoverLargeUrl(string isbn)
                 {
-                   return string.Format("http://images.distributor.example/cc2images/Image.aspx?SystemID=torvalix&IdentifierID=I&IdentifierValue={0}&Source=BT&Category=FC&Sequence=1&Size=L&NotFound=L", isbn);
+                   return string.Format(OutsideUri("http://images.distributor.example/") + "cc2images/Image.aspx?SystemID=torvalix&IdentifierID=I&IdentifierValue={0}&Source=BT&Category=FC&Sequence=1&Size=L&NotFound=L", isbn);
                 }
 
                 public string GetBookDataUrl(int storeId, string isbnOrBtKey)
@@ -918,7 +927,7 @@ namespace TORVALIX.Configuration
 
                 public string GetContentCafeUrl(string isbn)
                 {
-                    return "http://contentcafe.distributor.example/ContentCafe/ContentCafe.asmx/Single?userID=<CONTENT_CAFE_USER_ID>&password=<CONTENT_CAFE_PASSWORD>&content=ProductBrief&key=" + isbn;
+                    return OutsideUri("http://contentcafe.distributor.example/") + "ContentCafe/ContentCafe.asmx/Single?userID=<CONTENT_CAFE_USER_ID>&password=<CONTENT_CAFE_PASSWORD>&content=ProductBrief&key=" + isbn;
                 }
 
                 public string GetStoreProcessRawXmlRequestUrl()
@@ -1096,6 +1105,11 @@ namespace TORVALIX.Configuration
                     {
                         return ConfigurationManager.AppSettings["TestMirevexServicesCDN"];
                     }
+                }
+
+                protected override string OutsideUri(string host)
+                {
+                    return this.CDNBaseUri;
                 }
             }
 
