@@ -21,11 +21,11 @@ namespace TORVALIX.Data.Documents.Access
         }
 
         /// <summary>
-        /// A plain EPUB sets no limits.
+        /// A plain EPUB carries no rights part and sets no limits: everything is allowed.
         /// </summary>
         public override IRights Rights
         {
-            get { return null; }
+            get { return FullRights.Instance; }
         }
 
         /// <summary>
@@ -82,6 +82,21 @@ namespace TORVALIX.Data.Documents.Access
                 }
             }
             base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// Rights that allow everything: copy, export and print of the whole book, and speech.
+        /// </summary>
+        private class FullRights : IRights
+        {
+            public static readonly FullRights Instance = new FullRights();
+
+            public bool CopyAndPaste { get { return true; } }
+            public int AllowedPercentage { get { return 100; } }
+            public bool PrintPages { get { return true; } }
+            public int AllowedPercentagePrint { get { return 100; } }
+            public int BookTotalWords { get { return 0; } }
+            public bool IsTextToSpeechEnabled { get { return true; } }
         }
 
         /// <summary>

@@ -533,18 +533,20 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
                             MediaHelper mh = (MediaHelper)sender;
                             // A replaced helper may still raise Ready. Only the current one may
                             // create the control, and a cancelled or failed one is dropped
-                            // instead.
+                            // instead and the paused background processing resumes.
                             if (mh == _mediaHelper)
                             {
                                 if (_mediaHelper.Cancelled)
                                 {
                                     _mediaHelper = null;
+                                    PartCache.ResumeBackgroundProcessing();
                                     return;
                                 }
 
                                 if (_mediaHelper.Error != null)
                                 {
                                     _mediaHelper = null;
+                                    PartCache.ResumeBackgroundProcessing();
                                     return;
                                 }
 

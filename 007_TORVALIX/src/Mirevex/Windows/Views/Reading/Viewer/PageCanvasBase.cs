@@ -1068,7 +1068,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
                 this.PartCache.DocumentOpened += PartCache_DocumentOpened;
                 this.PartCache.PageRendered += PartCache_PageRendered;
                 this.PartCache.PartPaginated += PartCache_PartPaginated;
-                this.PartCache.Open(this.DocumentSource.DocumentAccess, null);
+                this.PartCache.Open(this.DocumentSource.DocumentAccess, this.DocumentSource.DocumentSettings.CurrentPageViewType);
 
                 // These subscriptions last only while a document is open. CloseDocument removes
                 // them.

@@ -179,6 +179,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
             Loaded += (sender, args) =>
             {
                 _pageReader = new PageReader();
+                _pageReader.StateChanged += OnReadAlongStateChanged;
                 _eventAggregator.Subscribe<DocumentStructureReadyMessage>(this);
                 _eventAggregator.Subscribe<BookActionMessage>(this);
                 _eventAggregator.Subscribe<PartCacheLoadingStatus>(this);
@@ -190,6 +191,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
             Unloaded += (sender, args) =>
             {
                 _pageReader.Dispose();
+                _pageReader.StateChanged -= OnReadAlongStateChanged;
                 _pageReader = null;
                 _eventAggregator.Unsubscribe<DocumentStructureReadyMessage>(this);
                 _eventAggregator.Unsubscribe<BookActionMessage>(this);
