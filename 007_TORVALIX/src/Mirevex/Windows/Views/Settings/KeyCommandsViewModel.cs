@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel.Composition;
@@ -80,15 +81,15 @@ namespace TORVALIX.Mirevex.Windows.Views.Settings
                         var commandPair = group.CommandPairs.Where(c => c.Description == currentCommand.Value.Description).FirstOrDefault();
                         if (commandPair == null)
                         {
-                            // Underscores become separators, so a key named Ctrl_O is shown as
+                            // KeyName turns underscores into separators, so Ctrl_O is shown as
                             // "Ctrl + O".
-                            group.CommandPairs.Add(new CommandPair { Keys = currentCommand.Key.ToString().Replace("_", " + "), Description = currentCommand.Value.Description });
+                            group.CommandPairs.Add(new CommandPair { Keys = KeyName(currentCommand.Key), Description = currentCommand.Value.Description });
                         }
                         else
                         {
                             // A further key with the same description is appended, giving for
                             // example "Ctrl + O  or  F2".
-                            commandPair.Keys += "  or  " + currentCommand.Key.ToString().Replace("_", " + ");
+                            commandPair.Keys += "  or  " + KeyName(currentCommand.Key);
                         }
                     }
                     else
@@ -96,11 +97,21 @@ namespace TORVALIX.Mirevex.Windows.Views.Settings
                         _keyCommands.Add(new CommandGroups
                         {
                             CommandScope = _keyCommandManager.KeyCommandScopeToString[scope],
-                            CommandPairs = new List<CommandPair> {new CommandPair {Keys = command.Key.ToString().Replace("_", " + "), Description = command.Value.Description}}
+                            CommandPairs = new List<CommandPair> {new CommandPair {Keys = KeyName(command.Key), Description = command.Value.Description}}
                         });
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The keyboard name of a key, with underscores shown as " + ". A hardware-button name
+        /// shares its value with a keyboard shortcut, so the name with an underscore is preferred.
+        /// </summary>
+        private static string KeyName(KeyCombination key)
+        {
+            var names = Enum.GetNames(typeof(KeyCombination)).Where(n => Enum.Parse(typeof(KeyCombination), n).Equals(key));
+            return (names.FirstOrDefault(n => n.Contains("_")) ?? names.First()).Replace("_", " + ");
         }
     }
 }
