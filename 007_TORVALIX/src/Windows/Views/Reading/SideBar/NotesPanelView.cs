@@ -145,16 +145,15 @@ namespace TORVALIX.Windows.Views.Reading.SideBar
 
                     var dialog = new SaveFileDialog
                     {
-                        InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop)
+                        InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop),
+                        FileName = LocalizedStrings.Lookup("sidebar_notes") + " - " + _documentSettings.Book.Title + @".rtf"
                     };
                     if (dialog.ShowDialog() == true)
                     {
                         try
                         {
-                            // Only the folder chosen in the dialog is used; the file name is built
-                            // from the localized "sidebar_notes" string and the book title.
-                            var path = Path.GetDirectoryName(dialog.FileName);
-                            var fileName = Path.Combine(path, LocalizedStrings.Lookup("sidebar_notes") + " - " + _documentSettings.Book.Title + @".rtf");
+                            // The dialog suggests "<sidebar_notes> - <title>.rtf"; the name chosen in it is used.
+                            var fileName = dialog.FileName;
 
                             // Take the current collection of notes (though not highlights)
                             var notesToSave = _documentSettings.Annotations.Where(note => note.HasNote);

@@ -111,7 +111,7 @@ namespace TORVALIX.Windows.Views.Reading.SideBar
                         // Ensure that we set IsSearchNavigation so that Speech
                         // is reset before speaking. In accessible mode we always
                         // want to stop what is being spoken
-                        _eventAggregator.Publish(new GoToPositionMessage(new TextPosition(CurrentEntry.PageIndex.Value, 0, 0, 0))
+                        _eventAggregator.Publish(new GoToPositionMessage(CurrentEntry.GetTextPosition(_documentStructure))
                                                  {
                                                      IsSearchNavigation = true
                                                  });
