@@ -27,7 +27,7 @@ namespace TORVALIX.KeyCommandHandlers
 
         public override Type ParentControl
         {
-            get { return typeof(BookDetailView); }
+            get { return typeof(TORVALIX.Mirevex.Windows.Views.Store.BookDetailView); }
         }
 
         /// <summary>

@@ -429,7 +429,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
 
 				Window window = TreeHelper.FindParent<Window>(_cartButton);
 
-				System.Windows.Media.GeneralTransform trans = TreeHelper.FindParent<BookDetailView>(_cartButton).TransformToAncestor(window);
+				System.Windows.Media.GeneralTransform trans = TreeHelper.FindParent<ApplicationView>(_cartButton).TransformToAncestor(window);
 				Point p = trans.Transform(new Point(0, 0));
 
 				return new Point((p.X * -1) + MainHeaderViewModel.CartOffset.X, (p.Y * -1) + MainHeaderViewModel.CartOffset.Y);

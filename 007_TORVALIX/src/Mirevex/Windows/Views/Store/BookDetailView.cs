@@ -21,6 +21,17 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
             MEF.CompositionInitializer.SatisfyImports(this);
         }
         #endregion
+
+        /// <summary>
+        /// Hands the template's cart button to the view model, which measures the cart position
+        /// from it.
+        /// </summary>
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            ViewModelInstance.CartButtonLoadedCommand.Execute(GetTemplateChild("CartButton"));
+        }
+
         [System.ComponentModel.Composition.Import(RequiredCreationPolicy = System.ComponentModel.Composition.CreationPolicy.NonShared)]
         public TORVALIX.Mirevex.Windows.Views.Shared.BookDetailViewModel ViewModelInstance
         {

@@ -401,6 +401,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
         public override void Load(object parameters)
         {
 			base.Load(parameters);
+            // The first option is the default, so a search never runs without one.
+            SelectedSearchOption = SelectedSearchOption ?? SearchOptions.First();
 
             NavigationItems = new ObservableCollection<TabItem>(new List<TabItem>
                                                                 {
