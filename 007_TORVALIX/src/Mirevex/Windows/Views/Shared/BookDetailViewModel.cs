@@ -139,9 +139,6 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
 			    _book = value;
 
 				NotifyPropertyChanged(() => Book);
-				
-				System.Console.WriteLine(Book.Title);
-				System.Console.WriteLine(Book.ProductAvailability);
 			}
 		}
 
@@ -179,7 +176,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
 					});
 				}
 
-				return new System.Collections.ObjectModel.ObservableCollection<Review>(Book.Reviews.Except(new Review[] { FeaturedReview }).Take(10));
+				return new System.Collections.ObjectModel.ObservableCollection<Review>((Book.Reviews ?? new List<Review>()).Except(new Review[] { FeaturedReview }).Take(10));
 			}
 		}
 
@@ -1514,7 +1511,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
 
 		private void AlreadyPurchasedAction()
 		{
-			LibraryModelRef.Add(this.Book as StoreBook);
+			// By ISBN, so a LibraryBook shown here is found in the vault as well as a StoreBook.
+			LibraryModelRef.Add(this.Book.Isbn);
 
 			if (ApplicationModelRef != null)
 			{

@@ -68,7 +68,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                 {
                     //  Make sure _selectedCatalog.Id has a value before trying to set _books.   The server will
                     //  return every single book in the catalog if there is no Category.Id.
-					if (SelectedCatalog != null && SelectedCatalog.Id != null && StoreModel.Instance.SpecialCollections.Collections != null && StoreModel.Instance.SpecialCollections.Collections.FirstOrDefault(c => c.Catalog.Id == SelectedCatalog.Id) != null && StoreModel.Instance.SpecialCollections != null && StoreModel.Instance.SpecialCollections.Collections != null)
+					if (SelectedCatalog != null && SelectedCatalog.Id != null && StoreModel.Instance.SpecialCollections != null && StoreModel.Instance.SpecialCollections.Collections != null)
                     {
 						SpecialCollection collection = StoreModel.Instance.SpecialCollections.Collections.FirstOrDefault(c => c.Catalog.Id == SelectedCatalog.Id);
 						if (collection != null && collection.Collection != null)

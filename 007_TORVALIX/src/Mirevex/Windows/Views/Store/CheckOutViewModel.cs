@@ -149,9 +149,9 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                         StoreModel.Instance.ValidateCouponCompleted += OnValidateCouponCompleted;
                         var cartItems = ShoppingCartItems;
                         // The coupon is checked against each cart line's ProductTSN together with
-                        // the card and code.
+                        // the card and code. The line's own TSN is there before the book lookup.
                         var listOfIsbns = cartItems.Select(
-                            vm => vm.Book.ProductTSN
+                            vm => vm.Data.ProductTSN
                                    ).ToArray();
 
                         StoreModel.Instance.ValidateCoupon(Card, PromoCode, listOfIsbns);

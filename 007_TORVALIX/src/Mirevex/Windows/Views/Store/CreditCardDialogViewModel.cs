@@ -486,7 +486,10 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
             // selected country rebind.
             NotifyPropertyChanged<IList<Country>>(() => Countries);
             NotifyPropertyChanged<Country>(() => Country);
-            StoreModel.Instance.GetStates(Country.CountryCode);
+            if (Country != null)
+            {
+                StoreModel.Instance.GetStates(Country.CountryCode);
+            }
             NotifyPropertyChanged<IList<CountryState>>(() => States);
         }
 

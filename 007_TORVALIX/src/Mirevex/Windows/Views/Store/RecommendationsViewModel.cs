@@ -154,7 +154,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
             if (e.Book.Isbn == (_featuredBook.DataContext as StoreBookViewModel).Book.Isbn)
             {
                 StoreModel.Instance.BookDetailsRetrieved -= OnBookDetailsRetrieved;
-                (_featuredBook.DataContext as StoreBookViewModel).Book = e.Book;
+                // A new view model, because StoreBookViewModel.Book raises no change.
+                Execute.OnUIThread(() => _featuredBook.DataContext = new StoreBookViewModel(e.Book));
                 NotifyPropertyChanged(() => FeaturedBook);
             }
         }
@@ -249,6 +250,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
             base.Release();
             // Unsubscribes from the store model and clears the busy state.
             StoreModel.Instance.GetRecommendationsComplete -= OnGetRecommendationsComplete;
+            StoreModel.Instance.BookDetailsRetrieved -= OnBookDetailsRetrieved;
             IsBusy = false;
         }
     }

@@ -105,6 +105,11 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
             {
                 return new RelayCommand((param) =>
                 {
+                    if (SelectedItem == null)
+                    {
+                        return;
+                    }
+
                     // Trying to find the book after it has been added to the cart fails, so first find based
                     // on BTKey
                     var storeBook =

@@ -422,7 +422,6 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                         NotifyStateChanged(SearchStates.SearchInactive);
                     });
 
-            ApplicationModelRef.IsBusyChanged += OnIsBusyChanged;
             StoreModelRef.SearchCompleted += OnSearchCompleted;
             StoreModelRef.RefineCompleted += OnRefineCompleted;
             StoreModelRef.FreeBookSearchComplete += OnFreeBookSearchComplete;
@@ -750,7 +749,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                     // starts on the list.
                     AnimationHelper.Delay(TimeSpan.FromMilliseconds(1000), delegate
                         {
-                            if (_searchResultsListBox.Items.MoveCurrentToFirst())
+                            if (_searchResultsListBox != null && _searchResultsListBox.Items.MoveCurrentToFirst())
                             {
                                 _searchResultsListBox.Focus();
                                 var listBoxItem = (_searchResultsListBox.ItemContainerGenerator.ContainerFromItem(_searchResultsListBox.Items.CurrentItem) as ListBoxItem);
