@@ -846,7 +846,22 @@ namespace TORVALIX.Mirevex.Windows.Views.GetStarted
                     {
                         try
                         {
-                            AuthenticationModel.Current.Login(AuthenticationModel.Current.CurrentUser);
+                            // A new user (the sign-up panel) gets a store account first, which
+                            // then signs in.
+                            if (_userState == UserStates.New)
+                            {
+                                AuthenticationModel.Current.CreateAccount(AuthenticationModel.Current.CurrentUser);
+                            }
+                            else
+                            {
+                                AuthenticationModel.Current.Login(AuthenticationModel.Current.CurrentUser);
+                            }
+                        }
+                        catch (AccountExistsException accountex)
+                        {
+                            LogHelper.WriteToLog(accountex);
+                            Dispatcher.BeginInvoke(new Action(() => MessageDialog.Alert(accountex.Message)));
+                            return;
                         }
                         catch (LoginException loginex)
                         {
