@@ -430,6 +430,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                 
 				_resultsPage += 1;
 			}
+			MoreResultsButtonVisibility = e.NoMoreBooks == false ? Visibility.Visible : Visibility.Collapsed;
 			NotifyPropertyChanged(() => Books);
 			NotifyPropertyChanged(() => FeaturedBook);
 

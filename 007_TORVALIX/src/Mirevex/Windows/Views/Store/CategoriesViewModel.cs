@@ -349,8 +349,9 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
         {
             // The selected category is put first in the list so it can be picked as its own entry;
             // HasSubcategories therefore needs more than one item.
-            e.Subcategories.Insert(0, SelectedCategory);
-            Subcategories = new SafeObservableCollection<Category>(e.Subcategories);
+            var subcategories = e.Subcategories ?? new List<Category>();
+            subcategories.Insert(0, SelectedCategory);
+            Subcategories = new SafeObservableCollection<Category>(subcategories);
             NotifyPropertyChanged(() => Subcategories);
             NotifyPropertyChanged(() => HasSubcategories);
         }

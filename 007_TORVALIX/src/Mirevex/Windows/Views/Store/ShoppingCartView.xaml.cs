@@ -497,19 +497,12 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                     }
                 }
 
-                // remove stuff in the collection that isn't in the response
-                foreach (var cartItem in ShoppingCartItems.Select(s => s.Data))
+                // remove stuff in the collection that isn't in the response: an item stays while a
+                // line of the response has its ProductBTKey
+                var lines = ShoppingCart.Items.ElementAt(0).CartLineOut;
+                foreach (var staleItem in ShoppingCartItems.Where(s => !lines.Any(line => line.ProductBTKey == s.Data.ProductBTKey)).ToList())
                 {
-                    // find the first one that matches the item
-                    if (ShoppingCart.Items.Select(s => s.CartLineOut.Select(item => item))
-                            .Where(ab => (object)ab == (object)cartItem)
-                            .SingleOrDefault() == null)
-                    {
-                        // Whether this removes anything depends on how ShoppingCartItemViewModel
-                        // compares for equality, because the argument is a newly built instance
-                        // and never one already held in the collection.
-                        ShoppingCartItems.Remove(new ShoppingCartItemViewModel(cartItem));
-                    }
+                    ShoppingCartItems.Remove(staleItem);
                 }
 
                 // These strings are recomputed on every get, so the bindings must be told to read
@@ -529,6 +522,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
             else
             {
                 // A missing cart, missing Items or an empty first CartLineOut all count as empty.
+                ShoppingCartItems.Clear();
                 this.NotifyStateChanged(ShoppingCartStates.Empty, true);
                 this.NotifyStateChanged(LoadingStates.Loaded, true);
             }
