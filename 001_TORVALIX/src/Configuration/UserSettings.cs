@@ -191,6 +191,8 @@ namespace TORVALIX.Configuration
                 // If ANY exception occurs, default to fallback.
                 // The culture is applied below, once Instance exists.
                 uiCulture = "en-US";
+                LocalizedStrings.UICulture = uiCulture;
+                TORVALIX.Globalization.LocalizedStoreStrings.UICulture = uiCulture;
                 LogHelper.WriteToLog(e);
             }
 

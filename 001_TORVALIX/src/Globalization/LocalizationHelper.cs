@@ -57,10 +57,18 @@ namespace TORVALIX.Globalization
         public static void SetCurrentUiCulture(String uiCulture)
         {
             // The stream is opened only to check that the strings dictionary exists. A missing one
-            // is reported, but the culture is still switched.
+            // is logged (the strings then come from en-US), but the culture is still switched.
             Uri uri = LocalizedStrings.StringsResourceDictionaryUri(uiCulture);
 
-            var uriResource = Application.GetResourceStream(uri);
+            StreamResourceInfo uriResource = null;
+            try
+            {
+                uriResource = Application.GetResourceStream(uri);
+            }
+            catch (IOException e)
+            {
+                Diagnostics.LogHelper.WriteToLog(e);
+            }
             if (uriResource == null)
             {
                 MessageDialog.Alert("Missing localized strings: " + uiCulture);

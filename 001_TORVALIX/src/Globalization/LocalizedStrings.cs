@@ -48,9 +48,16 @@ namespace TORVALIX.Globalization
             {
                 if (uiCultureStringsDictionary == null)
                 {
-                    // An unset or unknown UICulture makes this throw, and the outer catch then
-                    // returns an empty string.
-                    uiCultureStringsDictionary = StringsResourceDictionary(UICulture);
+                    // An unset or unknown UICulture, or a culture whose strings are not shipped,
+                    // makes this throw: the en-US dictionary is used instead.
+                    try
+                    {
+                        uiCultureStringsDictionary = StringsResourceDictionary(UICulture);
+                    }
+                    catch (Exception)
+                    {
+                        uiCultureStringsDictionary = StringsResourceDictionary("en-US");
+                    }
                 }
 
                 string result = null;
