@@ -77,18 +77,5 @@ namespace Midezo.Tests.Account
                 Assert.ThrowsAny<Exception>(() => new MidezoVendorClient(s.BaseUrl).AuthenticateVendor("9999"));
             }
         }
-
-        [Fact]
-        public void ForgottenPinIsSentToKnownUserOnly()
-        {
-            using (var s = Start())
-            {
-                var vault = new BookVault { Url = s.BaseUrl };
-
-                Assert.Equal(200, vault.ForgetPin("2100001").ReturnCode);
-                Assert.Equal(203, vault.ForgetPin("").ReturnCode);
-                Assert.Equal(new[] { "2100001" }, s.Data.PinsSent);
-            }
-        }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Security.Cryptography;
 using ObvoRa;
 
@@ -13,7 +12,7 @@ namespace Midezo.Tests.Drm
         /// <summary>
         /// Generated once; test classes run in parallel, so every use locks it.
         /// </summary>
-        internal static readonly RSACryptoServiceProvider Key = Generate();
+        private static readonly RSACryptoServiceProvider Key = Generate();
 
         internal static byte[] Sign(byte[] data)
         {
@@ -46,26 +45,6 @@ namespace Midezo.Tests.Drm
             string message = "{\"HardwareHash\":\"" + hardwareHash + "\",\"Isbn\":\"9780000000002\",\"Key\":\"" +
                 Convert.ToBase64String(new byte[32]) + "\",\"UserId\":\"u1\",\"Version\":\"1.0\",\"ExpirationDate\":\"" + expirationDate + "\"}";
             return License.Parse(JwsMessage.Create(message, Sign).Serialize());
-        }
-
-        /// <summary>
-        /// PKCS#1 RSAPrivateKey DER of the parameters.
-        /// </summary>
-        internal static byte[] Pkcs1(RSAParameters p)
-        {
-            return Der(0x30, Int(new byte[] { 0 }), Int(p.Modulus), Int(p.Exponent), Int(p.D), Int(p.P), Int(p.Q), Int(p.DP), Int(p.DQ), Int(p.InverseQ));
-        }
-
-        private static byte[] Int(byte[] value)
-        {
-            return Der(0x02, value[0] >= 0x80 ? new byte[] { 0 } : new byte[0], value);
-        }
-
-        private static byte[] Der(byte tag, params byte[][] parts)
-        {
-            byte[] body = parts.SelectMany(p => p).ToArray();
-            byte[] length = body.Length < 0x80 ? new[] { (byte)body.Length } : new byte[] { 0x82, (byte)(body.Length >> 8), (byte)body.Length };
-            return new[] { tag }.Concat(length).Concat(body).ToArray();
         }
     }
 }

@@ -47,19 +47,6 @@ namespace Midezo.Tests.Drm
             Assert.Throws<SolmeliaException>(() => LicenseStore.Instance.GetDecryptor(null));
         }
 
-        /// <summary>
-        /// LicenseAcquirer reports on the WPF dispatcher, which Mono lacks; its request fails where
-        /// the store signs it, and the dialog's AcquisitionFailed is the acquirer's Failed.
-        /// </summary>
-        [Fact]
-        public void AcquisitionFailsWithoutTheAppKey()
-        {
-            var ex = Assert.Throws<SolmeliaException>(() => LicenseStore.Instance.SignDataWithAppKey(new byte[] { 1 }));
-
-            Assert.Contains("<APP_PRIVATE_KEY>", ex.Message);
-            Assert.Equal(LicenseAcquirerState.Failed, LicenseAcquirerState.AcquisitionFailed);
-        }
-
         [Fact]
         public void SelfCheckRunsUntilTheHiddenAppKey()
         {

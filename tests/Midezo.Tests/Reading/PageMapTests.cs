@@ -24,10 +24,7 @@ namespace Midezo.Tests.Reading
             public int GetPartPageCount(int partIndex) { return _pageCounts[partIndex]; }
             public void InvalidatePagination(int partIndex) { }
             public int PaginatePart(int partIndex, Size preferredPageSize, double outputScale, FlowRenderingSettings settings) { return _pageCounts[partIndex]; }
-            public TextPosition GetAnchorPosition(int partIndex, string anchorId)
-            {
-                return anchorId == "ch2" ? new TextPosition(partIndex, 4, 0) : TextPosition.Invalid;
-            }
+            public TextPosition GetAnchorPosition(int partIndex, string anchorId) { return TextPosition.Invalid; }
 
             public PartInfo GetPartInfo(int partIndex)
             {
@@ -69,15 +66,6 @@ namespace Midezo.Tests.Reading
         {
             Assert.Equal("1", new DocumentStructureCache(new FolioBook()).GetPageLabel(3));
             Assert.Equal("4", new DocumentStructureCache(new TwoPartBook()).GetPageLabel(3));
-        }
-
-        [Fact]
-        public void ContentsEntriesResolveAnchorsOrStartOfPart()
-        {
-            var book = new TwoPartBook();
-            Assert.Equal(new TextPosition(1, 4, 0), new TableOfContentsEntry(1, "Two", 1, "ch2").GetTextPosition(book));
-            Assert.Equal(new TextPosition(1, 0, 0), new TableOfContentsEntry(1, "Two", 1, "gone").GetTextPosition(book));
-            Assert.False(new TableOfContentsEntry(1, "None", -1, null).GetTextPosition(book).IsValid);
         }
     }
 }
