@@ -523,7 +523,7 @@ namespace TORVALIX.Data
         /// <summary>
         /// Nothing is loaded without an ISBN. A cover found locally is used at once. Otherwise a
         /// fetch is started, and its result is applied only if the file exists. A failed fetch
-        /// leaves the cover null, so the next read starts another fetch.
+        /// leaves the web URL that FindCover gave as the cover, so reads start no further fetch.
         /// </summary>
         public void LoadFrontCover()
         {

@@ -30,8 +30,8 @@ namespace Midezo.Tests.Reading
         [Fact]
         public void AFallbackAfterAMismatchDoesNotTakeAGreaterWordForAMatch()
         {
-            // "zebra" sorts after "apple": a failure table built on "greater or equal" let the
-            // search fall back onto "apple apple dog" and report it as "zebra apple dog".
+            // After a mismatch the search falls back only onto pattern words that are equal: a word
+            // that merely sorts after another is no match.
             var words = new[] { "zebra", "apple", "apple", "dog" };
             Assert.Equal(-1, KmpSearch.IndexOf(words, new[] { "zebra", "apple", "dog" }));
             Assert.Equal(1, KmpSearch.IndexOf(new[] { "a", "zebra", "apple", "dog" }, new[] { "zebra", "apple", "dog" }));
