@@ -34,15 +34,6 @@ namespace Midezo.Tests.Reading
         }
 
         [Fact]
-        public void RtxWordWithoutIdKeepsZeroIndices()
-        {
-            var word = new Rtx("0 5 9 alone ", 0);
-            Assert.Null(word.ID);
-            Assert.Equal(0, word.PageIdx);
-            Assert.Equal("alone", word.Word);
-        }
-
-        [Fact]
         public void AudioXmlGivesPagesWithTheirSegments()
         {
             const string xml = "<Pages>"

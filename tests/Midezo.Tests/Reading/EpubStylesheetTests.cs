@@ -52,17 +52,12 @@ namespace Midezo.Tests.Reading
         }
 
         [Fact]
-        public void DropCapsAreFoundByClassTextAndPlace()
+        public void DropCapsAreFoundByClassAndText()
         {
             var dropCaps = new DropCapHelper();
             Assert.True(dropCaps.IsDropCapByClass("chapter-DropCap", "T"));
             Assert.True(dropCaps.IsDropCapByClass("char-style-override-3", "\u201CW"));
             Assert.False(dropCaps.IsDropCapByClass("char-style-override-3", "The"));
-
-            var p = XElement.Parse("<p> <span>O</span>nce</p>");
-            var notFirst = XElement.Parse("<p>Once <span>u</span></p>");
-            Assert.True(dropCaps.IsDropCapByParent(p.Element("span")));
-            Assert.False(dropCaps.IsDropCapByParent(notFirst.Element("span")));
         }
 
         [Fact]

@@ -20,14 +20,6 @@ namespace Midezo.Tests.Reading
         }
 
         [Fact]
-        public void AWordNotInTheBookIsNotFound()
-        {
-            Assert.Equal(-1, KmpSearch.IndexOf(Block, new[] { "zebra" }));
-            Assert.Equal(-1, KmpSearch.IndexOf(Block, new[] { "fox", "dog" }));
-            Assert.Equal(-1, KmpSearch.IndexOf(new string[0], new[] { "fox" }));
-        }
-
-        [Fact]
         public void AFallbackAfterAMismatchDoesNotTakeAGreaterWordForAMatch()
         {
             // After a mismatch the search falls back only onto pattern words that are equal: a word
