@@ -203,8 +203,8 @@ namespace TORVALIX.Navigation
                 handler(this, e);
 
                 // Reading both properties refreshes their cached flags and raises PropertyChanged
-                // for any that changed. Because of &&, CanGoForward is only read when CanGoBack is
-                // true, and none of this runs when Navigating has no handlers.
+                // for any that changed. Because of &&, CanNavigateForward is only read when
+                // CanNavigateBackward is true, and none of this runs when Navigating has no handlers.
                 if (this.CanNavigateBackward && this.CanNavigateForward)
                 {
                 }
