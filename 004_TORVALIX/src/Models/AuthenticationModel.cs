@@ -206,13 +206,18 @@ namespace TORVALIX.Models
                                                    newPassword,
                                                    (changePasswordSender, changePasswordArgs) => {
                                                      Execute.OnUIThread(() => {
-                                                       CurrentUser.Password = newPassword;
+                                                       var isSuccessful = changePasswordArgs.Errors == null ||
+                                                         changePasswordArgs.Errors.count == "0";
+                                                       if(isSuccessful)
+                                                       {
+                                                         CurrentUser.Password = newPassword;
+                                                         UiState.Instance.Password = newPassword;
+                                                       }
                                                        if(ChangePasswordCompleted != null)
                                                        {
                                                          ChangePasswordCompleted(this, new ChangePasswordEventArgs()
                                                          {
-                                                           IsSuccessful = changePasswordArgs.Errors == null ||
-                                                             changePasswordArgs.Errors.count == "0"
+                                                           IsSuccessful = isSuccessful
                                                          });
                                                        }
                                                      });
