@@ -316,8 +316,8 @@ namespace TORVALIX.Windows.Controls
         }
 
         /// <summary>
-        /// The title doubles as the message text. The caller receives whatever Pin holds once the
-        /// dialog closes.
+        /// The title doubles as the message text. The caller receives the typed PIN when OK closed
+        /// the dialog, and null otherwise.
         /// </summary>
         public static string AlertForPin(string title)
         {
@@ -327,7 +327,7 @@ namespace TORVALIX.Windows.Controls
                 MessageDialog messageBox = new MessageDialog();
                 messageBox.TitleContent = title;
                 messageBox.ShowDialog(title, MessageDialogButtons.OkCancelComfirmPin);
-                pin = messageBox.Pin;
+                pin = messageBox.Result == MessageDialogResult.Ok ? messageBox.Pin : null;
             };
 
             ShowOnUiThread(action);
@@ -344,7 +344,7 @@ namespace TORVALIX.Windows.Controls
                 MessageDialog messageBox = new MessageDialog();
                 messageBox.TitleContent = title;
                 messageBox.ShowDialog(title, MessageDialogButtons.OkCancelTextAnswer);
-                textAnswer = messageBox.TextAnswer;
+                textAnswer = messageBox.Result == MessageDialogResult.Ok ? messageBox.TextAnswer : null;
             };
 
             ShowOnUiThread(action);
