@@ -158,6 +158,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
                 if (_layout != value)
                 {
                     _layout = value;
+                    UserSettings.Instance.LibraryLayout = value;
                     this.NotifyPropertyChanged(() => Layout);
                 }
             }
@@ -306,7 +307,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
             this.Books.Source = this.BookViewModels;
             this.Books.View.Filter = FilterItem;
 
-            // Accessible mode forces the list layout from the start.
+            // The saved layout is shown, and accessible mode forces the list layout from the start.
+            _layout = UserSettings.Instance.LibraryLayout;
             SwitchToListLayoutInAccessibleMode();
 
             UserSettings.Instance.PropertyChanged +=
