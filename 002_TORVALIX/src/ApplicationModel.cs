@@ -255,12 +255,23 @@ namespace TORVALIX
         }
 
         /// <summary>
-        /// Runs at exit: saves the user settings and tells the views that the application closes.
+        /// Runs at exit: writes the UI state back into the user settings (the password only when
+        /// the user chose to remember it), saves them and tells the views that the application
+        /// closes.
         /// </summary>
         public void Release()
         {
             if (UserSettings.Instance != null)
             {
+                UserSettings.Instance.Username = UiState.Instance.Username;
+                UserSettings.Instance.Password = UserSettings.Instance.RememberPassword ? UiState.Instance.Password : null;
+                UserSettings.Instance.LibraryId = UiState.Instance.LibraryId;
+                UserSettings.Instance.MasterScale = UiState.Instance.MasterScale;
+                UserSettings.Instance.MasterBrightness = UiState.Instance.MasterBrightness;
+                if (!String.IsNullOrEmpty(UiState.Instance.Culture))
+                {
+                    UserSettings.Instance.UICulture = UiState.Instance.Culture;
+                }
                 UserSettings.Instance.Save();
             }
 
