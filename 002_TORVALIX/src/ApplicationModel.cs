@@ -224,7 +224,8 @@ namespace TORVALIX
         /// <summary>
         /// Loads the settings at start, in the order the settings code needs: the UI state first
         /// (the culture is written into it), then the user settings, whose saved credentials and
-        /// display values the UI state takes over, then the folders and the authentication model.
+        /// display values the UI state takes over and whose speech values the reading state takes
+        /// over, then the folders and the authentication model.
         /// </summary>
         public static void InitializeSettings()
         {
@@ -236,6 +237,11 @@ namespace TORVALIX
             UiState.Instance.LibraryId = UserSettings.Instance.LibraryId;
             UiState.Instance.MasterScale = UserSettings.Instance.MasterScale;
             UiState.Instance.MasterBrightness = UserSettings.Instance.MasterBrightness;
+            Speech.ReadingState.Instance.CurrentSpeechLanguage = UserSettings.Instance.SpeechLanguage;
+            Speech.ReadingState.Instance.CurrentSpeechVoice = UserSettings.Instance.SpeechVoice;
+            Speech.ReadingState.Instance.MasterRate = UserSettings.Instance.MasterRate;
+            Speech.ReadingState.Instance.CurrentReadingMode = UserSettings.Instance.ReadingMode;
+            Speech.ReadingState.Instance.CurrentReadingUnit = UserSettings.Instance.ReadingUnit;
 
             Directories.Init();
             Data.LibraryHelper.LibraryDirectory = Directory.CreateDirectory(UserSettings.Instance.LibraryDirectory);
@@ -255,9 +261,9 @@ namespace TORVALIX
         }
 
         /// <summary>
-        /// Runs at exit: writes the UI state back into the user settings (the password only when
-        /// the user chose to remember it), saves them and tells the views that the application
-        /// closes.
+        /// Runs at exit: writes the UI state (the password only when the user chose to remember it)
+        /// and the reading state back into the user settings, saves them and tells the views that
+        /// the application closes.
         /// </summary>
         public void Release()
         {
@@ -272,6 +278,11 @@ namespace TORVALIX
                 {
                     UserSettings.Instance.UICulture = UiState.Instance.Culture;
                 }
+                UserSettings.Instance.SpeechLanguage = Speech.ReadingState.Instance.CurrentSpeechLanguage;
+                UserSettings.Instance.SpeechVoice = Speech.ReadingState.Instance.CurrentSpeechVoice;
+                UserSettings.Instance.MasterRate = Speech.ReadingState.Instance.MasterRate;
+                UserSettings.Instance.ReadingMode = Speech.ReadingState.Instance.CurrentReadingMode;
+                UserSettings.Instance.ReadingUnit = Speech.ReadingState.Instance.CurrentReadingUnit;
                 UserSettings.Instance.Save();
             }
 

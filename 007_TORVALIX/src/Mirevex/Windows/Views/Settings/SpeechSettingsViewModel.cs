@@ -114,6 +114,9 @@ namespace TORVALIX.Mirevex.Windows.Views.Settings
 
         public SpeechSettingsViewModel()
         {
+            _readingModes.Add("settings_reading_mode_continuous".Lookup(), ReadingMode.Continuous.ToString());
+            _readingUnits.Add("settings_reading_unit_paragraph".Lookup(), ReadingUnit.Paragraph.ToString());
+
             // With no stored voice, the first voice for the current language is chosen. An empty
             // list gives null.
             if (String.IsNullOrEmpty(CurrentSpeechVoice))
