@@ -286,6 +286,8 @@ namespace TORVALIX
                 UserSettings.Instance.Save();
             }
 
+            // The open book's position, colour scheme and font size are saved before the views close.
+            ServiceLocator.Current.GetInstance<IEventAggregator>().Publish(new Data.Documents.Settings.SaveDocumentSettingsMessage());
             ServiceLocator.Current.GetInstance<IEventAggregator>().Publish(new ApplicationClosing());
             Navigation.Release();
         }
