@@ -224,7 +224,8 @@ namespace TORVALIX
         /// <summary>
         /// Loads the settings at start, in the order the settings code needs: the UI state first
         /// (the culture is written into it), then the user settings, whose saved credentials and
-        /// display values the UI state takes over, then the folders and the authentication model.
+        /// display values the UI state takes over and whose speech values the reading state takes
+        /// over, then the folders and the authentication model.
         /// </summary>
         public static void InitializeSettings()
         {
@@ -236,6 +237,11 @@ namespace TORVALIX
             UiState.Instance.LibraryId = UserSettings.Instance.LibraryId;
             UiState.Instance.MasterScale = UserSettings.Instance.MasterScale;
             UiState.Instance.MasterBrightness = UserSettings.Instance.MasterBrightness;
+            Speech.ReadingState.Instance.CurrentSpeechLanguage = UserSettings.Instance.SpeechLanguage;
+            Speech.ReadingState.Instance.CurrentSpeechVoice = UserSettings.Instance.SpeechVoice;
+            Speech.ReadingState.Instance.MasterRate = UserSettings.Instance.MasterRate;
+            Speech.ReadingState.Instance.CurrentReadingMode = UserSettings.Instance.ReadingMode;
+            Speech.ReadingState.Instance.CurrentReadingUnit = UserSettings.Instance.ReadingUnit;
 
             Directories.Init();
             Data.LibraryHelper.LibraryDirectory = Directory.CreateDirectory(UserSettings.Instance.LibraryDirectory);
@@ -255,15 +261,33 @@ namespace TORVALIX
         }
 
         /// <summary>
-        /// Runs at exit: saves the user settings and tells the views that the application closes.
+        /// Runs at exit: writes the UI state (the password only when the user chose to remember it)
+        /// and the reading state back into the user settings, saves them and tells the views that
+        /// the application closes.
         /// </summary>
         public void Release()
         {
             if (UserSettings.Instance != null)
             {
+                UserSettings.Instance.Username = UiState.Instance.Username;
+                UserSettings.Instance.Password = UserSettings.Instance.RememberPassword ? UiState.Instance.Password : null;
+                UserSettings.Instance.LibraryId = UiState.Instance.LibraryId;
+                UserSettings.Instance.MasterScale = UiState.Instance.MasterScale;
+                UserSettings.Instance.MasterBrightness = UiState.Instance.MasterBrightness;
+                if (!String.IsNullOrEmpty(UiState.Instance.Culture))
+                {
+                    UserSettings.Instance.UICulture = UiState.Instance.Culture;
+                }
+                UserSettings.Instance.SpeechLanguage = Speech.ReadingState.Instance.CurrentSpeechLanguage;
+                UserSettings.Instance.SpeechVoice = Speech.ReadingState.Instance.CurrentSpeechVoice;
+                UserSettings.Instance.MasterRate = Speech.ReadingState.Instance.MasterRate;
+                UserSettings.Instance.ReadingMode = Speech.ReadingState.Instance.CurrentReadingMode;
+                UserSettings.Instance.ReadingUnit = Speech.ReadingState.Instance.CurrentReadingUnit;
                 UserSettings.Instance.Save();
             }
 
+            // The open book's position, colour scheme and font size are saved before the views close.
+            ServiceLocator.Current.GetInstance<IEventAggregator>().Publish(new Data.Documents.Settings.SaveDocumentSettingsMessage());
             ServiceLocator.Current.GetInstance<IEventAggregator>().Publish(new ApplicationClosing());
             Navigation.Release();
         }
