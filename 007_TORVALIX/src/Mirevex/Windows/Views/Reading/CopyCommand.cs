@@ -75,7 +75,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading
                                  && CountWords(text) > (MAXSEARCHWORDS * 2))
                         {
                             if (CountWords(text) > 0)
-                                MessageDialog.Alert(string.Format(LocalStringExtension.Lookup("reading_view_popup_copy_n_words"), MAXSEARCHWORDS));
+                                MessageDialog.Alert(string.Format(LocalStringExtension.Lookup("reading_view_popup_copy_n_words"), MAXSEARCHWORDS * 2));
                             else
                                 MessageDialog.Alert(LocalStringExtension.Lookup("reading_view_popup_nocopy_words"));
                             return;
