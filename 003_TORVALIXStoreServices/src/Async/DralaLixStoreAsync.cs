@@ -163,7 +163,7 @@ namespace TORVALIX.Store.Services.Async
 			var strErr = ("BTError" + btsCode.Code.ToString().Replace("-", "")).Lookup();
 
 			// if not found return standard BTS error
-			if ((!string.IsNullOrEmpty(strErr) && (strErr != "BTError" + btsCode.Code.ToString())))
+			if ((!string.IsNullOrEmpty(strErr) && (strErr != "BTError" + btsCode.Code.ToString().Replace("-", ""))))
 			{
 				return strErr;
 			}
