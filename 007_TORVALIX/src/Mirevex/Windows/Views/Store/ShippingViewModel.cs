@@ -353,9 +353,9 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
         {
             base.Load(parameters);
             var paramList = parameters as object[];
-            // Parameters must be an object array. A first element equal to true sets
+            // Parameters are null or an object array. A first element equal to true sets
             // UpdateContent.
-            if (paramList.Length > 0)
+            if (paramList != null && paramList.Length > 0)
             {
                 if (paramList[0].Equals(true))
                 {

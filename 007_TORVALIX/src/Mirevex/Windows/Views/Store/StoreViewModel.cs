@@ -453,6 +453,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                 DataContext = navigationItem,
                 Header = navigationItem.Title
             };
+            // The title is the tab's header only: the tab's view loads without parameters.
+            navigationItem.Parameters = null;
 
             // The WindowTabItem style is applied only when the application resources define it.
             // Otherwise the tab keeps its default style.
