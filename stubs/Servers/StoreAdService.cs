@@ -1,4 +1,5 @@
-// Stand-in: AdAccess.svc/getads/{storeId}: one ad per category, pointing at that category.
+// Stand-in: AdAccess.svc/getads/{storeId}: one ad per category, pointing at that category's catalog
+// (CAT-name, as the FEATURED catalogs list it).
 using System;
 using System.Linq;
 using System.Net;
@@ -22,7 +23,7 @@ namespace StandIns.Servers
                 new XElement("Title", c.Value),
                 new XElement("Description", data.Books.Count(b => b.Category == c.Value) + " books in " + c.Value),
                 new XElement("TargetType", "Category"),
-                new XElement("TargetValue", c.Key))));
+                new XElement("TargetValue", "CAT-" + c.Value))));
             StandInServer.Reply(context, 200, "text/xml; charset=utf-8", reply.ToString());
             return true;
         }

@@ -53,6 +53,7 @@ namespace TORVALIX.Models
         private string _lastQuery;
         private int _lastPageSize;
         private BookSearchType _lastSearchType;
+        private int _catalogPageSize = 1;
 
         #endregion
 
@@ -185,13 +186,13 @@ namespace TORVALIX.Models
             var whatsNew = _catalogClient.GetCatalogs("WHATSNEW");
             if (whatsNew != null && whatsNew.Count > 0)
             {
-                FeaturedBooks = _catalogClient.GetCatalogBooks(whatsNew[0].CatalogId, 0);
+                FeaturedBooks = GetCatalogBooks(whatsNew[0].CatalogId, 0);
             }
 
             var featured = new Dictionary<Catalog, IEnumerable<Book>>();
             foreach (var info in (_catalogClient.GetCatalogs("FEATURED") ?? new List<CatalogInfo>()).Take(3))
             {
-                featured.Add(ToCatalog(info), _catalogClient.GetCatalogBooks(info.CatalogId, 0) ?? new List<Book>());
+                featured.Add(ToCatalog(info), GetCatalogBooks(info.CatalogId, 0) ?? new List<Book>());
             }
             FeaturedCategoriesToContent = featured;
 
@@ -199,7 +200,7 @@ namespace TORVALIX.Models
             foreach (var info in _catalogClient.GetCatalogs("COLLECTIONS") ?? new List<CatalogInfo>())
             {
                 var catalog = ToCatalog(info);
-                var books = _catalogClient.GetCatalogBooks(info.CatalogId, 0) ?? new List<Book>();
+                var books = GetCatalogBooks(info.CatalogId, 0) ?? new List<Book>();
                 catalog.FeaturedBook = books.FirstOrDefault();
                 collections.Collections.Add(new SpecialCollection { Catalog = catalog, Collection = books });
             }
@@ -211,6 +212,17 @@ namespace TORVALIX.Models
 
             LoadAds();
             RetrieveShoppingCart();
+        }
+
+        /// <summary>
+        /// Reads a page of a catalog; the catalog service's page size is the largest page it has
+        /// sent.
+        /// </summary>
+        private List<Book> GetCatalogBooks(string catalogId, int page)
+        {
+            var books = _catalogClient.GetCatalogBooks(catalogId, page);
+            _catalogPageSize = Math.Max(_catalogPageSize, books == null ? 0 : books.Count);
+            return books;
         }
 
         private static Catalog ToCatalog(CatalogInfo info)
@@ -243,7 +255,8 @@ namespace TORVALIX.Models
                 _ads = reply == null ? new List<Ad>() : (List<Ad>)_adsSerializer.Deserialize(reply.CreateReader());
                 foreach (var ad in _ads.Where(a => a.TargetType == "Category"))
                 {
-                    ad.Category = _categories.FirstOrDefault(c => c.Id == ad.TargetValue) ?? new Category(ad.TargetValue, ad.Title);
+                    // A Category ad's TargetValue is the catalog that the ad opens.
+                    ad.Category = new Category(ad.TargetValue, ad.Title);
                 }
             }
             catch (Exception ex)
@@ -313,15 +326,15 @@ namespace TORVALIX.Models
         {
             ThreadPool.QueueUserWorkItem(state =>
             {
-                var books = _catalogClient.GetCatalogBooks(catalogId, page);
+                var books = GetCatalogBooks(catalogId, page);
                 if (GetCatalogCompleted != null)
                     GetCatalogCompleted(this, new GetBooksByCategoryCompletedEventArgs(books ?? new List<Book>(),
                         books == null ? new WebException("store_unexpected_error".Lookup()) : null, false, null)
                     {
                         CategoryId = catalogId,
                         CurrentPage = page,
-                        // An empty page ends the catalog.
-                        PageSize = books == null ? 1 : Math.Max(books.Count, 1)
+                        // A page shorter than a full page ends the catalog.
+                        PageSize = _catalogPageSize
                     });
             });
         }

@@ -28,7 +28,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
 	/// </summary>
 	public class CatalogsViewModel : ApplicationViewModel
 	{
-		private int _resultsPage = 2; //  Initialized to 2, because after loading the default category, we'll get the next set of results.
+		private int _resultsPage = 1; //  Initialized to 1 (pages count from 0), because after loading the default category, we'll get the next set of results.
 		private const int _booksPerPage = 40;
 		private StoreBookView _featuredBook = null;
 		private StoreBookView _tempFeaturedBook = null;
@@ -188,7 +188,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
 					NotifyPropertyChanged(() => SelectedCatalogTitle);
 				});
                 // Every catalog change restarts paging and hides the more-results button.
-                _resultsPage = 2;
+                _resultsPage = 1;
                 MoreResultsButtonVisibility = Visibility.Collapsed;
                 if (Books == null || Books.Count < 25)
                     MoreResultsButtonVisibility = Visibility.Collapsed;
@@ -428,7 +428,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
 
                 }));
                 
-				_resultsPage += 1;
+				_resultsPage = e.CurrentPage + 1;
 			}
 			MoreResultsButtonVisibility = e.NoMoreBooks == false ? Visibility.Visible : Visibility.Collapsed;
 			NotifyPropertyChanged(() => Books);
