@@ -16,8 +16,11 @@ namespace StandIns.Servers
         public string Author { get; set; }
         public string Publisher { get; set; }
         public string Category { get; set; }
-        /// <summary>"XPS" or "EPUB".</summary>
+        /// <summary>"XPS" or "EPUB" (e-books), or a printed binding such as "Hardcover".</summary>
         public string Format { get; set; }
+        public bool IsEBook { get { return Format == "XPS" || Format == "EPUB"; } }
+        /// <summary>The format as the store names it: "eBook" for an e-book, else the binding.</summary>
+        public string StoreFormat { get { return IsEBook ? "eBook" : Format; } }
         public decimal Price { get; set; }
         public bool IsFree { get { return Price == 0m; } }
     }
@@ -55,6 +58,7 @@ namespace StandIns.Servers
             new StandInBook { Isbn = "9780000000042", Title = "Rivers of the North", Author = "Tom Reyes", Publisher = "Atlas House", Category = "History", Format = "XPS", Price = 7.25m },
             new StandInBook { Isbn = "9780000000059", Title = "Cooking with Rain", Author = "Lena Ost", Publisher = "Kettle", Category = "Cooking", Format = "EPUB", Price = 0m },
             new StandInBook { Isbn = "9780000000066", Title = "Bread and Time", Author = "Lena Ost", Publisher = "Kettle", Category = "Cooking", Format = "EPUB", Price = 4.99m },
+            new StandInBook { Isbn = "9780000000073", Title = "Atlas of Old Roads", Author = "Tom Reyes", Publisher = "Atlas House", Category = "History", Format = "Hardcover", Price = 24.00m },
         };
 
         /// <summary>

@@ -33,8 +33,9 @@ namespace StandIns.Servers
                 new XElement(Ns + "Title", book.Title),
                 new XElement(Ns + "Author", book.Author),
                 new XElement(Ns + "Publisher", book.Publisher),
-                new XElement(Ns + "Format", book.Format),
+                new XElement(Ns + "Format", book.StoreFormat),
                 new XElement(Ns + "Price", book.Price.ToString(CultureInfo.InvariantCulture)),
+                new XElement(Ns + "Currency", data.StoreCurrency),
                 new XElement(Ns + "ProductTSN", book.Isbn),
                 new XElement(Ns + "Summary", book.Title + " by " + book.Author + " (" + book.Category + ")"));
             StandInServer.Reply(context, 200, "text/xml; charset=utf-8", xml.ToString());

@@ -39,7 +39,7 @@ namespace StandIns.Servers
                         new XElement("Title", b.Title),
                         new XElement("Author", b.Author),
                         new XElement("BTKey", b.Isbn),
-                        new XElement("Format", b.Format))));
+                        new XElement("Format", b.StoreFormat))));
             }
             else
             {

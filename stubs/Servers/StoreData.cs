@@ -96,7 +96,7 @@ namespace StandIns.Servers
                 new XElement("PublisherName", b.Publisher),
                 new XElement("ProductTSN", b.Isbn),
                 new XElement("AlternateFormats"),
-                new XElement("ProductFormat", b.Format),
+                new XElement("ProductFormat", b.StoreFormat),
                 new XElement("ProductPreviewAvailable", b.IsFree ? "false" : "true"));
         }
 

@@ -1,6 +1,6 @@
 // Stand-in: Search.svc/{storeId}/{type}/{n}/{page}?query=...[&refine=FACET:value]: the books whose
 // title, author or category hold every word of the query, kept to the type (FreeBook: free books;
-// Physical/myAxisOnly: none, the catalogue has only e-books), narrowed by a facet, paged (page from
+// Physical/myAxisOnly: printed books; eBooksOnly: e-books), narrowed by a facet, paged (page from
 // 1), with CATEGORY and AUTHOR facets counted over the matches.
 using System;
 using System.Collections.Generic;
@@ -33,7 +33,9 @@ namespace StandIns.Servers
             if (type == "FreeBook" || type == "myFreeBooksOnly")
                 matches = matches.Where(b => b.IsFree);
             else if (type == "Physical" || type == "myAxisOnly")
-                matches = matches.Where(b => false);
+                matches = matches.Where(b => !b.IsEBook);
+            else if (type == "eBooksOnly")
+                matches = matches.Where(b => b.IsEBook);
             var refine = context.Request.QueryString["refine"];
             if (!string.IsNullOrEmpty(refine) && refine.Contains(':'))
             {

@@ -2,7 +2,8 @@ namespace TORVALIX.Data
 {
     /// <summary>
     /// Format of a book edition, as books and alternate formats name it (mixed case) and as the
-    /// store's data names it (upper case).
+    /// store's data names it (upper case). The store's names for the same formats are the same
+    /// values, so EBOOK is eBook, HARDBACK Hardcover, TEXTBOOK Paperback and CD Audiobook.
     /// </summary>
     public enum BookDataTypeCode
     {
@@ -34,16 +35,6 @@ namespace TORVALIX.Data
         Cards,
         /// <summary>Booklet.</summary>
         Booklet,
-        /// <summary>Store data: e-book.</summary>
-        EBOOK,
-        /// <summary>Store data: EPUB.</summary>
-        EPUB,
-        /// <summary>Store data: hardback.</summary>
-        HARDBACK,
-        /// <summary>Store data: printed book.</summary>
-        TEXTBOOK,
-        /// <summary>Store data: CD.</summary>
-        CD,
         /// <summary>Store data: store item.</summary>
         Store,
         /// <summary>Store data: synthetic item.</summary>
@@ -51,6 +42,16 @@ namespace TORVALIX.Data
         /// <summary>Store data: magazine.</summary>
         TEXTMAGAZINE,
         /// <summary>Store data: newspaper.</summary>
-        TEXTNEWSPAPER
+        TEXTNEWSPAPER,
+        /// <summary>Store data: e-book.</summary>
+        EBOOK = eBook,
+        /// <summary>Store data: EPUB e-book.</summary>
+        EPUB = eBook,
+        /// <summary>Store data: hardback.</summary>
+        HARDBACK = Hardcover,
+        /// <summary>Store data: printed book.</summary>
+        TEXTBOOK = Paperback,
+        /// <summary>Store data: CD.</summary>
+        CD = Audiobook
     }
 }

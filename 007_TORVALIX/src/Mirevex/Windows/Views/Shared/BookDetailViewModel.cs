@@ -1022,6 +1022,10 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
 			NotifyStateChanged(LoadingStates.Loading, true);
 
 			StoreModelRef.BookDetailsRetrieved += BookDetailsRetrieved;
+
+			// Asked once subscribed: the model answers at once for a book it already holds.
+			if (Book != null)
+			    StoreModelRef.LoadBookDetailsAsync(Book);
 		}
 
 		/// <summary>
@@ -1070,8 +1074,6 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
 			if (Book != null)
 			{
 			    Book.PropertyChanged += OnBookPropertyChanged;
-			    // The dialog asks for its own book's details; BookDetailsRetrieved ends Loading.
-			    StoreModelRef.LoadBookDetailsAsync(Book);
 			}
 		}
 
@@ -1130,7 +1132,9 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
 			{
 				this.StoreModelRef.BookDetailsRetrieved -= BookDetailsRetrieved;
 
-				this.Book = e.Book;
+				// A library book stays: Delete, Early return and Download act on it.
+				if (!(Book is LibraryBook))
+					this.Book = e.Book;
 				
 				// The default format takes the retrieved price so that the format list shows it.
 				_defaultFomat.Price = Book.UserSellingPrice;
