@@ -115,6 +115,7 @@ namespace StandIns.Servers
                 lines.Select(l => new XElement("CartLineOut",
                     new XElement("PrimaryKey", new XAttribute("type", "ISBN"), l.Isbn),
                     new XElement("ProductTSN", l.Isbn),
+                    new XElement("ProductBTKey", l.Isbn),
                     new XElement("ProductName", FindBook(l.Isbn).Title),
                     new XElement("Quantity", l.Quantity),
                     new XElement("ProductYourPrice", money(FindBook(l.Isbn).Price)))),

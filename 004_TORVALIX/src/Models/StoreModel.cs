@@ -555,7 +555,9 @@ namespace TORVALIX.Models
             ThreadPool.QueueUserWorkItem(state =>
             {
                 var reply = _gateway.ValidateCoupon(code, productTsns);
-                var args = new ValidateCouponCompletedEventArgs { Errors = DralaLixStoreAsync.CreateArgs(reply).Errors };
+                // Errors only when the gateway gave some: the pages take any Errors as a refusal.
+                var errors = DralaLixStoreAsync.CreateArgs(reply).Errors;
+                var args = new ValidateCouponCompletedEventArgs { Errors = errors != null && errors.Error.Count > 0 ? errors : null };
                 if (reply == null)
                 {
                     args.Exception = new WebException(DralaLixStoreAsync.GetLastErrorMsg());

@@ -131,8 +131,15 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                 if (_data != null)
                 {
                     // The decoded product name shows at once as a placeholder. It is replaced when
-                    // the full details load.
-                    Book = new StoreBook { Title = HttpUtility.HtmlDecode(_data.ProductName) };
+                    // the full details load. It carries the line's own keys, so removing the line
+                    // or changing its quantity reaches the store without the details.
+                    Book = new StoreBook
+                    {
+                        Title = HttpUtility.HtmlDecode(_data.ProductName),
+                        Isbn = _data.PrimaryKey == null ? null : _data.PrimaryKey.Where(key => key.type == "ISBN").Select(key => key.Value).FirstOrDefault(),
+                        ProductTSN = _data.ProductTSN,
+                        BTKey = _data.ProductBTKey
+                    };
 
                     var worker = new BackgroundWorker();
                     worker.DoWork += (param0, param1) =>
