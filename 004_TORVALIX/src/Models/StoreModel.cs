@@ -54,6 +54,8 @@ namespace TORVALIX.Models
         private int _lastPageSize;
         private BookSearchType _lastSearchType;
         private int _catalogPageSize = 1;
+        private SynchronizationContext _freeBookContext;
+        private SynchronizationContext _recommendationsContext;
 
         #endregion
 
@@ -170,15 +172,16 @@ namespace TORVALIX.Models
         {
             if (e != null && e.Success)
             {
-                ThreadPool.QueueUserWorkItem(state => LoadHomeContent());
+                var context = AsyncOperationManager.SynchronizationContext;
+                ThreadPool.QueueUserWorkItem(state => LoadHomeContent(context));
             }
         }
 
         /// <summary>
         /// Loads the store currency, the categories, the home catalogs, the collections, the ads
-        /// and the cart.
+        /// and the cart; their events are raised through <paramref name="context"/>.
         /// </summary>
-        private void LoadHomeContent()
+        private void LoadHomeContent(SynchronizationContext context)
         {
             LoadStoreCurrency();
             _storeClient.GetCategoriesAsync();
@@ -207,11 +210,14 @@ namespace TORVALIX.Models
             collections.FeaturedCollection = collections.Collections.FirstOrDefault();
             SpecialCollections = collections;
 
-            Raise(HomeContentRetrieved);
-            Raise(SpecialCollectionsChanged);
+            Post(context, () =>
+            {
+                Raise(HomeContentRetrieved);
+                Raise(SpecialCollectionsChanged);
+            });
 
-            LoadAds();
-            RetrieveShoppingCart();
+            LoadAds(context);
+            Post(context, RetrieveShoppingCart);
         }
 
         /// <summary>
@@ -245,7 +251,7 @@ namespace TORVALIX.Models
             }
         }
 
-        private void LoadAds()
+        private void LoadAds(SynchronizationContext context)
         {
             var url = Platform.Instance.MirevexServicesUrls.EnvironmentUrls.GetAdServiceGetAdsUrl(Platform.Instance.StoreID);
             var reply = Download(url);
@@ -264,8 +270,12 @@ namespace TORVALIX.Models
                 error = ex;
                 _ads = new List<Ad>();
             }
-            if (GetAdsCompleted != null)
-                GetAdsCompleted(this, new GetAdsCompletedEventArgs(_ads, error, false, null));
+            var args = new GetAdsCompletedEventArgs(_ads, error, false, null);
+            Post(context, () =>
+            {
+                if (GetAdsCompleted != null)
+                    GetAdsCompleted(this, args);
+            });
         }
 
         #endregion
@@ -324,18 +334,23 @@ namespace TORVALIX.Models
 
         public void GetCatalog(string catalogId, int page)
         {
+            var context = AsyncOperationManager.SynchronizationContext;
             ThreadPool.QueueUserWorkItem(state =>
             {
                 var books = GetCatalogBooks(catalogId, page);
-                if (GetCatalogCompleted != null)
-                    GetCatalogCompleted(this, new GetBooksByCategoryCompletedEventArgs(books ?? new List<Book>(),
+                var args = new GetBooksByCategoryCompletedEventArgs(books ?? new List<Book>(),
                         books == null ? new WebException("store_unexpected_error".Lookup()) : null, false, null)
                     {
                         CategoryId = catalogId,
                         CurrentPage = page,
                         // A page shorter than a full page ends the catalog.
                         PageSize = _catalogPageSize
-                    });
+                    };
+                Post(context, () =>
+                {
+                    if (GetCatalogCompleted != null)
+                        GetCatalogCompleted(this, args);
+                });
             });
         }
 
@@ -354,8 +369,10 @@ namespace TORVALIX.Models
             _lastPageSize = pageSize;
             _lastSearchType = searchType;
 
+            var context = AsyncOperationManager.SynchronizationContext;
             if (searchType == BookSearchType.myFreeBooksOnly)
             {
+                _freeBookContext = context;
                 _freeBookService.SearchAsync(query, pageSize, page);
                 return;
             }
@@ -363,20 +380,27 @@ namespace TORVALIX.Models
             ThreadPool.QueueUserWorkItem(state =>
             {
                 var args = Search(Uri.EscapeDataString(query ?? ""), query, pageSize, page, searchType);
-                if (SearchCompleted != null)
-                    SearchCompleted(this, args);
+                Post(context, () =>
+                {
+                    if (SearchCompleted != null)
+                        SearchCompleted(this, args);
+                });
             });
         }
 
         public void Refine(Constraint constraint)
         {
             var query = _lastQuery;
+            var context = AsyncOperationManager.SynchronizationContext;
             ThreadPool.QueueUserWorkItem(state =>
             {
                 var args = Search(Uri.EscapeDataString(query ?? "") + "&refine=" + Uri.EscapeDataString(constraint.FacetIndex + ":" + constraint.Value),
                     query, _lastPageSize, 0, _lastSearchType);
-                if (RefineCompleted != null)
-                    RefineCompleted(this, args);
+                Post(context, () =>
+                {
+                    if (RefineCompleted != null)
+                        RefineCompleted(this, args);
+                });
             });
         }
 
@@ -406,8 +430,11 @@ namespace TORVALIX.Models
 
         void OnFreeBookSearchComplete(object sender, FreeBookEventArgs e)
         {
-            if (FreeBookSearchComplete != null)
-                FreeBookSearchComplete(this, e);
+            Post(_freeBookContext, () =>
+            {
+                if (FreeBookSearchComplete != null)
+                    FreeBookSearchComplete(this, e);
+            });
         }
 
         #endregion
@@ -423,8 +450,9 @@ namespace TORVALIX.Models
                 return;
             }
 
+            var context = AsyncOperationManager.SynchronizationContext;
             var client = new BookDataServiceClient();
-            client.Completed += (sender, e) => RaiseBookDetails(e.Book ?? book);
+            client.Completed += (sender, e) => Post(context, () => RaiseBookDetails(e.Book ?? book));
             client.LoadFromBookDataServiceAsync(book);
         }
 
@@ -436,13 +464,17 @@ namespace TORVALIX.Models
 
         public void GetRecommendationsAsync(List<Book> books, int timeout)
         {
+            _recommendationsContext = AsyncOperationManager.SynchronizationContext;
             _recommender.GetRecommendationsAsync(books);
         }
 
         void OnGetRecommendationsComplete(object sender, GetRecommendationsCompletedEventArgs e)
         {
-            if (GetRecommendationsComplete != null)
-                GetRecommendationsComplete(this, e);
+            Post(_recommendationsContext, () =>
+            {
+                if (GetRecommendationsComplete != null)
+                    GetRecommendationsComplete(this, e);
+            });
         }
 
         #endregion
@@ -479,10 +511,11 @@ namespace TORVALIX.Models
 
         /// <summary>
         /// Runs a gateway call off the calling thread, keeps the cart it answers with, and raises
-        /// the completion with the gateway's errors.
+        /// the completion with the gateway's errors on the calling thread.
         /// </summary>
         private void RunCartOperation(Func<XDocument> call, Book book, EventHandler<AsyncCompletedEventArgs> completed)
         {
+            var context = AsyncOperationManager.SynchronizationContext;
             ThreadPool.QueueUserWorkItem(state =>
             {
                 var reply = call();
@@ -492,8 +525,12 @@ namespace TORVALIX.Models
                 {
                     CurrentShoppingCart = ShoppingCart.FromXElement(outputData);
                 }
-                if (completed != null)
-                    completed(this, new AsyncCompletedEventArgs(response.IsOk ? null : new Exception(response.ErrorMessage), false, book));
+                var args = new AsyncCompletedEventArgs(response.IsOk ? null : new Exception(response.ErrorMessage), false, book);
+                Post(context, () =>
+                {
+                    if (completed != null)
+                        completed(this, args);
+                });
             });
         }
 
@@ -542,16 +579,21 @@ namespace TORVALIX.Models
 
         public void UpdateShippingInfo(string name, string address1, string address2, string city, string stateCode, string zip, string phone, string shipMethod, string countryCode)
         {
+            var context = AsyncOperationManager.SynchronizationContext;
             ThreadPool.QueueUserWorkItem(state =>
             {
                 var response = new BtsResponse(_gateway.UpdateShippingInfo(name, address1, address2, city, stateCode, zip, phone, shipMethod, countryCode));
-                if (UpdateShippingInfoCompleted != null)
-                    UpdateShippingInfoCompleted(this, new AsyncCompletedEventArgs(response.IsOk ? null : new Exception(response.ErrorMessage), false, null));
+                Post(context, () =>
+                {
+                    if (UpdateShippingInfoCompleted != null)
+                        UpdateShippingInfoCompleted(this, new AsyncCompletedEventArgs(response.IsOk ? null : new Exception(response.ErrorMessage), false, null));
+                });
             });
         }
 
         public void ValidateCoupon(ICreditCard card, string code, string[] productTsns)
         {
+            var context = AsyncOperationManager.SynchronizationContext;
             ThreadPool.QueueUserWorkItem(state =>
             {
                 var reply = _gateway.ValidateCoupon(code, productTsns);
@@ -571,8 +613,11 @@ namespace TORVALIX.Models
                         args.CartTotal = (double?)coupon.Element("CartTotal") ?? 0;
                     }
                 }
-                if (ValidateCouponCompleted != null)
-                    ValidateCouponCompleted(this, args);
+                Post(context, () =>
+                {
+                    if (ValidateCouponCompleted != null)
+                        ValidateCouponCompleted(this, args);
+                });
             });
         }
 
@@ -598,6 +643,15 @@ namespace TORVALIX.Models
         #endregion
 
         #region Helpers
+
+        /// <summary>
+        /// Raises on the thread that asked (through its synchronization context: the dispatcher for
+        /// the pages), where the web clients raise their completions too.
+        /// </summary>
+        private static void Post(SynchronizationContext context, Action raise)
+        {
+            (context ?? AsyncOperationManager.SynchronizationContext).Post(state => raise(), null);
+        }
 
         private void Raise(EventHandler handler)
         {

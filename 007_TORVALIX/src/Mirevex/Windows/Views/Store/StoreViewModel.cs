@@ -635,7 +635,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
 
         private void OnRefineCompleted(object sender, SearchCompletedEventArgs e)
         {
-            Dispatcher.BeginInvoke(new Action(() => SearchResults.Clear()));
+            // Cleared before the refined results are set, not after them.
+            Dispatcher.Invoke(new Action(() => SearchResults.Clear()));
 
             this.LoadSearchResults(e);
 
