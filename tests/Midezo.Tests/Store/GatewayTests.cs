@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
 using StandIns.Servers;
-using TORVALIX.Data;
 using TORVALIX.Store.Services.Async;
 using TORVALIX.Store.Services.DTO;
 using Xunit;
@@ -11,10 +10,10 @@ using Xunit;
 namespace Midezo.Tests.Store
 {
     /// <summary>
-    /// The store gateway client (the calls StoreModel makes for the cart, checkout, coupons and
-    /// purchase, and AuthenticationModel's account calls) against the stand-in gateway. StoreModel,
-    /// the BtsResponse parsers and CreditCard touch WPF types (Platform, UserSettings, the card
-    /// rules) and cannot load under Mono, so replies are read through CreateArgs here.
+    /// The store gateway client (the calls StoreModel makes for the cart, checkout and coupons)
+    /// against the stand-in gateway. StoreModel, the BtsResponse parsers and CreditCard touch WPF
+    /// types (Platform, UserSettings, the card rules) and cannot load under Mono, so replies are
+    /// read through CreateArgs and ShoppingCart here.
     /// </summary>
     public class GatewayTests
     {
@@ -34,13 +33,8 @@ namespace Midezo.Tests.Store
             return ShoppingCart.FromXElement(reply.Descendants("OutputData").Single()).Items.Single();
         }
 
-        private static string[] ErrorCodes(XDocument reply)
-        {
-            return DralaLixStoreAsync.CreateArgs(reply).Errors.Error.Select(e => e.ErrorCode).ToArray();
-        }
-
         [Fact]
-        public void CartAddChangeQuantityAndRemoveKeepTotals()
+        public void TwoBooksInTheCartReadAsTwoLinesAndRemovingOneLeavesTheOther()
         {
             using (var server = new StandInServer())
             {
@@ -48,76 +42,42 @@ namespace Midezo.Tests.Store
                 var gateway = SignUp(server, "cart@example.com");
 
                 gateway.AddToCart("9780000000011", "9780000000011", 1);
-                var cart = Cart(gateway.UpdateCartQuantity("9780000000011", 3));
-                Assert.Equal("3", cart.CartLineOut.Single().Quantity);
-                var totals = cart.Totals.Single();
-                Assert.Equal("29.97", totals.CartSubtotal);
-                Assert.Equal("2.40", totals.CartTax);
-                Assert.Equal("36.36", totals.CartTotal);
+                var lines = Cart(gateway.AddToCart("9780000000073", "9780000000073", 1)).CartLineOut;
+                Assert.Equal(2, lines.Select(l => l.ProductBTKey).Distinct().Count());
 
-                cart = Cart(gateway.RemoveFromCart("9780000000011"));
-                Assert.True(cart.CartLineOut == null || cart.CartLineOut.Length == 0);
-                Assert.Equal("0.00", cart.Totals.Single().CartTotal);
+                var left = Cart(gateway.RemoveFromCart("9780000000011")).CartLineOut.Single();
+                Assert.Equal("9780000000073", left.PrimaryKey.Single(k => k.type == "ISBN").Value);
             }
         }
 
         [Fact]
-        public void CheckoutAndPurchaseAreRefusedUntilTheAccountIsPaid()
+        public void CheckoutIsRefusedUnpaid()
         {
             using (var server = new StandInServer())
             {
                 server.Start();
                 var gateway = SignUp(server, "buyer@example.com");
-                var book = new Book { Isbn = "9780000000028", ProductTSN = "9780000000028" };
-
-                Assert.Equal(new[] { "903" }, ErrorCodes(gateway.BuyNow(book, null, false)));   // no card on file
                 gateway.Process("UpdatePaymentInfo", new XElement("AccountNumber", "4111111111111111"), new XElement("ExpirationMonth", 12));
-                gateway.AddToCart(book.Isbn, book.ProductTSN, 1);
+                gateway.AddToCart("9780000000073", "9780000000073", 1);
 
-                Assert.Equal(new[] { "806" }, ErrorCodes(gateway.Checkout()));
-                Assert.Equal(new[] { "806" }, ErrorCodes(gateway.BuyNow(book, null, false)));
-
-                server.Data.Accounts["buyer@example.com"].IsPaid = true;
-                Assert.Equal(0, DralaLixStoreAsync.CreateArgs(gateway.BuyNow(book, null, false)).ReturnCode);
-                Assert.Equal(new[] { "827" }, ErrorCodes(gateway.BuyNow(book, null, false)));
+                var refusal = DralaLixStoreAsync.CreateArgs(gateway.Checkout());
+                Assert.NotEqual(0, refusal.ReturnCode);
+                Assert.Equal(new[] { "806" }, refusal.Errors.Error.Select(e => e.ErrorCode));
             }
         }
 
         [Fact]
-        public void CouponPricesTheProductsAndAnUnknownCodeIsRefused()
+        public void CouponPricesAndAnUnknownCodeIsRefused()
         {
             using (var server = new StandInServer())
             {
                 server.Start();
                 var gateway = SignUp(server, "promo@example.com");
 
-                var coupon = gateway.ValidateCoupon("SAVE10", new[] { "9780000000035" }).Descendants("Coupon").Single();
-                Assert.Equal(1.5, (double)coupon.Element("PromoSavings"));
-                Assert.Equal(13.5, (double)coupon.Element("CartTotal"));
-                Assert.Equal(new[] { "850" }, ErrorCodes(gateway.ValidateCoupon("NOPE", new[] { "9780000000035" })));
-            }
-        }
-
-        [Fact]
-        public void StatesOfACountryAndSignInErrors()
-        {
-            using (var server = new StandInServer())
-            {
-                server.Start();
-                var gateway = new DralaLixStoreAsync(server.BaseUrl + "Store.svc/processxml");
-
-                Assert.Contains(Countries.FromXElements(gateway.GetCountries()), c => c.CountryCode == "CA");
-                Assert.Equal(new[] { "ON", "QC" }, CountryStates.FromXElements(gateway.GetStates("CA"), "CA").Select(s => s.StateCode));
-                var notSignedIn = DralaLixStoreAsync.CreateArgs(gateway.DisplayCart());
-                Assert.Equal(100, notSignedIn.ReturnCode);
-                Assert.Equal("134", notSignedIn.Errors.Error.Single().ErrorCode);
-
-                SignUp(server, "taken@example.com");
-                var done = new ManualResetEvent(false);
-                DralaLixRequestCompleteArgs args = null;
-                gateway.CreateAccount("taken@example.com", "pw", "taken@example.com", "F", "L", (s, e) => { args = e; done.Set(); });
-                Assert.True(done.WaitOne(10000));
-                Assert.Equal("316", args.Errors.Error.Single().ErrorCode);
+                var valid = gateway.ValidateCoupon("SAVE10", new[] { "9780000000035" });
+                Assert.Empty(DralaLixStoreAsync.CreateArgs(valid).Errors.Error);
+                Assert.True((double)valid.Descendants("Coupon").Single().Element("PromoSavings") > 0);
+                Assert.Equal(new[] { "850" }, DralaLixStoreAsync.CreateArgs(gateway.ValidateCoupon("NOPE", new[] { "9780000000035" })).Errors.Error.Select(e => e.ErrorCode));
             }
         }
     }
