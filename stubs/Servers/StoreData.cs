@@ -96,7 +96,7 @@ namespace StandIns.Servers
                 new XElement("PublisherName", b.Publisher),
                 new XElement("ProductTSN", b.Isbn),
                 new XElement("AlternateFormats"),
-                new XElement("ProductFormat", b.Format),
+                new XElement("ProductFormat", b.StoreFormat),
                 new XElement("ProductPreviewAvailable", b.IsFree ? "false" : "true"));
         }
 
@@ -115,6 +115,7 @@ namespace StandIns.Servers
                 lines.Select(l => new XElement("CartLineOut",
                     new XElement("PrimaryKey", new XAttribute("type", "ISBN"), l.Isbn),
                     new XElement("ProductTSN", l.Isbn),
+                    new XElement("ProductBTKey", l.Isbn),
                     new XElement("ProductName", FindBook(l.Isbn).Title),
                     new XElement("Quantity", l.Quantity),
                     new XElement("ProductYourPrice", money(FindBook(l.Isbn).Price)))),

@@ -453,6 +453,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                 DataContext = navigationItem,
                 Header = navigationItem.Title
             };
+            // The title is the tab's header only: the tab's view loads without parameters.
+            navigationItem.Parameters = null;
 
             // The WindowTabItem style is applied only when the application resources define it.
             // Otherwise the tab keeps its default style.
@@ -633,7 +635,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
 
         private void OnRefineCompleted(object sender, SearchCompletedEventArgs e)
         {
-            Dispatcher.BeginInvoke(new Action(() => SearchResults.Clear()));
+            // Cleared before the refined results are set, not after them.
+            Dispatcher.Invoke(new Action(() => SearchResults.Clear()));
 
             this.LoadSearchResults(e);
 
