@@ -59,6 +59,7 @@ namespace StandIns.Servers
             new StandInBook { Isbn = "9780000000059", Title = "Cooking with Rain", Author = "Lena Ost", Publisher = "Kettle", Category = "Cooking", Format = "EPUB", Price = 0m },
             new StandInBook { Isbn = "9780000000066", Title = "Bread and Time", Author = "Lena Ost", Publisher = "Kettle", Category = "Cooking", Format = "EPUB", Price = 4.99m },
             new StandInBook { Isbn = "9780000000073", Title = "Atlas of Old Roads", Author = "Tom Reyes", Publisher = "Atlas House", Category = "History", Format = "Hardcover", Price = 24.00m },
+            new StandInBook { Isbn = "9780000000080", Title = "Soups for Winter", Author = "Lena Ost", Publisher = "Kettle", Category = "Cooking", Format = "Paperback", Price = 11.00m },
         };
 
         /// <summary>
