@@ -34,6 +34,11 @@ namespace TORVALIX.Windows.Views.Shared
         /// after the dialog is closed and opened again.
         /// </summary>
         private Dictionary<Type, object> retainedControls = new Dictionary<Type, object>();
+        /// <summary>
+        /// The one dialog host, shown again on every opening: its panel keeps the retained views,
+        /// which can be the child of one element only.
+        /// </summary>
+        private DialogView _dialogView;
         #endregion
 
         #region Public events
@@ -60,7 +65,11 @@ namespace TORVALIX.Windows.Views.Shared
                     // history can no longer drive OnNavigating.
                     _dialogNavigationModel.Navigating -= new EventHandler<NavigationEventArgs>(OnNavigating);
                     // Clearing the current view means the next OnNavigating finds no old view to
-                    // obscure.
+                    // obscure, so a page that is not retained leaves the host here.
+                    if (Instance.CurrentView != null && Instance.CurrentView.Lifetime != ApplicationViewLifetime.Retained)
+                    {
+                        Views.Remove(Instance.CurrentView);
+                    }
                     Instance.CurrentView = null;
                     RegionView.HideDialog(this);
                     // Focus is given back through a deferred call rather than inline, after
@@ -182,7 +191,11 @@ namespace TORVALIX.Windows.Views.Shared
             }
             else if( modalRegion.Views.Count() == 0)
             {
-                dialogView = new DialogView();
+                if (_dialogView == null)
+                {
+                    _dialogView = new DialogView();
+                }
+                dialogView = _dialogView;
                 modalRegion.Add(dialogView);
                 
             }
