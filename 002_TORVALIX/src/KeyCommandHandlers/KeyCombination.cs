@@ -2,9 +2,10 @@ namespace TORVALIX.Windows
 {
     /// <summary>
     /// Keys a key command handler acts on. KeyCommandManager yields only the keyboard values; the
-    /// hardware-button names that handlers list share their value with the keyboard shortcut of
-    /// the same action, so a shortcut reaches the handler's action. The colour buttons, Done and
-    /// SelectAll have no keyboard shortcut.
+    /// hardware-button names from Tool1 to Enter share their value with the keyboard shortcut of
+    /// the same action, so a shortcut reaches the handler's action. The blue, red and yellow
+    /// buttons, Done and SelectAll have no keyboard shortcut and values of their own, so a
+    /// handler that lists them does not take a shortcut from another handler.
     /// </summary>
     public enum KeyCombination
     {
@@ -43,7 +44,7 @@ namespace TORVALIX.Windows
         /// <summary>Selected book's information.</summary>
         Enter = Ctrl_I,
 
-        BlueButton,
+        BlueButton = Ctrl_T + 1,
         RedButton,
         YellowButton,
         Done,

@@ -20,7 +20,8 @@ namespace TORVALIX.KeyCommandHandlers
         public MainWindowKeyHandler()
             : base()
         {
-            // Tool1 to Tool4 map to settings, library, store and sign out.
+            // Tool1 to Tool4 map to settings, library, store and sign out; Previous and Next go
+            // through the main navigation history.
             Actions = new Dictionary<KeyCombination, System.Action>() 
             {
                 { KeyCombination.Tool1, () =>
@@ -47,13 +48,23 @@ namespace TORVALIX.KeyCommandHandlers
                     {
                         SignOut();
                     }
+                },
+                { KeyCombination.Previous, () =>
+                    {
+                        ApplicationModel.Current.Navigation.NavigateBack();
+                    }
+                },
+                { KeyCombination.Next, () =>
+                    {
+                        ApplicationModel.Current.Navigation.NavigateForward();
+                    }
                 }
             };
         }
 
         /// <summary>
-        /// Each navigation key is refused while its target view is already current; unmapped keys
-        /// are refused.
+        /// Each navigation key is refused while its target view is already current, and the library
+        /// and store keys before the first navigation (the EULA); unmapped keys are refused.
         /// </summary>
         protected override bool CanExecute(KeyCombination keyCombination)
         {
@@ -62,10 +73,14 @@ namespace TORVALIX.KeyCommandHandlers
                 case KeyCombination.Tool1:
                     return !(DialogViewModel.Instance.CurrentView is SettingsView);
                 case KeyCombination.Tool2:
-                    return ApplicationModel.Current.Navigation.CurrentItem.Type != typeof(LibraryView);
+                    return ApplicationModel.Current.Navigation.CurrentItem != null &&
+                        ApplicationModel.Current.Navigation.CurrentItem.Type != typeof(LibraryView);
                 case KeyCombination.Tool3:
-                    return ApplicationModel.Current.Navigation.CurrentItem.Type != typeof(StoreView);
+                    return ApplicationModel.Current.Navigation.CurrentItem != null &&
+                        ApplicationModel.Current.Navigation.CurrentItem.Type != typeof(StoreView);
                 case KeyCombination.Tool4:
+                case KeyCombination.Previous:
+                case KeyCombination.Next:
                     return true;
                 default:
                     return false;

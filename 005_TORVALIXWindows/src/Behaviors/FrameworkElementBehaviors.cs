@@ -159,12 +159,24 @@ namespace TORVALIX.Windows.Behaviors
                 _commandHandler.Register(Target);
                 // Each attach adds one more router, so attaching twice without detaching leaves
                 // two subscriptions for the same parent type.
-                CommandMananger.CommandHandlerCache[Parent.GetType()] += _commandHandler.CommandRouter;
+                CommandMananger.CommandHandlerCache[Parent.GetType()] += RouteWhileLoaded;
             }
 
             public void Detach()
             {
-                CommandMananger.CommandHandlerCache[Parent.GetType()] -= _commandHandler.CommandRouter;
+                CommandMananger.CommandHandlerCache[Parent.GetType()] -= RouteWhileLoaded;
+            }
+
+            /// <summary>
+            /// A view that was left keeps its entry in the cache; only an element that is still
+            /// loaded passes the key on, so a key acts once, on the view shown.
+            /// </summary>
+            private void RouteWhileLoaded(object sender, EventArgs args)
+            {
+                if (Target.IsLoaded)
+                {
+                    _commandHandler.CommandRouter(sender, args);
+                }
             }
         }
     }
