@@ -7,8 +7,9 @@ using TORVALIX.Windows.Views;
 namespace TORVALIX.Mirevex.Windows.Views.GetStarted
 {
     /// <summary>
-    /// The application tour, shown in the "TourRegion" of the start screen and of the help
-    /// settings. Its last step publishes a <see cref="TourMessage"/> saying what the user chose.
+    /// The application tour, shown in the main window's "TourRegion" (above the dialogs) from the
+    /// start screen and from the help settings. Its last step closes it and publishes a
+    /// <see cref="TourMessage"/> saying what the user chose.
     /// </summary>
     public class TourView : ApplicationView
     {
@@ -35,8 +36,10 @@ namespace TORVALIX.Mirevex.Windows.Views.GetStarted
             get { return new RelayCommand(param => Publish(new TourMessage())); }
         }
 
-        private static void Publish(TourMessage message)
+        private void Publish(TourMessage message)
         {
+            // The tour closes itself: the start screen, which also closes it, may be gone.
+            RegionView.GetRegion(this, "TourRegion").Remove(this);
             Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IEventAggregator>().Publish(message);
         }
     }
