@@ -308,6 +308,10 @@ namespace TORVALIX.Mirevex.Windows.Views.Application
             // Sets the initial maximize state. The handler ignores both arguments, so nulls are
             // acceptable.
             OnStateChanged(null, null);
+            // The first navigation comes before these subscriptions, so the shopping and
+            // connection states are set once here as well.
+            InvalidateShoppingState();
+            OnIsConnectedChanged(null, null);
         }
         private void OnShoppingCartChanged(Object sender, EventArgs e)
         {
@@ -409,12 +413,15 @@ namespace TORVALIX.Mirevex.Windows.Views.Application
             });
         }
         /// <summary>
-        /// Shopping availability is sent only on navigation. Until the first navigation, neither
-        /// state has been requested from here.
+        /// Shopping availability is sent on every navigation, and once from Initialize.
         /// </summary>
         private void OnNavigating(object sender, TORVALIX.Navigation.NavigationEventArgs e)
         {
             InvalidateNavigationState(e.Item.Type);
+            InvalidateShoppingState();
+        }
+        private void InvalidateShoppingState()
+        {
             if (Platform.Instance.HideShoppingCapability)
             {
                 NotifyStateChanged(ShoppingAvailableState.ShoppingNotAvailable);
