@@ -450,6 +450,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading
                 // also update the bookmark status
                 NotifyPropertyChanged(() => IsBookmarkedLeft);
                 NotifyPropertyChanged(() => IsBookmarkedRight);
+                NotifyPropertyChanged(() => IsLeftPage);
             }
         }
 
@@ -481,6 +482,15 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading
                 ProcessFavorite(false, value);
                 NotifyPropertyChanged(() => IsBookmarkedRight);
             }
+        }
+
+        /// <summary>
+        /// True when the page at PageNumber is a left (odd) page: shown alone, its bookmark is
+        /// IsBookmarkedLeft, while an even page's is IsBookmarkedRight.
+        /// </summary>
+        public bool IsLeftPage
+        {
+            get { return GetPage(true) == (int)Math.Floor(PageNumber); }
         }
 
         /// <summary>
