@@ -61,11 +61,13 @@ namespace TORVALIX.Data.Documents.Access
         }
 
         /// <summary>
-        /// True when the fixed pages are real pages rather than placeholders for the EPUB.
+        /// True when the book declares its fixed pages as a second format beside the EPUB (the
+        /// XpsPlaceholder feature, named in any case), the rule ReadingViewModel.HasMultipleFormats
+        /// offers the choice by.
         /// </summary>
         public bool HasXpsContent
         {
-            get { return GetFeature("XpsPlaceholder") == null; }
+            get { return Features.Any(f => string.Equals(f.Name, "XpsPlaceholder", System.StringComparison.CurrentCultureIgnoreCase)); }
         }
 
         /// <summary>
