@@ -91,8 +91,9 @@ namespace TORVALIX.Data.Documents.Settings
         /// <summary>
         /// For each different-colour highlight: it is dropped if item strictly covers it. It is
         /// split in two if it strictly covers item. Otherwise the end that item overlaps is cut
-        /// off. Text is cut by space-separated words, so each word index is assumed to be one word
-        /// of Text.
+        /// off. Ranges end before their End word, so the cut pieces end or start where item
+        /// starts or ends. Text is cut by space-separated words, so each word index is assumed to
+        /// be one word of Text.
         /// </summary>
         private void SeparateDifferent(AnnotationInfo item, List<AnnotationInfo> overlappingDiff)
         {
@@ -113,21 +114,21 @@ namespace TORVALIX.Data.Documents.Settings
                     AnnotationInfo oldAnnot = annot.Clone();
                     var newAnnot = annot;
                     updateStart = new TextPosition(item.TextRange.Start.PartIndex, item.TextRange.Start.BlockIndex,
-                                                   item.TextRange.Start.WordIndex - 1, 0);
+                                                   item.TextRange.Start.WordIndex, 0);
                     oldAnnot.TextRange = new TextRange(oldAnnot.TextRange.Start, updateStart);
-                    // Example: annot covers words 3..10 and item covers 5..6. The first part
-                    // becomes 3..4 and takes 5-3 = 2 words.
+                    // Example: annot covers words 3 to 10 (range 3..11) and item words 5 and 6
+                    // (5..7). The first part becomes 3..5 and takes 5-3 = 2 words.
                     oldAnnot.Text = string.Join(" ", originalText.Split(new[] {' '}, System.StringSplitOptions.RemoveEmptyEntries)
                                           .Take(item.TextRange.Start.WordIndex - oldAnnot.TextRange.Start.WordIndex)
                                           .ToArray());
               
                     Items.Add(oldAnnot);
                     updateStart = new TextPosition(item.TextRange.End.PartIndex, item.TextRange.End.BlockIndex,
-                                                   item.TextRange.End.WordIndex+1, 0);
+                                                   item.TextRange.End.WordIndex, 0);
                     newAnnot.TextRange = new TextRange(updateStart, newAnnot.TextRange.End);
-                    // oldAnnot kept annot's original start. Continuing the example: index = 6-3+1
-                    // = 4, so the second part is 7..10 and skips 4 words.
-                    var index = item.TextRange.End.WordIndex - oldAnnot.TextRange.Start.WordIndex + 1;
+                    // oldAnnot kept annot's original start. Continuing the example: index = 7-3
+                    // = 4, so the second part is 7..11 and skips 4 words.
+                    var index = item.TextRange.End.WordIndex - oldAnnot.TextRange.Start.WordIndex;
                     newAnnot.Text = string.Join(" ", originalText.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries)
                                                  .Skip(index).ToArray());
                     _eventAggregator.Publish(new InvalidateHighlightMessage(oldAnnot));
@@ -135,11 +136,11 @@ namespace TORVALIX.Data.Documents.Settings
                 }
                 else if (item.TextRange.End < annot.TextRange.End && item.TextRange.End >= annot.TextRange.Start)
                 {
-                    // Example: annot 3..10 and item 1..5. index = 5-3+1 = 3, so annot becomes
-                    // 6..10 and drops its first 3 words.
-                    var index = item.TextRange.End.WordIndex - annot.TextRange.Start.WordIndex + 1;
+                    // Example: annot 3..11 and item 1..6. index = 6-3 = 3, so annot becomes
+                    // 6..11 and drops its first 3 words.
+                    var index = item.TextRange.End.WordIndex - annot.TextRange.Start.WordIndex;
                     updateStart = new TextPosition(item.TextRange.End.PartIndex, item.TextRange.End.BlockIndex,
-                                                   item.TextRange.End.WordIndex + 1, 0);
+                                                   item.TextRange.End.WordIndex, 0);
                     annot.TextRange = new TextRange(updateStart, annot.TextRange.End);
                     annot.Text = string.Join(" ", originalText.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries)
                               .Skip(index).ToArray());
@@ -149,10 +150,10 @@ namespace TORVALIX.Data.Documents.Settings
                 else if (item.TextRange.Start > annot.TextRange.Start && item.TextRange.Start <= annot.TextRange.End)
                 {
                     updateStart = new TextPosition(item.TextRange.Start.PartIndex, item.TextRange.Start.BlockIndex,
-                                                   item.TextRange.Start.WordIndex - 1, 0);
+                                                   item.TextRange.Start.WordIndex, 0);
                     annot.TextRange = new TextRange(annot.TextRange.Start, updateStart);
-                    // annot's start is unchanged at this point. Example: annot 3..10 and item
-                    // 7..12 gives 3..6, taking 7-3 = 4 words.
+                    // annot's start is unchanged at this point. Example: annot 3..11 and item
+                    // 7..12 gives 3..7, taking 7-3 = 4 words.
                     annot.Text = string.Join(" ",
                                              originalText.Split(new[] {' '}, System.StringSplitOptions.RemoveEmptyEntries)
                                                          .Take(item.TextRange.Start.WordIndex -
@@ -167,8 +168,9 @@ namespace TORVALIX.Data.Documents.Settings
         }
 
         /// <summary>
-        /// Item absorbs the union of all same-colour ranges. The absorbed highlights are then
-        /// removed.
+        /// Item absorbs the union of all same-colour ranges and their words: the earlier one's
+        /// words, then the later one's words past the earlier one's end (word indices as in
+        /// SeparateDifferent). The absorbed highlights are then removed.
         /// </summary>
         private void MergeSame(AnnotationInfo item, List<AnnotationInfo> overlappingSame)
         {
@@ -176,6 +178,19 @@ namespace TORVALIX.Data.Documents.Settings
 
             foreach (var annot in overlappingSame)
             {
+                var first = annot.TextRange.Start < item.TextRange.Start ? annot : item;
+                var last = annot.TextRange.Start < item.TextRange.Start ? item : annot;
+                if (last.TextRange.End > first.TextRange.End)
+                {
+                    item.Text = string.Join(" ", first.Text.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries)
+                        .Concat(last.Text.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries)
+                                    .Skip(first.TextRange.End.WordIndex - last.TextRange.Start.WordIndex))
+                        .ToArray());
+                }
+                else
+                {
+                    item.Text = first.Text;
+                }
                 item.TextRange = TextRange.Union(item.TextRange, annot.TextRange);
             }
             _eventAggregator.Publish(new InvalidateHighlightMessage(item));
