@@ -92,7 +92,6 @@ namespace TORVALIX.Data.Documents.Rendering.Epub
 
         public EpubPageRenderer(IDocumentAccess documentAccess)
         {
-            _webCoreManager.Initialize();
             RenderingSettings = FlowRenderingSettings.DefaultSettings;
             PageMargin = _defaultMargin;
             _epubFile = new EpubFile(documentAccess);
@@ -100,6 +99,8 @@ namespace TORVALIX.Data.Documents.Rendering.Epub
             _isRendering = false;
             _partInfos = new Dictionary<int, EpubPartInfo>(_epubFile.Parts.Count);
             _stylesheetHelper = new StylesheetHelper();
+            // Entered last, so a book that fails to parse never holds the web core.
+            _webCoreManager.Initialize();
         }
 
         public void InvalidatePagination(int partIndex)
@@ -1141,13 +1142,14 @@ namespace TORVALIX.Data.Documents.Rendering.Epub
         {
             if (_webView != null)
             {
-                // The view is disposed before the core is shut down, and the shutdown also
-                // releases the WebCoreManager monitor.
+                // The view is disposed before the core is shut down.
                 _webView.Dispose();
                 _webView = null;
-                _webCoreManager.Shutdown();
-                GC.Collect();
             }
+            // The constructor entered the core whether or not a view was made, so the shutdown,
+            // which also releases the WebCoreManager monitor, always runs (Dispose calls this once).
+            _webCoreManager.Shutdown();
+            GC.Collect();
         }
 
         public void Dispose()
