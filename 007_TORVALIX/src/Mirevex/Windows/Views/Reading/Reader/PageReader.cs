@@ -174,7 +174,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Reader
                 }
 
                 // If we couldn't find a readable block, clear out position so we don't do anything.
-                if (partIndex >= _documentStructure.PartCount)
+                if (firstReadableBlock == null)
                 {
                     position = TextPosition.Invalid;
                 }
