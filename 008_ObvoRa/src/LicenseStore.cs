@@ -106,14 +106,15 @@ namespace ObvoRa
         }
 
         /// <summary>
-        /// True while this device holds a device key, that is since it last asked for a licence
-        /// and until the store is cleared.
+        /// True while this device holds a licence the server granted to it, that is since a licence
+        /// request succeeded and until the store is cleared. The device key alone does not count:
+        /// every request makes it, also one that is refused.
         /// </summary>
         public bool IsDeviceRegistered()
         {
             lock (sync)
             {
-                return File.Exists(DeviceKeyPath);
+                return Directory.GetFiles(folder, "*.lic").Length > 0;
             }
         }
 

@@ -12,6 +12,20 @@ namespace Midezo.Tests.Drm
     {
         private static readonly string Tomorrow = DateTime.Now.AddDays(1).ToString("s");
 
+        /// <summary>
+        /// LicenseAcquirer's request makes the device key, then signing with the app key fails.
+        /// </summary>
+        [Fact]
+        public void RefusedRequestLeavesTheDeviceUnregistered()
+        {
+            var store = LicenseStore.Instance;
+
+            Assert.NotEmpty(store.GetDevicePublicKey());
+            Assert.Throws<SolmeliaException>(() => store.SignDataWithAppKey(new byte[] { 1 }));
+
+            Assert.False(store.IsDeviceRegistered());
+        }
+
         [Fact]
         public void ExpiredLicenceIsRefused()
         {
