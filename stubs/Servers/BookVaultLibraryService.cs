@@ -128,8 +128,9 @@ namespace StandIns.Servers
         }
 
         /// <summary>
-        /// 400 with the file host's address of a held book; 401 for a book not held, 410 for a
-        /// loan past its end. Purchased (type 1) XPS books come with SOLMELIA DRM.
+        /// 400 with the file host's address of a held book, in the format that the client
+        /// information prefers (XPS for "XPS-PDF"); 401 for a book not held, 410 for a loan past
+        /// its end. Purchased (type 1) XPS books come with SOLMELIA DRM.
         /// </summary>
         private static XElement Download(XElement call, StandInAccount account, StandInData data)
         {
@@ -146,7 +147,9 @@ namespace StandIns.Servers
                 return Result(action, 410, "The loan has ended");
             }
             bool drm = Value(call, "transactionType") == "1" && book.Format == "XPS";
-            return Result(action, 400, null, new XElement(Ns + "Url", FileHostService.BookUrl(data, book, drm)));
+            var preferred = XElement.Parse(Value(call, "clientInfo") ?? "<ClientInfo/>").Descendants("BookInfo").Select(b => (string)b.Attribute("PreferredFormat")).FirstOrDefault();
+            bool xps = preferred == null ? book.Format == "XPS" : preferred.StartsWith("XPS");
+            return Result(action, 400, null, new XElement(Ns + "Url", FileHostService.BookUrl(data, book, xps, drm)));
         }
     }
 }

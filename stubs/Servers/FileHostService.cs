@@ -1,6 +1,7 @@
 // Stand-in: the file host of book and cover downloads. Books are built from the catalogue entry on
-// each request: a one-page XPS (with the program's Metadata.xml part, declaring SOLMELIA DRM when
-// asked) or a one-chapter EPUB. Covers are a 1x1 JPEG at the cover service's path.
+// each request, in the format the address asks for: a one-page XPS (with the program's Metadata.xml
+// part, declaring SOLMELIA DRM when asked) or a one-chapter EPUB. Covers are a 1x1 JPEG at the
+// cover service's path.
 using System;
 using System.IO;
 using System.Net;
@@ -20,11 +21,19 @@ namespace StandIns.Servers
             "/9j/2wBDAAEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQH/wAALCAABAAEBAREA/8QAFAABAAAAAAAAAAAAAAAAAAAAAP/EABQQAQAAAAAAAAAAAAAAAAAAAAD/2gAIAQEAAD8AP//Z");
 
         /// <summary>
-        /// The address the vault hands out for a book file.
+        /// The address of a book file, as XPS or as EPUB.
         /// </summary>
-        public static string BookUrl(StandInData data, StandInBook book, bool drm)
+        public static string BookUrl(StandInData data, StandInBook book, bool xps, bool drm)
         {
-            return data.BaseUrl + BooksPath.TrimStart('/') + book.Isbn + (book.Format == "XPS" ? ".xps" : ".epub") + (drm ? "?drm=1" : "");
+            return data.BaseUrl + BooksPath.TrimStart('/') + book.Isbn + (xps ? ".xps" : ".epub") + (drm ? "?drm=1" : "");
+        }
+
+        /// <summary>
+        /// The address of a book's cover.
+        /// </summary>
+        public static string CoverUrl(StandInData data, string isbn)
+        {
+            return data.BaseUrl + CoverPath.TrimStart('/') + "?IdentifierValue=" + isbn;
         }
 
         public bool TryHandle(HttpListenerContext context, StandInData data)
@@ -37,7 +46,7 @@ namespace StandIns.Servers
             string isbn = path == CoverPath ? context.Request.QueryString["IdentifierValue"] : Path.GetFileNameWithoutExtension(path);
             var book = data.FindBook(isbn);
             string extension = Path.GetExtension(path);
-            if (book == null || (path != CoverPath && extension != (book.Format == "XPS" ? ".xps" : ".epub")))
+            if (book == null || (path != CoverPath && extension != ".xps" && extension != ".epub"))
             {
                 StandInServer.Reply(context, 404, "text/plain", "No such file");
             }

@@ -1,5 +1,6 @@
 // Stand-in: CatalogBrowse.svc/Catalog/{storeId}/{code} lists catalogs (WHATSNEW, FEATURED,
-// COLLECTIONS); CatalogBrowse.svc/Catalog/{storeId}/{id}/Books/{page} lists a page of 12 books.
+// COLLECTIONS), each pictured by its first book's cover; CatalogBrowse.svc/Catalog/{storeId}/{id}/Books/{page}
+// lists a page of 12 books.
 using System;
 using System.Linq;
 using System.Net;
@@ -33,7 +34,7 @@ namespace StandIns.Servers
                 reply = new XElement("ArrayOfCatalog", data.StoreCatalogs(parts[at + 3]).Select(c => new XElement("Catalog",
                     new XElement("CatalogId", c.Key), new XElement("Title", c.Value),
                     new XElement("Description", c.Value + ": " + data.CatalogBooks(c.Key).Count + " books"),
-                    new XElement("ImageUrl", data.BaseUrl + "images/" + c.Key + ".png"))));
+                    new XElement("ImageUrl", FileHostService.CoverUrl(data, data.CatalogBooks(c.Key).Select(b => b.Isbn).FirstOrDefault())))));
             }
             StandInServer.Reply(context, 200, "text/xml; charset=utf-8", reply.ToString());
             return true;

@@ -97,7 +97,7 @@ namespace StandIns.Servers
             StandInAccount account;
             if (library == null || user == null || !data.Accounts.TryGetValue(user, out account)
                 || (account.LibraryId != null && account.LibraryId != library.Id)
-                || (library.PinRequired && account.Password != password))
+                || ((library.PinRequired || library.Authentication == "Password") && account.Password != password))
             {
                 StandInServer.Reply(context, 403, "text/plain", "Invalid library card number and PIN");
                 return;
