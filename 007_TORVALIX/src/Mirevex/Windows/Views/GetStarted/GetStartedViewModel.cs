@@ -37,7 +37,7 @@ namespace TORVALIX.Mirevex.Windows.Views.GetStarted
         private System.Windows.Controls.Button _landscapeSignUpButton;
         private System.Windows.Controls.Button _portraitSignUpButton;
         private readonly TORVALIX.Security.MidezoVendorClient _midezoVendorClient;
-        private UserStates _userState;
+        private UserStates _userState = UserStates.Returning;
 
         private enum PasswordValidationStates
         {
