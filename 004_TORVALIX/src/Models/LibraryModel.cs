@@ -78,6 +78,11 @@ namespace TORVALIX.Models
             // that already exist locally.
             LoadLocal(null, ShouldCancelBackgroundTask);
             LoadBookVaultCache();
+
+            // Created after a sign-in (the automatic one at start) has completed: its
+            // LoginCompleted was missed, so the vault books are loaded as that event would.
+            if (AuthenticationModel.Current.IsAuthenticated)
+                OnLoginCompleted(this, null);
         }
 
         public override void Release()
