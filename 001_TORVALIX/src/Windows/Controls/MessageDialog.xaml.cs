@@ -491,6 +491,7 @@ namespace TORVALIX.Windows.Controls
                     this.IsCancelVisible = true;
                     break;
 
+                case MessageDialogButtons.RetryYes:
                 case MessageDialogButtons.RetryCancel:
                     this.OkButtonText = "messaging_view_retry".Lookup();
                     this.CancelButtonText = "messaging_view_cancel".Lookup();
@@ -524,6 +525,12 @@ namespace TORVALIX.Windows.Controls
             if (buttons == MessageDialogButtons.Ok)
             {
                 Result = MessageDialogResult.Ok;
+            }
+
+            // Retry of a Retry/Yes dialog answers Yes (try again).
+            if (buttons == MessageDialogButtons.RetryYes && Result == MessageDialogResult.Ok)
+            {
+                Result = MessageDialogResult.Yes;
             }
 
             return Result;
