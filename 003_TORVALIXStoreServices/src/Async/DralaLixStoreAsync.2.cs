@@ -269,6 +269,11 @@ namespace TORVALIX.Store.Services.Async
                 }).ToList();
                 args.Errors = new Errors { count = errors.Count.ToString(), Error = errors };
             }
+            else
+            {
+                // No reply: the gateway could not be reached, which is an error, not a success.
+                args.Errors = new Errors { count = "1", Error = new List<ErrorsError> { new ErrorsError { ErrorText = GetLastErrorMsg() } } };
+            }
             return args;
         }
 

@@ -341,8 +341,9 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
         /// </summary>
         private void ConnectionHelper_IsConnectedChanged(object sender, EventArgs e)
         {
-            // Submit credentials for login when Connection becomes Online
-            if (ConnectionHelper.IsConnected)
+            // Submit credentials for login when Connection becomes Online; signed out (no
+            // credentials held) there is nothing to submit.
+            if (ConnectionHelper.IsConnected && AuthenticationModel.Current.HasCredentials)
             {
                 ((UserSettings)AuthenticationModel.Current.CurrentUser).Username = UiState.Instance.Username;
                 ((UserSettings)AuthenticationModel.Current.CurrentUser).Password = UiState.Instance.Password;
