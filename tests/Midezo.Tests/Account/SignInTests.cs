@@ -69,6 +69,20 @@ namespace Midezo.Tests.Account
         }
 
         [Fact]
+        public void PasswordLibraryRefusesAWrongPassword()
+        {
+            using (var s = Start())
+            {
+                s.Data.Accounts["reader"] = new StandInAccount { Username = "reader", Password = "secret", LibraryId = "1003" };
+                var client = new MidezoVendorClient(s.BaseUrl);
+                string token = client.AuthenticateVendor("1003");
+
+                Assert.Throws<UnauthorizedAccessException>(() => client.AuthenticatePatron("reader", "", "1003", token));
+                Assert.NotNull(client.AuthenticatePatron("reader", "secret", "1003", token));
+            }
+        }
+
+        [Fact]
         public void VaultRefusesUnknownIdAndServerErrorsThrow()
         {
             using (var s = Start())

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
+using System.Xml.Linq;
 using StandIns.Servers;
 using TORVALIX.Configuration;
 using TORVALIX.Data;
@@ -85,8 +87,9 @@ namespace Midezo.Tests.Library
         [Fact]
         public void FreeEpubIsDownloadedIntoTheLibrary()
         {
+            var feed = XDocument.Load(_server.BaseUrl + "GutenbergFreeBooks.svc/get?max-results=10&start-index=1&q=rain");
             var book = new LibraryBook { Title = "Cooking with Rain", Author = "Lena Ost", Isbn = EpubIsbn, Source = BookSources.Gutenberg,
-                DownloadUri = _server.BaseUrl + "files/books/" + EpubIsbn + ".epub" };
+                DownloadUri = feed.Descendants(XName.Get("downloadurl", "http://www.w3.org/2005/Atom")).Single().Value };
             var downloader = new BookDownloader();
 
             var seen = RunToEnd(downloader, () => downloader.Download(book, new VaultSettings { BookVaultUrl = _server.BaseUrl }));

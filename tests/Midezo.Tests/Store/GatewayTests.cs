@@ -99,6 +99,16 @@ namespace Midezo.Tests.Store
         }
 
         [Fact]
+        public void UnreachableStoreIsAnErrorNotASentPassword()
+        {
+            var done = new ManualResetEvent(false);
+            DralaLixRequestCompleteArgs args = null;
+            new DralaLixStoreAsync("http://localhost:1/Store.svc/processxml").ForgotPassword("a@example.com", (s, e) => { args = e; done.Set(); });
+            Assert.True(done.WaitOne(10000));
+            Assert.NotEqual("0", args.Errors.count);
+        }
+
+        [Fact]
         public void StatesOfACountryAndSignInErrors()
         {
             using (var server = new StandInServer())
