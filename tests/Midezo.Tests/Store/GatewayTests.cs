@@ -80,5 +80,15 @@ namespace Midezo.Tests.Store
                 Assert.Equal(new[] { "850" }, DralaLixStoreAsync.CreateArgs(gateway.ValidateCoupon("NOPE", new[] { "9780000000035" })).Errors.Error.Select(e => e.ErrorCode));
             }
         }
+
+        [Fact]
+        public void UnreachableStoreIsAnErrorNotASentPassword()
+        {
+            var done = new ManualResetEvent(false);
+            DralaLixRequestCompleteArgs args = null;
+            new DralaLixStoreAsync("http://localhost:1/Store.svc/processxml").ForgotPassword("a@example.com", (s, e) => { args = e; done.Set(); });
+            Assert.True(done.WaitOne(10000));
+            Assert.NotEqual("0", args.Errors.count);
+        }
     }
 }
