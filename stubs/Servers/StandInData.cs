@@ -19,8 +19,8 @@ namespace StandIns.Servers
         /// <summary>"XPS" or "EPUB" (e-books), or a printed binding such as "Hardcover".</summary>
         public string Format { get; set; }
         public bool IsEBook { get { return Format == "XPS" || Format == "EPUB"; } }
-        /// <summary>The format as the store names it: "eBook" for an e-book, else the binding.</summary>
-        public string StoreFormat { get { return IsEBook ? "eBook" : Format; } }
+        /// <summary>The format as the store names it: "Digital Download" for an e-book, else the binding.</summary>
+        public string StoreFormat { get { return IsEBook ? "Digital Download" : Format; } }
         public decimal Price { get; set; }
         public bool IsFree { get { return Price == 0m; } }
     }
