@@ -57,26 +57,27 @@ namespace TORVALIX.Globalization
         public static void SetCurrentUiCulture(String uiCulture)
         {
             // The stream is opened only to check that the strings dictionary exists. A missing one
-            // is logged (the strings then come from en-US), but the culture is still switched.
+            // is reported, but the culture is still switched.
             Uri uri = LocalizedStrings.StringsResourceDictionaryUri(uiCulture);
 
-            StreamResourceInfo uriResource = null;
             try
             {
-                uriResource = Application.GetResourceStream(uri);
+                var uriResource = Application.GetResourceStream(uri);
+                if (uriResource == null)
+                {
+                    MessageDialog.Alert("Missing localized strings: " + uiCulture);
+                }
+                else
+                {
+                    // done, close the stream
+                    uriResource.Stream.Close();
+                }
             }
             catch (IOException e)
             {
+                // A culture whose strings are not shipped is only logged (at start no dialog can
+                // show before the first window), and its strings come from en-US.
                 Diagnostics.LogHelper.WriteToLog(e);
-            }
-            if (uriResource == null)
-            {
-                MessageDialog.Alert("Missing localized strings: " + uiCulture);
-            }
-            else
-            {
-                // done, close the stream
-                uriResource.Stream.Close();
             }
 
             // Throws CultureNotFoundException for names that .NET does not know.
