@@ -644,9 +644,15 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
 			catch (Exception error)
 			{
 				// With _pageRenderer null, Update skips all rendering work. The finally clears
-				// _documentAccessToOpen so a failed open is not retried on every pass.
+				// _documentAccessToOpen so a failed open is not retried on every pass. A renderer
+				// already made is disposed here, on the thread that made it, so it lets go of the
+				// web core that the next book needs.
 				PageSize = null;
 				_documentAccess = null;
+				if (_pageRenderer != null)
+				{
+					_pageRenderer.Dispose();
+				}
 				_pageRenderer = null;
 
 				var handler = DocumentOpenFailed;
