@@ -1132,9 +1132,15 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
 			{
 				this.StoreModelRef.BookDetailsRetrieved -= BookDetailsRetrieved;
 
-				// A library book stays: Delete, Early return and Download act on it.
+				// A library book stays: Delete, Early return and Download act on it. It takes the
+				// store's price, which its purchase state reads (a price-0 library book is not sold).
 				if (!(Book is LibraryBook))
 					this.Book = e.Book;
+				else
+				{
+					Book.Price = e.Book.Price;
+					Book.Currency = e.Book.Currency;
+				}
 				
 				// The default format takes the retrieved price so that the format list shows it.
 				_defaultFomat.Price = Book.UserSellingPrice;
