@@ -692,6 +692,9 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
             }
 
             MoreResultsButtonVisibility = Visibility.Collapsed;
+            // Appended books change neither property by themselves.
+            NotifyPropertyChanged(() => IsResultsEmpty);
+            NotifyPropertyChanged(() => SearchResultsCount);
 
             NotifyStateChanged(SearchStates.SearchActive);
         }
