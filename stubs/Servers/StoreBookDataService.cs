@@ -37,6 +37,8 @@ namespace StandIns.Servers
                 new XElement(Ns + "Price", book.Price.ToString(CultureInfo.InvariantCulture)),
                 new XElement(Ns + "Currency", data.StoreCurrency),
                 new XElement(Ns + "ProductTSN", book.Isbn),
+                new XElement(Ns + "IsMajorsLoaded", "true"),
+                new XElement(Ns + "PreviewAvailable", book.IsFree ? "false" : "true"),
                 new XElement(Ns + "Summary", book.Title + " by " + book.Author + " (" + book.Category + ")"));
             StandInServer.Reply(context, 200, "text/xml; charset=utf-8", xml.ToString());
             return true;

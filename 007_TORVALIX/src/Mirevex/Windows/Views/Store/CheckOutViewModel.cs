@@ -351,6 +351,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                 
                  
                 IsPromoApplied = true;
+                NotifyPropertyChanged(() => PromoDiscount);
                 NotifyPropertyChanged(() => PriceWithPromo);
                 NotifyPropertyChanged(() => IsPromoApplied);
                 NotifyPropertyChanged(() => Price);

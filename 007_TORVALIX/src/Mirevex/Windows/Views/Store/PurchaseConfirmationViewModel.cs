@@ -396,6 +396,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                 PromoDiscount = " =" + CurrencyHelper.PriceToString(e.PromoSavings);
                 PriceWithPromo = CurrencyHelper.PriceToString(e.CartTotal);
                 IsPromoApplied = true;
+                NotifyPropertyChanged<string>(() => PromoDiscount);
                 NotifyPropertyChanged<string>(() => PriceWithPromo);
                 NotifyPropertyChanged<bool>(() => IsPromoApplied);
                 NotifyPropertyChanged<string>(() => Price);
