@@ -817,13 +817,16 @@ namespace TORVALIX.Models
             // show books that need to be archived
             foreach (var book in Books)
             {
-                // Books being archived or already archived stay listed after sign-out. All others
-                // are removed, and every book's IsArchived flag is cleared.
-                if (book.Status != BookStatus.Archiving && book.Status != BookStatus.Archived)
+                // Books stored on this computer stay listed after sign-out, without the vault flag.
+                // All others are removed; they keep the flag, as the vault cache holds them.
+                if (!book.IsLocal)
                 {
                     booksToRemove.Add(book);
                 }
-                book.IsArchived = false;
+                else
+                {
+                    book.IsArchived = false;
+                }
             }
 
             foreach (var book in booksToRemove)
