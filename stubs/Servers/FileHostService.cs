@@ -1,7 +1,7 @@
 // Stand-in: the file host of book and cover downloads. Books are built from the catalogue entry on
 // each request, in the format the address asks for: a one-page XPS (with the program's Metadata.xml
-// part, declaring SOLMELIA DRM when asked) or a one-chapter EPUB. Covers are a 1x1 JPEG at the
-// cover service's path.
+// part, declaring SOLMELIA DRM when asked, and the flow files of one section and one page) or a
+// one-chapter EPUB. Covers are a 1x1 JPEG at the cover service's path.
 using System;
 using System.IO;
 using System.Net;
@@ -132,7 +132,10 @@ namespace StandIns.Servers
                 "Documents/1/Other/TORVALIX/Metadata.xml", "<Metadata PackagerVersion=\"1.0\"><Title Main=\"" + title + "\"/>"
                     + "<Contributor Author=\"" + author + "\"/><Identifier ISBN=\"" + book.Isbn + "\"/>"
                     + "<Publisher Name=\"" + SecurityElement.Escape(book.Publisher) + "\"/><Description Text=\"" + title + " by " + author + "\"/>"
-                    + (drm ? "<Feature Name=\"SOLMELIA\" Version=\"1.1\" Required=\"true\"/>" : "") + "</Metadata>");
+                    + (drm ? "<Feature Name=\"SOLMELIA\" Version=\"1.1\" Required=\"true\"/>" : "") + "</Metadata>",
+                "Documents/1/Other/TORVALIX/Flow/Sections.xml", "<BookContents><PageLocations><PageRange Start=\"0\" End=\"0\" Source=\"Pages.xml\"/></PageLocations>"
+                    + "<Sections><Section PageIndex=\"0\" Name=\"" + title + "\" Level=\"1\"/></Sections></BookContents>",
+                "Documents/1/Other/TORVALIX/Flow/Pages.xml", "<Pages><Page PageIndex=\"0\"/></Pages>");
         }
 
         private static byte[] Epub(StandInBook book)
