@@ -30,8 +30,8 @@ namespace TORVALIX.Data.Documents.Settings
         }
         /// <summary>
         /// Order matters: overlaps are merged or trimmed first. A transparent item then removes any
-        /// note-less highlight on its page that still intersects it, and removes itself too, so it
-        /// acts as an eraser and is never kept.
+        /// note-less highlight on its page that still shares words with it (trimmed pieces only
+        /// touch it), and removes itself too, so it acts as an eraser and is never kept.
         /// </summary>
         public void MergeHighlight(AnnotationInfo item)
         {
@@ -47,7 +47,7 @@ namespace TORVALIX.Data.Documents.Settings
                 var intersectingHighlights = Items.Where(info => info.PageIndex.Equals(item.PageIndex)
                                          && !info.Equals(item)
                                          && info.Note == null
-                                         && item.TextRange.Intersects(info.TextRange))
+                                         && !TextRange.Intersection(item.TextRange, info.TextRange).IsDegenerate)
                                          .ToList();
                 intersectingHighlights.ForEach(highlight => Remove(highlight));
                 // Collection removal compares by Created (AnnotationInfo.Equals), not by
