@@ -1792,7 +1792,9 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
         /// <param name="publishedEvent">The event that was published</param>
         public void HandleEvent(BookActionMessage publishedEvent)
         {
-            if (publishedEvent.Action == BookActions.ToggleAudio)
+            // Like CanTogglePlayPause, it waits for the part cache's first Idle: pausing the cache
+            // while it loads could leave the next Play waiting on it for ever.
+            if (publishedEvent.Action == BookActions.ToggleAudio && _bAudioPlaybackOk)
             {
                 TogglePlayPause();
             }
