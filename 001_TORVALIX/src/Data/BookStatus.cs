@@ -19,10 +19,6 @@ namespace TORVALIX.Data
         /// <summary>Neither readable nor downloadable (offline, or a pre-order).</summary>
         Unavailable,
         /// <summary>Same as <see cref="Unavailable"/>.</summary>
-        Error = Unavailable,
-        /// <summary>Being moved to the vault.</summary>
-        Archiving,
-        /// <summary>Kept in the vault only.</summary>
-        Archived
+        Error = Unavailable
     }
 }
