@@ -225,9 +225,14 @@ namespace StandIns.Servers
                             reply.Fail(2, 850, "Invalid coupon code");
                             return;
                         }
-                        var total = input.Elements("ProductTSN").Select(e => data.FindBook(e.Value)).Where(b => b != null)
+                        var isbns = input.Elements("ProductTSN").Select(e => e.Value).ToList();
+                        var total = isbns.Select(data.FindBook).Where(b => b != null)
                             .Sum(b => b.Price * (cart.FirstOrDefault(l => l.Isbn == b.Isbn)?.Quantity ?? 1));
                         var savings = Math.Round(total * rate, 2);
+                        // Checkout sends the cart's lines: their total is the cart's, tax and postage
+                        // included. A single book bought at once is its price.
+                        if (cart.Count > 0 && cart.All(l => isbns.Contains(l.Isbn)))
+                            total = (decimal)data.CartOutput(user.Username).Element("Totals").Element("CartTotal");
                         reply.Output.Add(new XElement("Coupon", new XElement("PromoSavings", savings), new XElement("CartTotal", total - savings)));
                         return;
                     }
