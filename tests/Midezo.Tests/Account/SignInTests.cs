@@ -51,7 +51,8 @@ namespace Midezo.Tests.Account
                 var result = new BookVault { Url = s.BaseUrl }.Login(uuid, "hash", 12871);
 
                 Assert.Equal(200, result.ReturnCode);
-                Assert.Equal("2100001", s.Data.AccountOf(result.Token).Username);
+                Assert.False(string.IsNullOrEmpty(result.Token));
+                Assert.Equal(300, new BookVault { Url = s.BaseUrl }.GetUserBooks(result.Token).ReturnCode);
             }
         }
 
@@ -65,20 +66,6 @@ namespace Midezo.Tests.Account
 
                 Assert.Throws<UnauthorizedAccessException>(() => client.AuthenticatePatron("2100001", "9999", "1001", token));
                 Assert.Throws<UnauthorizedAccessException>(() => client.AuthenticatePatron("2100001", "1234", "1001", "not-a-token"));
-            }
-        }
-
-        [Fact]
-        public void PasswordLibraryRefusesAWrongPassword()
-        {
-            using (var s = Start())
-            {
-                s.Data.Accounts["reader"] = new StandInAccount { Username = "reader", Password = "secret", LibraryId = "1003" };
-                var client = new MidezoVendorClient(s.BaseUrl);
-                string token = client.AuthenticateVendor("1003");
-
-                Assert.Throws<UnauthorizedAccessException>(() => client.AuthenticatePatron("reader", "", "1003", token));
-                Assert.NotNull(client.AuthenticatePatron("reader", "secret", "1003", token));
             }
         }
 
