@@ -558,9 +558,9 @@ namespace TORVALIX.Data
 
         /// <summary>
         /// Reading loads the cover lazily for every type except LibraryBook, whose cover stays null
-        /// until LoadFrontCover or the setter runs. The first read may return null while a fetch is
-        /// running. The fetch's callback sets this property and raises FrontCover so bindings read
-        /// it again.
+        /// until LoadFrontCover or the setter runs. While a fetch is running the first read returns
+        /// the cover's web address. The fetch's callback sets this property to the cached file and
+        /// raises FrontCover so bindings read it again.
         /// </summary>
         [XmlIgnore]
         public Uri FrontCover
