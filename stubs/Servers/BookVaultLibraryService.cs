@@ -82,7 +82,8 @@ namespace StandIns.Servers
                 items.AddRange(account.OwnedIsbns.Select(isbn => Record("BookOwnershipInfoEx", isbn, "SAL", null,
                     data.DeletedFromVault.Contains(account.Username + "/" + isbn) ? 2 : 1)));
             }
-            items.AddRange(loans.Select(loan => Record(all ? "BookOwnershipInfoEx" : "BookOwnershipInfo", loan.Key, "LND", loan.Value, 1)));
+            items.AddRange(loans.Select(loan => Record(all ? "BookOwnershipInfoEx" : "BookOwnershipInfo", loan.Key, "LND", loan.Value,
+                data.DeletedFromVault.Contains(account.Username + "/" + loan.Key) ? 2 : 1)));
             return new XElement(Ns + "Contents", items);
         }
 
