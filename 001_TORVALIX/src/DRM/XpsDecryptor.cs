@@ -82,7 +82,9 @@ namespace TORVALIX.DRM
         {
             // The whole part is held in memory, and the int cast limits a part to 2 GB.
             var encryptedBytes = new byte[stream.Length];
-            stream.Read(encryptedBytes, 0, (int)stream.Length);
+            int offset = 0, read;
+            while (offset < encryptedBytes.Length && (read = stream.Read(encryptedBytes, offset, (int)stream.Length - offset)) > 0)
+                offset += read;
 
             var decryptor = LicenseStore.Instance.GetDecryptor(this.license);
             var decrypted = decryptor.DecryptBytes(encryptedBytes);
