@@ -188,7 +188,7 @@ namespace TORVALIX.Data
                 return false;
 
             var others = from c in cardNumber.ToCharArray()
-                         where !char.IsDigit(c)
+                         where c < '0' || c > '9'
                          select c;
             return !others.Any();
         }
