@@ -45,7 +45,7 @@ namespace TORVALIX.Data.Documents
         /// </summary>
         public bool IsRequired { get; protected set; }
 
-        private static double[] digitsScale = { 1e10, 1e7, 1e6, 1 };
+        private static double[] digitsScale = { 1e10, 1e7, 1e4, 1 };
         public static double ConvertVersionToDouble(string versionString)
         {
             string[] digits = versionString.Split('.');
