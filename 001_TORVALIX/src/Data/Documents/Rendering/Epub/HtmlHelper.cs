@@ -305,7 +305,9 @@ namespace TORVALIX.Data.Documents.Rendering.Epub
             // Descendants enumeration.
             foreach (var audio in xDoc.Descendants(ns + "audio").ToArray())
             {
-                var src = (string)audio.Attribute("src");
+                var src = (string)audio.Attribute("src")
+                    ?? audio.Elements(ns + "source").Select(s => (string)s.Attribute("src")).FirstOrDefault(s => s != null)
+                    ?? "";
                 // Relative src paths are kept relative to the chapter folder; the "__AUDIO__:"
                 // prefix in alt marks the placeholder.
                 src = Path.Combine(htmlDirectory, src);
@@ -325,13 +327,15 @@ namespace TORVALIX.Data.Documents.Rendering.Epub
                 var poster = (string)video.Attribute("poster");
                 var width = (string)video.Attribute("width");
                 var height = (string)video.Attribute("height");
-                var src = (string)video.Attribute("src");
+                var src = (string)video.Attribute("src")
+                    ?? video.Elements(ns + "source").Select(s => (string)s.Attribute("src")).FirstOrDefault(s => s != null)
+                    ?? "";
                 src = Path.Combine(htmlDirectory, src);
                                 
                 // XElement ignores null content, so width and height are copied only when present
                 // and non-empty.
                 video.ReplaceWith(new XElement(ns + "img",
-                    new XAttribute("src",poster),
+                    poster == null ? null : new XAttribute("src",poster),
                     new XAttribute("alt", "__VIDEO__:" + src),
                     string.IsNullOrEmpty(width) ? null : new XAttribute("width", width),
                     string.IsNullOrEmpty(height) ? null : new XAttribute("height", height)));
