@@ -101,7 +101,7 @@ namespace TORVALIX.Data.Documents.Rendering.Epub {
       if (!styleClasses.ContainsKey(className)) {
         foreach (var kvp in processedStylesheets) {
           if (kvp.Key.EndsWith(".css")) {
-            var classStyleRegex = new Regex(@"/([^{])\s*\{\s*([^}])\s*}/");
+            var classStyleRegex = new Regex(@"\." + Regex.Escape(className) + @"\s*\{\s*([^}]*)\s*}");
             var matches = classStyleRegex.Matches(kvp.Value);
             if (matches.Count > 0) {
               style = matches[0].Value;
