@@ -594,14 +594,14 @@ namespace TORVALIX.Data.Documents.Rendering.Xps
             int wordEnd = 0;
             // note.Start counts words across the whole page. Subtracting each block's word count
             // turns it into a block index plus a word index within that block. With blocks of 3
-            // and 4 words, Start 5 becomes block 1, word 2. A value equal to a block's count stays
-            // in that block.
-            while (charStartIndex > partInfo.Blocks[wordStart].Words.Count)
+            // and 4 words, Start 5 becomes block 1, word 2. A value equal to a block's count moves
+            // to the next block.
+            while (charStartIndex >= partInfo.Blocks[wordStart].Words.Count)
             {
                 charStartIndex -= partInfo.Blocks[wordStart].Words.Count;
                 ++wordStart;
             }
-            while (charEndIndex > partInfo.Blocks[wordEnd].Words.Count)
+            while (charEndIndex >= partInfo.Blocks[wordEnd].Words.Count)
             {
                 charEndIndex -= partInfo.Blocks[wordEnd].Words.Count;
                 ++wordEnd;
