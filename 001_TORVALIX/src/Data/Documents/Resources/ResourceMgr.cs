@@ -65,7 +65,7 @@ namespace TORVALIX.Data.Documents.Resources
         public static BitmapImage CreateBitmapImage(string filePath)
         {
             // The overload below closes this file stream once the image is loaded.
-            return CreateBitmapImage(new FileStream(filePath, FileMode.Open));
+            return CreateBitmapImage(new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read));
         }
 
         public static BitmapImage CreateBitmapImage(Stream stream)
