@@ -89,7 +89,7 @@ namespace TORVALIX.Data.Documents.Settings
         }
 
         /// <summary>
-        /// For each different-colour highlight: it is dropped if item strictly covers it. It is
+        /// For each different-colour highlight: it is dropped if item covers it. It is
         /// split in two if it strictly covers item. Otherwise the end that item overlaps is cut
         /// off. Ranges end before their End word, so the cut pieces end or start where item
         /// starts or ends. Text is cut by space-separated words, so each word index is assumed to
@@ -99,7 +99,7 @@ namespace TORVALIX.Data.Documents.Settings
         {
             if (overlappingDiff.Count == 0)
                 return;
-            var deleteList = overlappingDiff.Where(info => IsCompletelyOverlapping(item, info)).ToList();
+            var deleteList = overlappingDiff.Where(info => item.TextRange.Contains(info.TextRange)).ToList();
 
             overlappingDiff.RemoveAll(m => deleteList.Contains(m));
             foreach (var annot in overlappingDiff)
@@ -213,7 +213,7 @@ namespace TORVALIX.Data.Documents.Settings
 
         /// <summary>
         /// True only when newHighlight lies inside originalHighlight and shares neither its start
-        /// nor its end. A range touching either edge is trimmed, not deleted or split.
+        /// nor its end. A range touching either edge is not split.
         /// </summary>
         private static bool IsCompletelyOverlapping(AnnotationInfo originalHighlight, AnnotationInfo newHighlight)
         {
