@@ -122,7 +122,23 @@ namespace TORVALIX.Data.Documents.Settings
                     }
                 }
             }
-            catch (Exception ) { }
+            catch (Exception )
+            {
+                // Keep a copy of the unreadable file, because the next save replaces it.
+                try
+                {
+                    using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForAssembly())
+                    using (IsolatedStorageFileStream source = new IsolatedStorageFileStream(filename, FileMode.Open, FileAccess.Read, storage))
+                    using (IsolatedStorageFileStream backup = new IsolatedStorageFileStream(filename + ".bak", FileMode.Create, FileAccess.Write, storage))
+                    {
+                        byte[] buffer = new byte[4096];
+                        int read;
+                        while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
+                            backup.Write(buffer, 0, read);
+                    }
+                }
+                catch (Exception ) { }
+            }
 
             if (settings == null)
                 settings = new DocumentSettings();
