@@ -91,7 +91,8 @@ namespace TORVALIX.Data.Documents.Structure
             {
                 TextPosition previousPosition = CurrentPosition;
 
-                MoveToPreviousWord();
+                if (!MoveToPreviousWord())
+                    return false;
 
                 WordInfo wordInfo = CurrentWordInfo;
 
@@ -732,7 +733,7 @@ namespace TORVALIX.Data.Documents.Structure
                         partInfo = _documentStructure.GetPartInfo(partIndex);
                     }
 
-                    if (partIndex >= _documentStructure.PartCount || partInfo == null)
+                    if (partIndex >= _documentStructure.PartCount || partInfo == null || partInfo.Blocks.Count == 0)
                     {
                         CurrentPosition = previousPosition;
                         return false;
