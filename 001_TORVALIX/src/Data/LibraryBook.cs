@@ -278,6 +278,8 @@ namespace TORVALIX.Data
                     if (e.Error != null && !(e.Error is PlayReadyException))
                     {
                         LogHelper.WriteToLog(e.Error);
+                        _downloader = null;
+                        UpdateStatus();
                         OnDownloadCompleted(
                             DownloadCompletedStatus.FailedToDownload,e.Error);
                     }
@@ -291,6 +293,8 @@ namespace TORVALIX.Data
                         catch (Exception ex)
                         {
                             LogHelper.WriteToLog(ex);
+                            _downloader = null;
+                            UpdateStatus();
                             OnDownloadCompleted(
                                 DownloadCompletedStatus.FailedToImportXps, null);
                             break;
