@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Packaging;
 using System.Linq;
@@ -538,7 +539,7 @@ namespace TORVALIX.Data
                 {
                     if (!String.IsNullOrEmpty(width.Value))
                     {
-                        objWidth = Convert.ToDouble(width.Value);
+                        objWidth = Convert.ToDouble(width.Value, CultureInfo.InvariantCulture);
                         break;
                     }
                 }
@@ -547,7 +548,7 @@ namespace TORVALIX.Data
                 {
                     if (!String.IsNullOrEmpty(height.Value))
                     {
-                        objHeight = Convert.ToDouble(height.Value);
+                        objHeight = Convert.ToDouble(height.Value, CultureInfo.InvariantCulture);
                         break;
                     }
                 }
@@ -556,7 +557,7 @@ namespace TORVALIX.Data
                 {
                     if (!String.IsNullOrEmpty(depth.Value))
                     {
-                        objDepth = Convert.ToDouble(depth.Value);
+                        objDepth = Convert.ToDouble(depth.Value, CultureInfo.InvariantCulture);
                         break;
                     }
                 }
