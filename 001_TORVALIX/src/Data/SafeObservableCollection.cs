@@ -169,11 +169,14 @@ namespace TORVALIX.Data
         private void DoAdd(T item)
         {
             sync.AcquireWriterLock(-1);
-            collection.Add(item);
-            // After appending, the new item's index is Count - 1.
-            ReportCollectionChanged(NotifyCollectionChangedAction.Add,
-                item, collection.Count - 1);
-            sync.ReleaseWriterLock();
+            try
+            {
+                collection.Add(item);
+                // After appending, the new item's index is Count - 1.
+                ReportCollectionChanged(NotifyCollectionChangedAction.Add,
+                    item, collection.Count - 1);
+            }
+            finally { sync.ReleaseWriterLock(); }
         }
 
         /// <summary>
@@ -224,8 +227,8 @@ namespace TORVALIX.Data
         public void CopyTo(T[] array, int arrayIndex)
         {
             sync.AcquireWriterLock(-1);
-            collection.CopyTo(array, arrayIndex);
-            sync.ReleaseWriterLock();
+            try { collection.CopyTo(array, arrayIndex); }
+            finally { sync.ReleaseWriterLock(); }
         }
 
         /// <summary>
@@ -282,11 +285,13 @@ namespace TORVALIX.Data
                 sync.ReleaseWriterLock();
                 return false;
             }
-            bool res = collection.Remove(item);
-            ReportCollectionChanged(NotifyCollectionChangedAction.Remove, item, index);
-            sync.ReleaseWriterLock();
-
-            return res;
+            try
+            {
+                bool res = collection.Remove(item);
+                ReportCollectionChanged(NotifyCollectionChangedAction.Remove, item, index);
+                return res;
+            }
+            finally { sync.ReleaseWriterLock(); }
         }
 
         /// <summary>
@@ -337,9 +342,12 @@ namespace TORVALIX.Data
         private void DoInsert(int index, T item)
         {
             sync.AcquireWriterLock(-1);
-            collection.Insert(index, item);
-            ReportCollectionChanged(NotifyCollectionChangedAction.Add, item, index);
-            sync.ReleaseWriterLock();
+            try
+            {
+                collection.Insert(index, item);
+                ReportCollectionChanged(NotifyCollectionChangedAction.Add, item, index);
+            }
+            finally { sync.ReleaseWriterLock(); }
         }
 
         /// <summary>
@@ -366,10 +374,13 @@ namespace TORVALIX.Data
                 sync.ReleaseWriterLock();
                 return;
             }
-            T item = collection[index];
-            collection.RemoveAt(index);
-            ReportCollectionChanged(NotifyCollectionChangedAction.Remove, item, index);
-            sync.ReleaseWriterLock();
+            try
+            {
+                T item = collection[index];
+                collection.RemoveAt(index);
+                ReportCollectionChanged(NotifyCollectionChangedAction.Remove, item, index);
+            }
+            finally { sync.ReleaseWriterLock(); }
         }
 
         /// <summary>
@@ -382,10 +393,8 @@ namespace TORVALIX.Data
             get
             {
                 sync.AcquireReaderLock(-1);
-                T item = collection[index];
-                sync.ReleaseReaderLock();
-
-                return item;
+                try { return collection[index]; }
+                finally { sync.ReleaseReaderLock(); }
             }
             set
             {
@@ -408,19 +417,22 @@ namespace TORVALIX.Data
                 sync.ReleaseWriterLock();
                 return;
             }
-            T oldValue = collection[index];
-            collection[index] = value;
-            // The Replace event carries the new item first, then the old one.
-            ReportReplaceCollectionChanged(NotifyCollectionChangedAction.Replace,
-                value, oldValue, index);
-            sync.ReleaseWriterLock();
+            try
+            {
+                T oldValue = collection[index];
+                collection[index] = value;
+                // The Replace event carries the new item first, then the old one.
+                ReportReplaceCollectionChanged(NotifyCollectionChangedAction.Replace,
+                    value, oldValue, index);
+            }
+            finally { sync.ReleaseWriterLock(); }
         }
 
         void System.Collections.ICollection.CopyTo(Array array, int index)
         {
             sync.AcquireWriterLock(-1);
-            ((System.Collections.ICollection)collection).CopyTo(array, index);
-            sync.ReleaseWriterLock();
+            try { ((System.Collections.ICollection)collection).CopyTo(array, index); }
+            finally { sync.ReleaseWriterLock(); }
         }
 
         bool System.Collections.ICollection.IsSynchronized
