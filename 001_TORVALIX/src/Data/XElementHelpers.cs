@@ -1,6 +1,7 @@
 namespace TORVALIX.Data
 {
     using System;
+    using System.Globalization;
     using System.Xml.Linq;
 
     /// <summary>
@@ -116,9 +117,9 @@ namespace TORVALIX.Data
                 if (attribute != null)
                 {
                     double var = 0;
-                    // This parses with the current culture's number format. Unparsable text gives
+                    // This parses with the invariant culture's number format. Unparsable text gives
                     // 0, the same as a missing attribute.
-                    double.TryParse(((string)attribute).Trim(), out var);
+                    double.TryParse(((string)attribute).Trim(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var);
                     return var;
                 }
             }
@@ -184,9 +185,9 @@ namespace TORVALIX.Data
                 if (childElement != null)
                 {
                     double var = 0;
-                    // This parses with the current culture's number format. Unparsable text gives
+                    // This parses with the invariant culture's number format. Unparsable text gives
                     // 0, the same as a missing element.
-                    double.TryParse(((string)childElement).Trim(), out var);
+                    double.TryParse(((string)childElement).Trim(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var);
                     return var;
                 }
             }
