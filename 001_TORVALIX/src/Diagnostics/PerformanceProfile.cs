@@ -6,6 +6,7 @@ namespace TORVALIX.Diagnostics
 
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Xml.Linq;
@@ -110,11 +111,11 @@ namespace TORVALIX.Diagnostics
             XElement winSPR = root.Element("WinSPR");
 
             //Get base score info
-            double.TryParse(winSPR.Element("CpuScore").Value, out CpuScore);
+            double.TryParse(winSPR.Element("CpuScore").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out CpuScore);
             // A score that fails to parse becomes 0. The checks below treat 0 as "no score" and
             // enable the feature.
-            double.TryParse(winSPR.Element("GraphicsScore").Value, out GraphicsScore);
-            double.TryParse(winSPR.Element("GamingScore").Value, out GamingScore);
+            double.TryParse(winSPR.Element("GraphicsScore").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out GraphicsScore);
+            double.TryParse(winSPR.Element("GamingScore").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out GamingScore);
 
             // Must run after the scores are parsed, because it reads GamingScore.
             Enable3DBook = Assess3DBook(root);
@@ -157,7 +158,7 @@ namespace TORVALIX.Diagnostics
                 double monitorMegabytes = 0.99 * maxMonitorPixelCount / 1024 / 1024;
 
                 // For example, 1024x768 = 786,432 pixels gives 0.99 * 786432 / 1048576 ≈ 0.7425.
-                if (ModerateGamingScore >= 3.0)
+                if (GamingScore >= 3.0)
                 {
                     if (monitorMegabytes < 0.5859375)
                     {
@@ -165,7 +166,7 @@ namespace TORVALIX.Diagnostics
                     }
                 }
 
-                if (ModerateGamingScore >= 3.2)
+                if (GamingScore >= 3.2)
                 {
                     if (monitorMegabytes < 0.9765625)
                     {
@@ -173,7 +174,7 @@ namespace TORVALIX.Diagnostics
                     }
                 }
 
-                if (ModerateGamingScore >= 3.4)
+                if (GamingScore >= 3.4)
                 {
                     if (monitorMegabytes < 1.00048828125)
                     {
@@ -181,7 +182,7 @@ namespace TORVALIX.Diagnostics
                     }
                 }
 
-                if (ModerateGamingScore >= 3.6)
+                if (GamingScore >= 3.6)
                 {
                     if (monitorMegabytes < 1.2359619140625)
                     {
@@ -189,13 +190,15 @@ namespace TORVALIX.Diagnostics
                     }
                 }
 
-                if (ModerateGamingScore >= 3.9)
+                if (GamingScore >= 3.9)
                 {
                     if (monitorMegabytes < 1.682281494140625)
                     {
                         return true;
                     }
                 }
+
+                return false;
             }
             catch
             {
