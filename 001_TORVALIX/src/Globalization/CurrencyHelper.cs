@@ -31,6 +31,7 @@ namespace TORVALIX.Globalization
         private static string ToCurrency = "";
 
         private static decimal CurrentExchangeRate = 0;
+        private static readonly ReaderWriterLock _ExchangeLock = new ReaderWriterLock();
         private static DateTime _LastUpdated = DateTime.MinValue;
         public static DateTime LastUpdated
         {
@@ -107,23 +108,31 @@ namespace TORVALIX.Globalization
 
         public static double Exchange(string fromCurrency, string toCurrency, double value)
         {
-            ReaderWriterLock rwl = new ReaderWriterLock();
+            ReaderWriterLock rwl = _ExchangeLock;
 
             rwl.AcquireReaderLock(1000);
-            // Only the last pair is cached. A rate of 0 counts as not yet fetched, and the pair
-            // comparison is case-sensitive.
-            if (CurrentExchangeRate == 0 || !FromCurrency.Equals(fromCurrency) || !ToCurrency.Equals(toCurrency))
+            decimal rate;
+            try
             {
-                LockCookie cookie = rwl.UpgradeToWriterLock(20000);
-                CurrentExchangeRate = RetrieveExchangeRate(fromCurrency, toCurrency);
-                FromCurrency = fromCurrency;
-                ToCurrency = toCurrency;
-                rwl.DowngradeFromWriterLock(ref cookie);
+                // Only the last pair is cached. A rate of 0 counts as not yet fetched, and the pair
+                // comparison is case-sensitive.
+                if (CurrentExchangeRate == 0 || !FromCurrency.Equals(fromCurrency) || !ToCurrency.Equals(toCurrency))
+                {
+                    LockCookie cookie = rwl.UpgradeToWriterLock(20000);
+                    CurrentExchangeRate = RetrieveExchangeRate(fromCurrency, toCurrency);
+                    FromCurrency = fromCurrency;
+                    ToCurrency = toCurrency;
+                    rwl.DowngradeFromWriterLock(ref cookie);
+                }
+                rate = CurrentExchangeRate;
             }
-            rwl.ReleaseLock();
+            finally
+            {
+                rwl.ReleaseLock();
+            }
 
             // For example, 10 at rate 1.294 gives 12.94. The decimal rate is cast to double here.
-            return value * (double)CurrentExchangeRate;
+            return value * (double)rate;
         }
 
         public static string PriceToString(Double amount)
