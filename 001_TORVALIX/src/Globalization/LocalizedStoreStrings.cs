@@ -60,7 +60,7 @@ namespace TORVALIX.Globalization
                     XElement t = element.Element("CatalogTitle");
                     if (t != null)
                     {
-                        t.Value = c.Title + "**";
+                        t.Value = c.Title;
                     }
                 }
             }
@@ -73,7 +73,6 @@ namespace TORVALIX.Globalization
         /// </summary>
         public static void Update(string catalogsUrl)
         {
-              catalogsUrl = "file:///C:/temp/";
             try
             {
                 // Only the two-letter language part is used, e.g. "fr-FR" gives "fr". A culture
