@@ -183,7 +183,7 @@ namespace TORVALIX.IO
                     result = bookVault.RequestClientDownloadWithTokenEx(LoginHelper.Instance.Token, book.Isbn, transactionType, clientInfo);
 
                     // address starts with http://http//: strip off the first http://
-                    if (result.Url != null && result.Url.StartsWith("http://h"))
+                    if (result.Url != null && (result.Url.StartsWith("http://http:") || result.Url.StartsWith("http://https:")))
                     {
                         result.Url = result.Url.Substring(7);
                     }
