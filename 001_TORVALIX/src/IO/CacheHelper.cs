@@ -25,7 +25,9 @@ namespace TORVALIX.IO
             {
                 // Creates the parent folder if needed; FileMode.Create overwrites any existing
                 // file.
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                string directory = Path.GetDirectoryName(path);
+                if (!string.IsNullOrEmpty(directory))
+                    Directory.CreateDirectory(directory);
                 using (FileStream fileStream = File.Open(path, FileMode.Create))
                 {
                     BinaryFormatter formatter = new BinaryFormatter();
@@ -41,9 +43,9 @@ namespace TORVALIX.IO
             Object o = null;
             if (File.Exists(path))
             {
-                using (FileStream fileStream = File.Open(path, FileMode.Open))
+                try
                 {
-                    try
+                    using (FileStream fileStream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
                         var formatter = new BinaryFormatter();
                         // The binder resolves types by full name within this assembly only,
@@ -53,10 +55,10 @@ namespace TORVALIX.IO
                         o = formatter.Deserialize(fileStream);
                         fileStream.Close();
                     }
-                    catch (Exception ex)
-                    {
-                        Diagnostics.LogHelper.WriteToLog(ex);
-                    }
+                }
+                catch (Exception ex)
+                {
+                    Diagnostics.LogHelper.WriteToLog(ex);
                 }
             }
             return o;
