@@ -198,7 +198,7 @@ namespace TORVALIX.IO.Compression
                         outputUri = new Uri(Path.ChangeExtension(part.Uri.ToString(), ".jpg"),
                             (part.Uri.IsAbsoluteUri ? UriKind.Absolute : UriKind.Relative));
 
-                        PackagePart outPart = destPackage.CreatePart(outputUri, part.ContentType, part.CompressionOption);
+                        PackagePart outPart = destPackage.CreatePart(outputUri, "image/jpeg", part.CompressionOption);
                         encoder2.Save(outPart.GetStream());
 
                     }
@@ -211,7 +211,7 @@ namespace TORVALIX.IO.Compression
                             (part.Uri.IsAbsoluteUri ? UriKind.Absolute : UriKind.Relative));
 
 
-                        PackagePart outPart = destPackage.CreatePart(outputUri, part.ContentType, part.CompressionOption);
+                        PackagePart outPart = destPackage.CreatePart(outputUri, "image/png", part.CompressionOption);
                         encoder2.Save(outPart.GetStream());
                     }
 
@@ -221,7 +221,11 @@ namespace TORVALIX.IO.Compression
                     // later.
                     imageMapping.Add(part.Uri.ToString(), outputUri.ToString());
 
-                    OnProgressUpdate(++count);
+                    ++count;
+                    if (OnProgressUpdate != null)
+                    {
+                        OnProgressUpdate(count);
+                    }
                 }
                 else
                 {
@@ -260,7 +264,10 @@ namespace TORVALIX.IO.Compression
 
             // Raised only after both packages are closed, so the output file is complete when
             // handlers run.
-            OnComplete();
+            if (OnComplete != null)
+            {
+                OnComplete();
+            }
 
         }
 
