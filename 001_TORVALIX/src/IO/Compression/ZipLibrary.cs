@@ -26,9 +26,15 @@ namespace TORVALIX.IO.Compression
                 int entryIndex = zip.EntryFileNames.ToList().IndexOf(entryFileName);
                 ZipEntry entry = zip.Entries.ToList()[entryIndex];
                 // A null or empty password opens the entry without one.
-                return String.IsNullOrEmpty(password)
+                MemoryStream result = new MemoryStream();
+                using (Stream reader = String.IsNullOrEmpty(password)
                     ? entry.OpenReader()
-                    : entry.OpenReader(password);
+                    : entry.OpenReader(password))
+                {
+                    reader.CopyTo(result);
+                }
+                result.Position = 0;
+                return result;
             }
         }
 
@@ -60,14 +66,19 @@ namespace TORVALIX.IO.Compression
             }
 
             byte[] buffer = new byte[stream.Length];
-            stream.Read(buffer, 0, buffer.Length);
+            int offset = 0;
+            int read;
+            while (offset < buffer.Length && (read = stream.Read(buffer, offset, buffer.Length - offset)) > 0)
+            {
+                offset += read;
+            }
 
             if (stream.CanSeek)
             {
                 stream.Seek(0, SeekOrigin.Begin);
             }
 
-            return new string(UTF8Encoding.UTF8.GetChars(buffer));                    
+            return new string(UTF8Encoding.UTF8.GetChars(buffer, 0, offset));                    
         }
 
         /// <summary>
@@ -116,7 +127,12 @@ namespace TORVALIX.IO.Compression
             }
 
             byte[] unzipBuffer = new byte[length];
-            zipStream.Read(unzipBuffer, 0, unzipBuffer.Length);
+            int offset = 0;
+            int read;
+            while (offset < unzipBuffer.Length && (read = zipStream.Read(unzipBuffer, offset, unzipBuffer.Length - offset)) > 0)
+            {
+                offset += read;
+            }
 
             return unzipBuffer;
         }
