@@ -40,10 +40,10 @@ namespace TORVALIX.IO.EbookIdentification
 
 
                 && data[4] == 0x2d
-                && data[5] == 0x31
+                && (data[5] == 0x31 || data[5] == 0x32)
                 && data[6] == 0x2e
-                && data[8] == 0x0a
-                && data[9] == 0x25));
+                && (data[8] == 0x0a || data[8] == 0x0d)
+                && (data[9] == 0x25 || data[9] == 0x0a)));
         }
 
         /// <summary>
