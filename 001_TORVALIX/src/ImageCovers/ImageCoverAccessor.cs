@@ -133,6 +133,8 @@ namespace TORVALIX.ImageCovers
         private void timerQueueChecker_Elapsed(object sender, ElapsedEventArgs e)
         {
             
+            try
+            {
                 // Lock down the queue array
             lock (this)
             {
@@ -145,9 +147,12 @@ namespace TORVALIX.ImageCovers
                         GetImageCoverFromService(request);
                 }
             } // of lock
-
-            // restart the timer
-            timerQueueChecker.Start();
+            }
+            finally
+            {
+                // restart the timer
+                timerQueueChecker.Start();
+            }
         }
 
 
