@@ -28,10 +28,10 @@ namespace TORVALIX.Messaging
         {
             lock (_mutex)
             {
-                var buttonId = e.NewValue.ToString();
+                var buttonId = e.NewValue?.ToString();
                 // Only RadioButtons are stored, and the first button registered under a name keeps
                 // it. Later buttons with the same name are ignored.
-                if (d is RadioButton && !_buttons.ContainsKey(buttonId))
+                if (d is RadioButton && buttonId != null && !_buttons.ContainsKey(buttonId))
                 {
                     _buttons.Add(buttonId, (d as RadioButton));
                 }
