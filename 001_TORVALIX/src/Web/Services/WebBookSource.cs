@@ -44,10 +44,11 @@ namespace TORVALIX.Web.Services
             backgroundWorker.DoWork += new DoWorkEventHandler(backgroundWorker_DoWork);
             backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorker_RunWorkerCompleted);
             backgroundWorker.WorkerSupportsCancellation = true;
-            backgroundWorker.SearchTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(15) };
-            backgroundWorker.SearchTimer.Tick += (_, __) =>
+            var searchTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(15) };
+            backgroundWorker.SearchTimer = searchTimer;
+            searchTimer.Tick += (_, __) =>
                 {
-                    backgroundWorker.SearchTimer.Stop();
+                    searchTimer.Stop();
                     OnSearchCompleted(new SearchCompletedEventArgs
                     {
                         Error = new TimeoutException()
