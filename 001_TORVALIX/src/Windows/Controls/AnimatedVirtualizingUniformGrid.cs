@@ -108,6 +108,10 @@ namespace TORVALIX.Windows.Controls
                 // and removing the animation exposes this local value.
                 AnimatedVerticalOffset = offsetParameter;
                 BeginAnimation(AnimatedVerticalOffsetProperty, null);
+                if (_activeAnimation != null)
+                {
+                    IsScrolling = false;
+                }
                 _activeAnimation = null;
             }
         }
