@@ -47,10 +47,12 @@ namespace TORVALIX.Store.Services.Async
                                 // Ten seconds, in milliseconds; a slower reply raises and ends up
                                 // as a null Book.
                                 client.Timeout = 10000;
-                                var response = client.GetResponse();
-                                var stream = response.GetResponseStream();
-                                var reader = System.Xml.XmlReader.Create(stream);
-                                xdocReply = XDocument.Load(reader);
+                                using (var response = client.GetResponse())
+                                using (var stream = response.GetResponseStream())
+                                using (var reader = System.Xml.XmlReader.Create(stream))
+                                {
+                                    xdocReply = XDocument.Load(reader);
+                                }
 
                                 // store the result in the cache
                                 if (xdocReply != null)
@@ -123,10 +125,12 @@ namespace TORVALIX.Store.Services.Async
 
                             WebRequest client = WebRequest.Create(url);
                             client.Timeout = 10000;
-                            var response = client.GetResponse();
-                            var stream = response.GetResponseStream();
-                            var reader = System.Xml.XmlReader.Create(stream);
-                            xdocReply = XDocument.Load(reader);
+                            using (var response = client.GetResponse())
+                            using (var stream = response.GetResponseStream())
+                            using (var reader = System.Xml.XmlReader.Create(stream))
+                            {
+                                xdocReply = XDocument.Load(reader);
+                            }
 
                             // store the result in the cache
                             if (xdocReply != null)
