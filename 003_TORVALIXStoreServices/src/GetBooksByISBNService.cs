@@ -37,6 +37,7 @@ namespace TORVALIX.Store.Services
         {
             books = new List<Book>();
             failedRequests = new List<FailedStoreBookRequest>();
+            eventFired = false;
 
             // The timer fires once after Timeout milliseconds. If the event has not been raised by
             // then, it reports whatever books have arrived so far.
