@@ -30,12 +30,12 @@ namespace TORVALIX.Store.Services
 				// response.
 				request.Timeout = 10000;
 
-				var response = request.GetResponse();
-				var respStream = response.GetResponseStream();
-
-				var reader = XmlReader.Create(respStream);
-
-				json = XDocument.Load(reader);
+				using (var response = request.GetResponse())
+				using (var respStream = response.GetResponseStream())
+				using (var reader = XmlReader.Create(respStream))
+				{
+					json = XDocument.Load(reader);
+				}
 
 				if (json == null)
 				{
