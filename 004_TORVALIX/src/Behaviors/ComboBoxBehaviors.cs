@@ -47,7 +47,7 @@ namespace TORVALIX.Behaviors
 
             private void OnSelectionChanged(Object sender, SelectionChangedEventArgs e)
             {
-                if (Value != null && Value.CanExecute(e))
+                if (Value != null && Value.CanExecute((Target as ComboBox).SelectedItem))
                 {
                     // The command receives the selected item, which is null when the selection is
                     // cleared.
@@ -74,7 +74,7 @@ namespace TORVALIX.Behaviors
             SelectedItemChangedBehavior behavior = GetOrCreateBehavior(target);
 
             // Only changes to and from null attach or detach. A change from one command to another
-            // matches neither branch.
+            // only replaces the stored command.
             if (e.OldValue == null && e.NewValue != null)
             {
                 //New SelectedItemChanged behavior
@@ -90,6 +90,10 @@ namespace TORVALIX.Behaviors
                 //Old SelectedItemChanged behavior
                 behavior.Detach();
                 target.SetValue(SelectedItemChangedBehaviorProperty, null);
+            }
+            else if (e.OldValue != null && e.NewValue != null)
+            {
+                behavior.Value = (ICommand)e.NewValue;
             }
         }
 
