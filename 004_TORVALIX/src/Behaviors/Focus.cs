@@ -55,6 +55,10 @@ namespace TORVALIX.Behaviors
                 fe.SetValue(GotFocusCommandBehaviorBehaviorProperty, null);
                 behavior.Detach();
             }
+            else if (e.NewValue != null)
+            {
+                behavior.Value = (ICommand) e.NewValue;
+            }
         }
 
         private static GotFocusCommandBehaviorBehavior
@@ -134,6 +138,10 @@ namespace TORVALIX.Behaviors
             {
                 fe.SetValue(LostFocusCommandBehaviorBehaviorProperty, null);
                 behavior.Detach();
+            }
+            else if (e.NewValue != null)
+            {
+                behavior.Value = (ICommand) e.NewValue;
             }
         }
 
@@ -290,6 +298,10 @@ namespace TORVALIX.Behaviors
                     }
 
                     _selectorWeakReference = new WeakReference(value);
+                    if (value == null)
+                    {
+                        return;
+                    }
                     value.SelectionChanged += Selector_SelectionChanged;
 
                     // This runs when the selector is assigned, so an item that is already selected
@@ -438,9 +450,25 @@ namespace TORVALIX.Behaviors
                 }
             }
 
+            private bool IsAttachedBehavior()
+            {
+                var target = TargetElement;
+                if (target == null || target.GetValue(FocusOnLoadBehaviorProperty) == this)
+                {
+                    return true;
+                }
+                target.Loaded -= TargetElement_Loaded;
+                var collectionAware = target as ItemsControl;
+                if (collectionAware != null)
+                {
+                    collectionAware.Items.CurrentChanged -= OnCollectionChanged;
+                }
+                return false;
+            }
+
             private void TargetElement_Loaded(object sender, RoutedEventArgs e)
             {
-                if (TargetElement != null)
+                if (TargetElement != null && IsAttachedBehavior())
                 {
                     // The first item container is resolved now, before any delay, so the delayed
                     // call focuses the element chosen at load time.
@@ -472,7 +500,7 @@ namespace TORVALIX.Behaviors
             /// </summary>
             private void OnCollectionChanged(object sender, EventArgs e)
             {
-                if (TargetElement != null)
+                if (TargetElement != null && IsAttachedBehavior())
                 {
                     TargetElement.Focus();
                     var itemsList = TargetElement as Selector;
@@ -496,7 +524,7 @@ namespace TORVALIX.Behaviors
                     if (itemsControl != null)
                     {
                         itemsControl.Items.MoveCurrentToFirst();
-                        element = itemsControl.ItemContainerGenerator.ContainerFromItem(itemsControl.Items.CurrentItem) as FrameworkElement;
+                        element = (itemsControl.ItemContainerGenerator.ContainerFromItem(itemsControl.Items.CurrentItem) as FrameworkElement) ?? element;
                     }
                 }
                 return element;
@@ -790,7 +818,7 @@ namespace TORVALIX.Behaviors
             var fe = o as FrameworkElement;
             var behavior = GetOrCreateFocusOnFocusableBehavior(fe);
 
-            if(e.NewValue != null)
+            if(e.NewValue != null && (bool)e.NewValue)
             {
                 behavior.Value = (bool)e.NewValue;
                 fe.SetValue(FocusOnFocusableBehaviorProperty, behavior);
