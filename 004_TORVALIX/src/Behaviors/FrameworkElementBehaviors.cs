@@ -54,6 +54,10 @@ namespace TORVALIX.Behaviors
                 target.SetValue(LoadedCommandBehaviorBehaviorProperty, null);
                 behavior.Detach();
             }
+            else if (e.OldValue != null && e.NewValue != null)
+            {
+                behavior.Value = (ICommand)e.NewValue;
+            }
         }
 
         private static LoadedCommandBehaviorBehavior GetOrCreateLoadedCommandBehaviorBehavior(
