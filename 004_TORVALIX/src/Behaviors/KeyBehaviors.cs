@@ -112,6 +112,10 @@ namespace TORVALIX.Behaviors
                 element.SetValue(ReturnCommandBehaviorBehaviorProperty, null);
                 behavior.Detach();
             }
+            else if (e.OldValue != null && e.NewValue != null)
+            {
+                behavior.Value = (ICommand)e.NewValue;
+            }
         }
 
         /// <summary>
@@ -129,7 +133,10 @@ namespace TORVALIX.Behaviors
                 element.SetValue(ReturnCommandBehaviorBehaviorProperty, behavior);
             }
             else
-                element.SetValue(ReturnCommandBehaviorBehaviorProperty, null);
+            {
+                behavior.Parameter = null;
+                element.SetValue(ReturnCommandBehaviorBehaviorProperty, behavior);
+            }
         }
 
         /// <summary>
@@ -225,6 +232,10 @@ namespace TORVALIX.Behaviors
             {
                 element.SetValue(EscapeCommandBehaviorBehaviorProperty, null);
                 behavior.Detach();
+            }
+            else if (e.OldValue != null && e.NewValue != null)
+            {
+                behavior.Value = (ICommand)e.NewValue;
             }
         }
 
@@ -323,6 +334,10 @@ namespace TORVALIX.Behaviors
                 element.SetValue(DeleteCommandBehaviorBehaviorProperty, null);
                 behavior.Detach();
             }
+            else if (e.OldValue != null && e.NewValue != null)
+            {
+                behavior.Value = (ICommand)e.NewValue;
+            }
         }
 
         static DeleteCommandBehaviorBehavior GetOrCreateDeleteCommandBehaviorBehavior(FrameworkElement target)
@@ -420,6 +435,10 @@ namespace TORVALIX.Behaviors
             {
                 element.SetValue(ControlTabCommandBehaviorBehaviorProperty, null);
                 behavior.Detach();
+            }
+            else if (e.OldValue != null && e.NewValue != null)
+            {
+                behavior.Value = (ICommand)e.NewValue;
             }
         }
 
