@@ -140,8 +140,8 @@ namespace TORVALIX.Behaviors {
                 );
 
         /// <summary>
-        /// A null parameter discards the stored behavior, but its handler stays hooked and it keeps
-        /// its command and the old parameter.
+        /// A null parameter is copied into the behavior, which keeps its command and its hooked
+        /// handler.
         /// </summary>
         private static void OnSingleClickCommandParameterChanged(DependencyObject o,
                                                                  DependencyPropertyChangedEventArgs e)
@@ -158,7 +158,7 @@ namespace TORVALIX.Behaviors {
             }
             else
             {
-                fe.SetValue(SingleClickCommandBehaviorBehaviorProperty, null);
+                behavior.Parameter = null;
             }
         }
 
@@ -332,7 +332,7 @@ namespace TORVALIX.Behaviors {
             }
             else
             {
-                fe.SetValue(MouseEnterCommandBehaviorProperty, null);
+                behavior.Parameter = null;
             }
         }
 
