@@ -180,7 +180,8 @@ namespace TORVALIX.Behaviors
             }
             else
             {
-                behavior.Detach();
+                if (behavior.Panel != null)
+                    behavior.Detach();
                 element.SetValue(AutoHideBehaviorProperty, null);
             }
         }
@@ -362,13 +363,18 @@ namespace TORVALIX.Behaviors
         }
 
         /// <summary>
-        /// The new behavior is never stored in RepeatButtonIsEnabledBehaviorProperty, so each call
-        /// returns a fresh instance, and Detach acts on one that never attached.
+        /// The new behavior is stored in RepeatButtonIsEnabledBehaviorProperty, so later calls
+        /// return the same instance, and Detach acts on the one that attached.
         /// </summary>
         private static RepeatButtonIsEnabledBehavior GetOrCreateBehavior(ButtonBase target)
         {
-            return (target.GetValue(RepeatButtonIsEnabledBehaviorProperty) as RepeatButtonIsEnabledBehavior ??
-                    new RepeatButtonIsEnabledBehavior(target));
+            var behavior = target.GetValue(RepeatButtonIsEnabledBehaviorProperty) as RepeatButtonIsEnabledBehavior;
+            if (behavior == null)
+            {
+                behavior = new RepeatButtonIsEnabledBehavior(target);
+                target.SetValue(RepeatButtonIsEnabledBehaviorProperty, behavior);
+            }
+            return behavior;
         }
 
         #endregion
