@@ -184,9 +184,9 @@ namespace TORVALIX.Behaviors
 
             private void OnScrollChanged(object sender, ScrollChangedEventArgs e)
             {
-                // Uses exact floating-point equality, so the command fires only when offset plus
-                // viewport height matches the extent exactly.
-                var isBottom = e.VerticalOffset + e.ViewportHeight == e.ExtentHeight;
+                // Compares the offset against the largest reachable offset, so fractional sizes
+                // still register the bottom.
+                var isBottom = e.VerticalOffset >= e.ExtentHeight - e.ViewportHeight;
                 // CanExecute gets the candidate page, letting the command refuse pages past the
                 // last and stop further paging.
                 if (isBottom && Value.CanExecute(_currentPage + 1))
@@ -213,13 +213,14 @@ namespace TORVALIX.Behaviors
             var behavior = GetOrCreatePagingCommandBehaviorBehavior(element);
 
             // Only a null to non-null change attaches and only a non-null to null change detaches;
-            // swapping one command for another leaves Value on the old command.
-            if (e.OldValue == null && e.NewValue != null)
+            // swapping one command for another updates Value to the new command.
+            if (e.NewValue != null)
             {
                 behavior.Value = (ICommand)e.NewValue;
 
                 element.SetValue(PagingCommandBehaviorBehaviorProperty, behavior);
-                behavior.Attach();
+                if (e.OldValue == null)
+                    behavior.Attach();
             }
             else if (e.OldValue != null && e.NewValue == null)
             {
