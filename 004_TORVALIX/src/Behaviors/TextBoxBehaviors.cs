@@ -100,7 +100,12 @@ namespace TORVALIX.Behaviors
             {
                 behavior.Value = (bool) e.NewValue;
                 target.SetValue( HideWhenEmptyBehaviorProperty, behavior );
+                behavior.Detach();
                 behavior.Attach();
+                if ( !behavior.Value && e.OldValue is bool && (bool) e.OldValue )
+                {
+                    target.Height = Double.NaN;
+                }
             }
             else
             {
@@ -250,13 +255,13 @@ namespace TORVALIX.Behaviors
 
         /// <summary>
         /// The text hint itself is drawn and managed by WatermarkBehavior. This callback only
-        /// passes it the new string. A null new value would throw on ToString.
+        /// passes it the new string. A null new value is passed on as an empty string.
         /// </summary>
         private static void OnWatermarkChanged( DependencyObject d, DependencyPropertyChangedEventArgs e )
         {
             var control = d as Control;
             WatermarkBehavior watermarkBehavior = GetOrCreateWatermarkBehavior( control );
-            watermarkBehavior.Value = e.NewValue.ToString();
+            watermarkBehavior.Value = e.NewValue == null ? String.Empty : e.NewValue.ToString();
 
         }
 
@@ -529,10 +534,10 @@ namespace TORVALIX.Behaviors
             var behavior = GetOrCreateReturnCommandBehavior( fwrkElement );
             behavior.Command = (ICommand) fwrkElement.GetValue( ReturnCommandProperty );
             behavior.IsTextCleared = (bool) e.NewValue;
-            // The behavior is kept on the element only while a command exists. With no command the
-            // stored reference is cleared, but the key and focus handlers hooked in the
+            // The behavior is kept on the element while a command exists or clearing is on. Otherwise
+            // the stored reference is cleared, but the key and focus handlers hooked in the
             // constructor remain on the control.
-            if ( behavior.Command != null )
+            if ( behavior.Command != null || behavior.IsTextCleared )
             {
                 fwrkElement.SetValue( ReturnCommandBehaviorProperty, behavior );
             }
