@@ -79,6 +79,10 @@ namespace TORVALIX.Behaviors
                 behavior.Detach();
                 target.SetValue(TouchUpCommandBehaviorProperty, null);
             }
+            else if (e.NewValue != null)
+            {
+                behavior.Value = (ICommand)e.NewValue;
+            }
         }
 
         private static void OnIgnoreControlsChanged(
@@ -239,6 +243,10 @@ namespace TORVALIX.Behaviors
                 //Old TouchLeftButtonDownCommand behavior
                 behavior.Detach();
                 target.SetValue(TouchDownCommandBehaviorProperty, null);
+            }
+            else if (e.NewValue != null)
+            {
+                behavior.Value = (ICommand)e.NewValue;
             }
         }
 
@@ -427,6 +435,7 @@ namespace TORVALIX.Behaviors
                     // Scale values are per-delta factors, where 1.0 means no change. For example,
                     // 1.05 on both axes enlarges by 5% around the pivot.
                     ceMatrix.ScaleAt(transform.Scale.X, transform.Scale.Y, focus.X, focus.Y);
+                    context.RenderTransform = new MatrixTransform(ceMatrix);
 
                     // Marking the delta handled stops it from bubbling to ancestors that also
                     // respond to manipulation.
