@@ -62,8 +62,8 @@ namespace TORVALIX.Models
         /// </summary>
         public IEnumerable<LogItem> LogMessages
         {
-            // This is the list held by the model. The methods shown never add logged items to it,
-            // so it stays empty.
+            // This is the list held by the model. Each logged item that passes the minimum level
+            // is added to it.
             get { return _logMessages; }
         }
 
@@ -87,6 +87,7 @@ namespace TORVALIX.Models
             // The item is formatted once, and the same text goes to the log file and to listeners.
             LogItem item = new LogItem {LogLevel = logLevel, Message = message, FormattedMessage = LogFormatter.Format(logLevel, message, exception)};
             LogHelper.WriteToLog(item.FormattedMessage);
+            _logMessages.Add(item);
             // This runs after the file write, so listeners only hear about messages that were
             // already written.
             RaiseLogReceivedEvent(item); 
@@ -101,6 +102,7 @@ namespace TORVALIX.Models
 
             LogItem item = new LogItem { LogLevel = logLevel, Message = message, FormattedMessage = LogFormatter.Format(logLevel, message, null, args) };
             LogHelper.WriteToLog(item.FormattedMessage);
+            _logMessages.Add(item);
             RaiseLogReceivedEvent(item);  
         }
 
@@ -113,6 +115,7 @@ namespace TORVALIX.Models
 
             LogItem item = new LogItem { LogLevel = logLevel, Message = message, FormattedMessage = LogFormatter.Format(logLevel, message, exception, args) };
             LogHelper.WriteToLog(item.FormattedMessage);
+            _logMessages.Add(item);
             RaiseLogReceivedEvent(item);
         }
 
