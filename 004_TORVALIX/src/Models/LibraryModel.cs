@@ -200,6 +200,8 @@ namespace TORVALIX.Models
                     if (bookOwn == null)
                         return;
                     libraryCacheBook = MirevexContentCafeServices.GetBookDetails(storeBook.Isbn);
+                    if (libraryCacheBook == null)
+                        return;
                     libraryCacheBook.BookTransaction = GetTransactionType(bookOwn);
                     libraryCacheBook.OnLoanExpiration = bookOwn.ExpirationDate;
                     libraryCacheBook.PurchasedDate = bookOwn.PurchaseDate;
@@ -283,6 +285,8 @@ namespace TORVALIX.Models
                 if (info != null)
                 {
                     LibraryBook libraryBook = AddArchived(info);
+                    if (libraryBook == null)
+                        return;
                     if (SilentLogin())
                     {
                         libraryBook.StartDownloading();
@@ -294,7 +298,8 @@ namespace TORVALIX.Models
                         {
                             lock (syncLock)
                             {
-                                Books.Add(libraryBook);
+                                if (!Books.Contains(libraryBook))
+                                    Books.Add(libraryBook);
                             }
                         });
                 }
@@ -316,6 +321,8 @@ namespace TORVALIX.Models
                 if (info != null)
                 {
                     LibraryBook libraryBook = AddArchived(info);
+                    if (libraryBook == null)
+                        return;
                     if (SilentLogin())
                     {
                         libraryBook.StartDownloading();
@@ -327,7 +334,8 @@ namespace TORVALIX.Models
                         {
                             lock (syncLock)
                             {
-                                Books.Add(libraryBook);
+                                if (!Books.Contains(libraryBook))
+                                    Books.Add(libraryBook);
                             }
                         });
                 }
@@ -878,7 +886,8 @@ namespace TORVALIX.Models
                 {
                     if (transaction == BookTransaction.LookNoDownload)
                     {
-                        DeleteLocal(stubBook);
+                        if (stubBook.IsLocal)
+                            DeleteLocal(stubBook);
                         Delete(stubBook);
                     }
                 }
