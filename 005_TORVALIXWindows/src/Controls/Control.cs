@@ -62,6 +62,10 @@ namespace TORVALIX.Windows.Controls
         {
         }
 
-        public event MouseButtonEventHandler MouseDoubleClick;
+        public new event MouseButtonEventHandler MouseDoubleClick
+        {
+            add { base.MouseDoubleClick += value; }
+            remove { base.MouseDoubleClick -= value; }
+        }
     }
 }
