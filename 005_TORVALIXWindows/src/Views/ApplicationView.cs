@@ -15,6 +15,7 @@ namespace TORVALIX.Windows.Views
     {
         private string _currentState;
         private bool _isLoaded;
+        private int _stateTransition;
 
         public event EventHandler<StateChangedEventArgs> CurrentVisualStateChanged;
 
@@ -154,6 +155,17 @@ namespace TORVALIX.Windows.Views
 
         private void TrackVisualStateStoryboard(string stateName)
         {
+            var transition = ++_stateTransition;
+            var reported = false;
+            Action<string> report = name =>
+            {
+                if (reported || transition != _stateTransition)
+                {
+                    return;
+                }
+                reported = true;
+                this.OnCurrentVisualStateChanged(this, new StateChangedEventArgs(name, true));
+            };
             var layoutRoot = this.GetTemplateChild<Grid>("LayoutRoot", false);
             if (layoutRoot != null)
             {
@@ -165,16 +177,24 @@ namespace TORVALIX.Windows.Views
                         // reports completion.
                         if (state.Name.StartsWith(stateName) && state.Storyboard != null)
                         {
-                            // Handlers are added on every call and never removed, so repeated
-                            // transitions report more than once.
-                            state.Storyboard.Completed += (param0, param1) => this.OnCurrentVisualStateChanged(this, new StateChangedEventArgs(state.Name, true));
+                            // Each handler removes itself when it runs and reports only for the
+                            // latest transition.
+                            var storyboard = state.Storyboard;
+                            var stateNameFound = state.Name;
+                            EventHandler completed = null;
+                            completed = (param0, param1) =>
+                            {
+                                storyboard.Completed -= completed;
+                                report(stateNameFound);
+                            };
+                            storyboard.Completed += completed;
                         }
                     }
                 }
             }
-            // The timed fallback reports the state anyway, so a state can be reported twice: once
-            // here and once per finished storyboard.
-            AnimationHelper.Delay(MaximumObscureTimeAllowed, () => this.OnCurrentVisualStateChanged(this, new StateChangedEventArgs(stateName, true)));
+            // The timed fallback reports the state only if no storyboard has reported it and no
+            // newer transition has started.
+            AnimationHelper.Delay(MaximumObscureTimeAllowed, () => report(stateName));
         }
 
         protected virtual void OnReveal()
