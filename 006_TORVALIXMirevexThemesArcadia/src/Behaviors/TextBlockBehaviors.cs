@@ -120,7 +120,7 @@ namespace TORVALIX.Mirevex.Themes.Arcadia.Behaviors
                 inlines.Remove(firstInline);
 
                 var index = firstInline.Text.IndexOf('®');
-                if (index == -1) return new List<Inline> { firstInline };
+                if (index == -1) return new List<Inline> { firstInline }.Concat(inlines).ToList();
 
                 var prefix = new Run(firstInline.Text.Substring(0, index));
                 var symbol = new Run(firstInline.Text.Substring(index, 1));
