@@ -136,6 +136,7 @@ namespace TORVALIX.Mirevex.Themes.Arcadia.Behaviors
             {
                 behavior.Value = (bool)e.NewValue;
                 wrapPanel.SetValue(BannerDisplayBehaviorBehaviorProperty, behavior);
+                behavior.Detach();
                 behavior.Attach();
             }
             else
