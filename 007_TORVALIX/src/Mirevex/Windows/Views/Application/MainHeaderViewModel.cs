@@ -78,7 +78,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Application
                     }
                     
                     // Navigates only when the store is not already the current view.
-                    if (ApplicationModel.Current.Navigation.CurrentItem.Type != typeof(StoreView))
+                    if (ApplicationModel.Current.Navigation.CurrentItem == null || ApplicationModel.Current.Navigation.CurrentItem.Type != typeof(StoreView))
                     {
                         ApplicationModel.Current.Navigation.Navigate(new NavigationItem<StoreView>());
                     }
