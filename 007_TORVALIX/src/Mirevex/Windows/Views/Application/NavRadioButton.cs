@@ -47,11 +47,15 @@ namespace TORVALIX.Mirevex.Windows.Views.Application
         {
             // Only string content is upper-cased, and the invariant culture gives the same result
             // under any UI culture. Other content, such as elements, passes through unchanged.
+            base.OnContentChanged(oldContent, newContent);
             if (newContent is string)
             {
-                newContent = (newContent as string).ToUpperInvariant();
+                string upperContent = (newContent as string).ToUpperInvariant();
+                if (upperContent != (string)newContent)
+                {
+                    SetCurrentValue(ContentProperty, upperContent);
+                }
             }
-            base.OnContentChanged(oldContent, newContent);
         }
 
         /// <summary>
