@@ -187,10 +187,10 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Accessibility
             var rectList = new List<double>(4 * rects.Count);
             foreach (var r in rects)
             {
-                rectList.Add(r.Top);
                 rectList.Add(r.Left);
-                rectList.Add(r.Bottom);
-                rectList.Add(r.Right);
+                rectList.Add(r.Top);
+                rectList.Add(r.Width);
+                rectList.Add(r.Height);
             }
             return rectList.ToArray();
         }
