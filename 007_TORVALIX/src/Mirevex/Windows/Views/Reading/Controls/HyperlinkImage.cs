@@ -43,7 +43,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Controls
         {
             if (NavigateUri != null)
             {
-                Process.Start(NavigateUri.LocalPath);
+                Process.Start(NavigateUri.IsFile ? NavigateUri.LocalPath : NavigateUri.AbsoluteUri);
             }
             ReleaseMouseCapture();
             args.Handled = true;
