@@ -105,7 +105,9 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Controls
         }
 
         private static void VolumePropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e) {
-            ((MediaControl)obj)._mediaElement.Volume = (double)e.NewValue;
+            var element = ((MediaControl)obj)._mediaElement;
+            if (element != null)
+                element.Volume = (double)e.NewValue;
         }
 
         #endregion
@@ -238,7 +240,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Controls
             if (_mediaTimeline != null) {
                 _storyboard.Stop();
                 _mediaTimeline.Source = null;
-                _mediaElement.Stop();
+                if (_mediaElement.Clock == null)
+                    _mediaElement.Stop();
                 _mediaElement.Close();
             }
         }
@@ -294,6 +297,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Controls
                     DurationInSeconds = _mediaElement.NaturalDuration.TimeSpan.TotalSeconds;
                 }
                 IsPlaying = true;
+                _storyboard.Resume();
             }
         }
 
@@ -357,7 +361,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Controls
         private void CurrentTimeInSecondsChanged(double currentTimeInSeconds)
         {
             var wasPlaying = IsPlaying;
-            if (!_isMediaTimelineTimeChanging)
+            if (!_isMediaTimelineTimeChanging && _storyboard != null)
             {
                 IsPlaying = false;
                 _storyboard.Seek(TimeSpan.FromSeconds(currentTimeInSeconds));
@@ -374,6 +378,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Controls
         /// </summary>
         private void IsPlayingChanged(bool isPlaying)
         {
+            if (_storyboard == null)
+                return;
             if (IsPlaying)
                 _storyboard.Resume();
             else
