@@ -109,6 +109,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading
         public void Dispose()
         {
             ShutdownMediaServer();
+            DeleteFile();
 
             MediaInfo = null;
             MediaFilename = null;
