@@ -6,7 +6,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Reader
 {
     /// <summary>
     /// Plays MP3 from a stream, or MP3 or WAV from a path, through WaveOut. Pause releases the
-    /// device and readers; Play rebuilds them from the kept stream.
+    /// device and readers; Play rebuilds them from the kept stream or path.
     /// </summary>
     public class AudioStreamPlayer
     {
@@ -14,6 +14,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Reader
         private Mp3FileReader _mp3WaveStream;
         private WaveChannel32 _inputStream;
         private Stream _currentMediaStream;
+        private string _currentMediaPath;
         private long _pausedTimePosition;
         private bool _resumingFromPause;
 
@@ -31,7 +32,9 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Reader
         }
 
         public void Open(string mediaPath) {
-
+            _resumingFromPause = false;
+            _currentMediaStream = null;
+            _currentMediaPath = mediaPath;
             EnsureDeviceCreated();
             CreateInputStream(mediaPath);
             _playbackDevice.Init(_inputStream);
@@ -102,8 +105,14 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Reader
         /// </summary>
         public void Play() {
             if (_resumingFromPause) {
-                Open(_currentMediaStream);
-                TimePosition = _pausedTimePosition;
+                if (_currentMediaStream != null)
+                    Open(_currentMediaStream);
+                else
+                    Open(_currentMediaPath);
+                if (_mp3WaveStream != null)
+                    TimePosition = _pausedTimePosition;
+                else
+                    _inputStream.CurrentTime = TimeSpan.FromMilliseconds(_pausedTimePosition);
             }
             _playbackDevice.Play();
         }
@@ -113,9 +122,11 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Reader
         /// resuming repeats a short overlap; for example, pausing at 10,000 ms resumes at 9,750.
         /// </summary>
         public void Pause() {
+            if (_playbackDevice == null)
+                return;
             _playbackDevice.Stop();
             _resumingFromPause = true;
-            _pausedTimePosition = TimePosition - 250;
+            _pausedTimePosition = (_mp3WaveStream != null ? TimePosition : (long)_inputStream.CurrentTime.TotalMilliseconds) - 250;
             Cleanup();
         }
 
