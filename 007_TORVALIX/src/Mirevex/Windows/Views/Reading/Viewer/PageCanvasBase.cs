@@ -1059,6 +1059,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
         {
             if (this.DocumentSource != null && this._isLoaded)
             {
+                this.CloseDocument();
                 this._state = State.Opening;
                 this._isAwaitingFirstFullRender = true;
 
@@ -1172,11 +1173,11 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
                         // Find and GoTo controllers, so it must be done after laying out the document.
                         _eventAggregator.Publish(
                             new PartPaginatedMessage(PartCache.DocumentStructure, e.PartIndex));
-
-                        // Cleared only after the work is done, so the next pagination event can
-                        // queue a fresh update.
-                        _dispatcherOperation = null;
                     }
+
+                    // Cleared only after the work is done, so the next pagination event can
+                    // queue a fresh update.
+                    _dispatcherOperation = null;
                 }));
             }
         }
