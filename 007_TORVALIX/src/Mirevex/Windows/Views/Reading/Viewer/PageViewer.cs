@@ -846,7 +846,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
                     int prevPageNumber = Math.Max(0, (int)Math.Round(this.PageNumber - this.FullyVisiblePageCount));
                     if (this.ActualPageLayout == PageLayout.Verso)
                     {
-                        prevPageNumber = GetVersoPageNumber(prevPageNumber);
+                        prevPageNumber = Math.Max(0, GetVersoPageNumber(prevPageNumber));
                     }
                     this.PageNumber = prevPageNumber;
                 };
