@@ -524,10 +524,14 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
 						// Pagination wins ties with rendering because of the >=.
 						if (partCacheItemToPaginate != null && (pageCacheItemToRender == null || partCacheItemToPaginate.PaginationPriority >= pageCacheItemToRender.RenderingPriority))
 						{
+							isIdle = false;
+							bIsProcessing = true;
 							PaginatePart(partCacheItemToPaginate, preferredPageSize, flowRenderingSettings);
                         }
 						else if (pageCacheItemToRender != null)
 						{
+							isIdle = false;
+							bIsProcessing = true;
 							RenderPage(pageCacheItemToRender, outputScale, flowRenderingSettings);
 						}
 						else
@@ -578,6 +582,10 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
 			}
 
 			_isStopping = false;
+			if (_workerThread == Thread.CurrentThread)
+			{
+				_workerThread = null;
+			}
 		}
 
 		private void OpenOnWorkerThread()
@@ -956,45 +964,71 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
 			}
 
 			// Update cache with page bitmap
-			MemoryConsumed -= pageCacheItem.PageMemoryConsumption;
-			if (pageBitmap == null)
 			{
-				pageMemoryConsumption = 0;
+				var lockTaken = false;
+				var locked = _syncLock;
+
+				try
+				{
+					Monitor.Enter(locked, ref lockTaken);
+
+					MemoryConsumed -= pageCacheItem.PageMemoryConsumption;
+					if (pageBitmap == null)
+					{
+						pageMemoryConsumption = 0;
+					}
+					pageCacheItem.SetPageBitmap(pageBitmap, outputScale, flowRenderingSettings, pageMemoryConsumption);
+					MemoryConsumed += pageMemoryConsumption;
+				}
+				finally
+				{
+					if (lockTaken) Monitor.Exit(locked);
+				}
 			}
-			pageCacheItem.SetPageBitmap(pageBitmap, outputScale, flowRenderingSettings, pageMemoryConsumption);
-			MemoryConsumed += pageMemoryConsumption;
 
 			OnPageRendered(pageCacheItem.PartIndex, pageCacheItem.PageWithinPart);
 		}
 
 		private void MakeSpaceForOnePage(long pageMemoryConsumption)
 		{
-			List<PageCacheItem> renderedPages = new List<PageCacheItem>();
-			if (_partCacheItems != null)
+			var lockTaken = false;
+			var locked = _syncLock;
+
+			try
 			{
-				foreach (PartCacheItem partCacheItem in _partCacheItems)
+				Monitor.Enter(locked, ref lockTaken);
+
+				List<PageCacheItem> renderedPages = new List<PageCacheItem>();
+				if (_partCacheItems != null)
 				{
-					if (partCacheItem.IsPaginated)
+					foreach (PartCacheItem partCacheItem in _partCacheItems)
 					{
-						renderedPages.AddRange(partCacheItem.PageCacheItems.Where(item => item.IsRendered));
+						if (partCacheItem.IsPaginated)
+						{
+							renderedPages.AddRange(partCacheItem.PageCacheItems.Where(item => item.IsRendered));
+						}
 					}
 				}
+
+				// Order by priority. Keep in mind we won't have enough resources to keep
+				// them all. The highest priority pages should remain; the others will
+				// need to be re-rendered.
+				List<PageCacheItem> orderedRenderedPages = renderedPages.OrderBy(item => item.RenderingPriority).ToList();
+				// Evicts lowest priority first until the new page fits. If every rendered page is
+				// evicted, MemoryConsumed can still exceed the limit and the page is rendered anyway.
+				while (orderedRenderedPages.Count > 0 && (MemoryConsumed + pageMemoryConsumption) > MemoryLimit)
+				{
+					var leastImportantPage = orderedRenderedPages[0];
+					MemoryConsumed -= leastImportantPage.PageMemoryConsumption;
+					leastImportantPage.ClearPageBitmap();
+					orderedRenderedPages.RemoveAt(0);
+
+					_needsGarbageCollection = true;
+				}
 			}
-
-			// Order by priority. Keep in mind we won't have enough resources to keep
-			// them all. The highest priority pages should remain; the others will
-			// need to be re-rendered.
-			List<PageCacheItem> orderedRenderedPages = renderedPages.OrderBy(item => item.RenderingPriority).ToList();
-			// Evicts lowest priority first until the new page fits. If every rendered page is
-			// evicted, MemoryConsumed can still exceed the limit and the page is rendered anyway.
-			while (orderedRenderedPages.Count > 0 && (MemoryConsumed + pageMemoryConsumption) > MemoryLimit)
+			finally
 			{
-				var leastImportantPage = orderedRenderedPages[0];
-				MemoryConsumed -= leastImportantPage.PageMemoryConsumption;
-				leastImportantPage.ClearPageBitmap();
-				orderedRenderedPages.RemoveAt(0);
-
-				_needsGarbageCollection = true;
+				if (lockTaken) Monitor.Exit(locked);
 			}
 		}
 
