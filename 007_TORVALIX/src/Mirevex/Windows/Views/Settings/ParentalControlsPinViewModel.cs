@@ -41,9 +41,9 @@ namespace TORVALIX.Mirevex.Windows.Views.Settings
         /// </returns>
         private bool IsPinValid(string pin)
         {
-            // An empty PIN passes this rule. Only non-empty input that is not four digits fails.
+            // An empty PIN fails this rule, as does non-empty input that is not four digits.
             if (string.IsNullOrEmpty(pin))
-                return true;
+                return false;
 
             // Exactly four digits: 0420 passes, while 123 and 12345 fail. In .NET, \d also matches
             // non-ASCII Unicode digits.
