@@ -109,6 +109,13 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared {
                 Execute.OnUIThread(() => DialogViewModel.Instance.NavigateBackOrClose());
             };
 
+            worker.RunWorkerCompleted += (param0, param1) => {
+                if (param1.Error != null) {
+                    TORVALIX.Diagnostics.LogHelper.WriteToLog(param1.Error);
+                    Execute.OnUIThread(() => DialogViewModel.Instance.NavigateBackOrClose());
+                }
+            };
+
             worker.RunWorkerAsync();
         }
         #endregion
