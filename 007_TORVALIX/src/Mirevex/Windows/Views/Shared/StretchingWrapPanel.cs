@@ -21,8 +21,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
     {
         /// <summary>
         /// Measures children twice. The first pass is unconstrained, to learn natural sizes; the
-        /// second caps each child at an even share of the available extent. The panel always
-        /// reports the whole available size as its desired size.
+        /// second caps each child at an even share of the available extent. The panel reports
+        /// the whole available size as its desired size, or the children's extent along an unbounded axis.
         /// </summary>
         protected override Size MeasureOverride(Size availableSize)
         {
@@ -52,15 +52,18 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
                 // The line count comes from the total natural width. For example, widths summing
                 // to 900 in 400 available give ceil(2.25) = 3 rows, and a height of 600 gives each
                 // row 200. rowMinWidth holds that per-row height.
-                double rowsCount = Math.Ceiling(totalWidth / availableSize.Width);
+                double rowsCount = Double.IsInfinity(availableSize.Width) ? 1.0 : Math.Ceiling(totalWidth / availableSize.Width);
                 double rowMinWidth = (availableSize.Height / rowsCount);
+                double rowHeight = 0.0;
 
                 foreach (UIElement child in Children)
                 {
                     // Width stays unlimited, and height is capped at the row share.
                     child.Measure(new Size(Double.PositiveInfinity, rowMinWidth));
+                    rowHeight = Math.Max(rowHeight, child.DesiredSize.Height);
                 }
-                return new Size(availableSize.Width, availableSize.Height);
+                return new Size(Double.IsInfinity(availableSize.Width) ? totalWidth : availableSize.Width,
+                    Double.IsInfinity(availableSize.Height) ? rowHeight * rowsCount : availableSize.Height);
             }
             else
             {
@@ -84,15 +87,18 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
 
                 // Vertical mirror of the above. Heights summing to 500 in 200 available give 3
                 // columns, and a width of 300 makes each column 100 wide.
-                double columnsCount = Math.Ceiling(totalHeight / availableSize.Height);
+                double columnsCount = Double.IsInfinity(availableSize.Height) ? 1.0 : Math.Ceiling(totalHeight / availableSize.Height);
                 double columnMinHeight = (availableSize.Width / columnsCount);
+                double columnWidth = 0.0;
 
                 foreach (UIElement child in Children)
                 {
                     // Height stays unlimited, and width is capped at the column share.
                     child.Measure(new Size(columnMinHeight, Double.PositiveInfinity));
+                    columnWidth = Math.Max(columnWidth, child.DesiredSize.Width);
                 }
-                return new Size(availableSize.Width, availableSize.Height);
+                return new Size(Double.IsInfinity(availableSize.Width) ? columnWidth * columnsCount : availableSize.Width,
+                    Double.IsInfinity(availableSize.Height) ? totalHeight : availableSize.Height);
 
             }
         }
@@ -113,8 +119,12 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
                     totalWidth += child.DesiredSize.Width;
                 }
 
-                // Without any width the row count would be zero. An empty panel also reaches this
-                // throw. The vertical branch returns an empty size instead.
+                // Without any width the row count would be zero. An empty panel returns an empty
+                // size, as the vertical branch does.
+                if (Children.Count == 0)
+                {
+                    return curLineSize;
+                }
                 if (totalWidth == 0)
                 {
                     throw new NotSupportedException("Elements in a horizontally-aligned StretchingWrapPanel must declare width");
@@ -130,9 +140,9 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
                     child.Arrange(rcChild);
 
                     // Wraps after a child once less than two of its widths remain past its own x.
-                    // For example, with 100-wide children in 400, children at x 0, 100 and 200
+                    // For example, with 100-wide children in 400, children at x 0, 100, 200 and 300
                     // share a row and the next starts a new one.
-                    if (curLineSize.Width >= finalSize.Width - child.DesiredSize.Width * 2)
+                    if (curLineSize.Width > finalSize.Width - child.DesiredSize.Width * 2)
                     {
                         curLineSize.Height = curLineSize.Height + child.DesiredSize.Height;
                         curLineSize.Width = 0.0;
@@ -169,7 +179,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
                     child.Arrange(rcChild);
 
                     // The same two-extent rule as the horizontal wrap, applied to heights.
-                    if (curLineSize.Height >= finalSize.Height - child.DesiredSize.Height * 2)
+                    if (curLineSize.Height > finalSize.Height - child.DesiredSize.Height * 2)
                     {
                         curLineSize.Width = curLineSize.Width + child.DesiredSize.Width;
                         curLineSize.Height = 0.0;
