@@ -27,7 +27,15 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared {
             _service = new TwitterService(Platform.Instance.TwitterAppId, Platform.Instance.TwitterAppSecret);
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += (param0, param1) => {
-                _requestToken = _service.GetRequestToken();
+                try {
+                    _requestToken = _service.GetRequestToken();
+                } catch (Exception ex) {
+                    Execute.OnUIThread(() => {
+                        MessageBox.Show(ex.Message);
+                        DialogViewModel.Instance.NavigateBackOrClose();
+                    });
+                    return;
+                }
                 Execute.OnUIThread(() => {
                     NotifyStateChanged(LoadingStates.buttonsOnly, true);
                     Browser.Navigate(LoginUrl);
@@ -93,9 +101,17 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared {
                         worker.DoWork += (param0, param1) => {
                             // The token exchange runs off the UI thread; both token parts are
                             // stored before the dialog closes on the UI thread.
-                            OAuthAccessToken accessToken = _service.GetAccessToken(_requestToken, code);
-                            UserSettings.Instance.TwitterAccessToken = accessToken.Token;
-                            UserSettings.Instance.TwitterTokenSecret = accessToken.TokenSecret;
+                            try {
+                                OAuthAccessToken accessToken = _service.GetAccessToken(_requestToken, code);
+                                UserSettings.Instance.TwitterAccessToken = accessToken.Token;
+                                UserSettings.Instance.TwitterTokenSecret = accessToken.TokenSecret;
+                            } catch (Exception ex) {
+                                Execute.OnUIThread(() => {
+                                    MessageBox.Show(ex.Message);
+                                    DialogViewModel.Instance.NavigateBackOrClose();
+                                });
+                                return;
+                            }
                             Execute.OnUIThread(() => DialogViewModel.Instance.NavigateBackOrClose());
                         };
                         worker.RunWorkerAsync();
