@@ -35,7 +35,9 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                     {
                         case "SelectedCategory":
                         case "SelectedSubcategory":
-                            (GetTemplateChild("categoryBooksScrollViewer") as ScrollViewer).ScrollToTop();
+                            var categoryScrollViewer = GetTemplateChild("categoryBooksScrollViewer") as ScrollViewer;
+                            if (categoryScrollViewer != null)
+                                categoryScrollViewer.ScrollToTop();
                             break;
                     }
                 };
