@@ -282,7 +282,10 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
             {
                 Ad ad = (parameters as Object[])[0] as Ad;
                 SetSelectedCategory(ad.TargetValue);
-                SelectedCategory = ad.Category;
+                if (SelectedCategory == null)
+                {
+                    SelectedCategory = ad.Category;
+                }
             }
         }
 
@@ -298,6 +301,13 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
 
         void GetBooksByCategoryCompleted(object sender, TORVALIX.Store.Services.GetBooksByCategoryCompletedEventArgs e)
         {
+            Category currentCategory = SelectedSubcategory ?? SelectedCategory;
+            if (currentCategory != null && !string.Equals(e.CategoryId, currentCategory.Id))
+            {
+                _isExecutingGetBooksInCategoryAsync = false;
+                return;
+            }
+
             foreach (var book in e.Books)
             {
                 AddBookToCategory(e.CategoryId, book);
@@ -358,7 +368,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
 
         void OnGetAdsCompleted(object sender, GetAdsCompletedEventArgs e)
         {
-            if (e.Ads != null)
+            if (e.Ads != null && e.Ads.Count > 0)
             {
                 // Pick an ad at random
                 Random random = new Random(Environment.TickCount);
