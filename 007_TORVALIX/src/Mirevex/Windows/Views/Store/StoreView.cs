@@ -56,6 +56,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
             }
 
             // Attach event handlers after template is loaded
+            _tab.PreviewMouseUp -= new MouseButtonEventHandler(OnPreviewMouseUp);
             _tab.PreviewMouseUp += new MouseButtonEventHandler(OnPreviewMouseUp);
         }
 
