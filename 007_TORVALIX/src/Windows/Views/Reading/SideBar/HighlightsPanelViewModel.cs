@@ -349,11 +349,14 @@ namespace TORVALIX.Windows.Views.Reading.SideBar
                     }
                     catch
                     {
-                        // clear the settings and ask for them again
-                        UserSettings.Instance.TwitterAccessToken = null;
-                        UserSettings.Instance.TwitterTokenSecret = null;
-                        DialogViewModel.Instance.Closing += OnTwitterDialogClosing;
-                        DialogViewModel.Instance.Navigate(new NavigationItem<TwitterConnectView>());
+                        Execute.OnUIThread(() =>
+                        {
+                            // clear the settings and ask for them again
+                            UserSettings.Instance.TwitterAccessToken = null;
+                            UserSettings.Instance.TwitterTokenSecret = null;
+                            DialogViewModel.Instance.Closing += OnTwitterDialogClosing;
+                            DialogViewModel.Instance.Navigate(new NavigationItem<TwitterConnectView>());
+                        });
                     }
 
                     // status stays null if sending threw. The flag is reset on the UI thread.
