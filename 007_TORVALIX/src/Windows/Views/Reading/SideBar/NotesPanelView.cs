@@ -161,8 +161,9 @@ namespace TORVALIX.Windows.Views.Reading.SideBar
                             var writer = new NotesWriter(notesToSave, DataFormats.Rtf, _documentSettings.Book.Title);
                             writer.Save(fileName);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            MessageBox.Show(ex.Message);
                         }
                     }
                 });
