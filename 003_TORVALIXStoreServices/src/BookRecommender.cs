@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -152,7 +153,7 @@ namespace TORVALIX.Store.Services
 								Isbn = b.ISBN,
 								Isbn13 = b.ISBN,
 								Price = (double)b.Price,
-								ListPrice = System.Convert.ToDouble(b.ProductListPrice),
+								ListPrice = System.Convert.ToDouble(b.ProductListPrice, CultureInfo.InvariantCulture),
 								Author = b.Author,
 								BookSourceType = BookSourceType.BTS,
 								Publisher = b.PublisherName,
@@ -182,7 +183,7 @@ namespace TORVALIX.Store.Services
 								PreviewAvailable = System.Convert.ToBoolean(b.ProductPreviewAvailable),
 								PromoMessage = b.PromoText,
 								PromoDescription = b.PromoDescription,
-								Rating = (!String.IsNullOrWhiteSpace(b.ProductRating) ? (double?)double.Parse(b.ProductRating) : null),
+								Rating = (!String.IsNullOrWhiteSpace(b.ProductRating) ? (double?)double.Parse(b.ProductRating, CultureInfo.InvariantCulture) : null),
 								Summary = b.ProductDescription,
 								IsMajorsLoaded = true
 							};

@@ -63,7 +63,7 @@ namespace TORVALIX.Globalization
                             {
                                 doc = XDocument.Load(reader);
                                 decimal exchangeRate = 0;
-                                if (decimal.TryParse(doc.Root.Value.ToString(), out exchangeRate))
+                                if (decimal.TryParse(doc.Root.Value.ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out exchangeRate))
                                 {
                                     return exchangeRate;
                                 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Net;
 using System.Xml.Serialization;
@@ -220,8 +221,8 @@ namespace TORVALIX.Store.Services.Async {
                                  {
                                      QueryingCategoryId = Int32.Parse(queryingCategoryOut.Value),
                                      Isbn = isbn,
-                                     Price = double.Parse(priceOut.Value),
-                                     ListPrice = double.Parse(listPriceOut.Value),
+                                     Price = double.Parse(priceOut.Value, CultureInfo.InvariantCulture),
+                                     ListPrice = double.Parse(listPriceOut.Value, CultureInfo.InvariantCulture),
                                      Title = titleOut.Value,
                                      Author = authorOut.Value,
                                      BTKey = btKeyOut.Value,

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
@@ -212,7 +213,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
         {
             get
             {
-                double cartSubTotal = Convert.ToDouble(ShoppingCart.Items.ElementAt(0).Totals.ElementAt(0).CartSubtotal);
+                double cartSubTotal = Convert.ToDouble(ShoppingCart.Items.ElementAt(0).Totals.ElementAt(0).CartSubtotal, CultureInfo.InvariantCulture);
                 return CurrencyHelper.PriceToString(cartSubTotal);
             }
         }
@@ -221,7 +222,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
         {
             get
             {
-                double cartTaxTotal = Convert.ToDouble(ShoppingCart.Items.ElementAt(0).Totals.ElementAt(0).CartTax);
+                double cartTaxTotal = Convert.ToDouble(ShoppingCart.Items.ElementAt(0).Totals.ElementAt(0).CartTax, CultureInfo.InvariantCulture);
                 return CurrencyHelper.PriceToString(cartTaxTotal);
             }
         }
@@ -230,7 +231,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
         {
             get
             {
-                double cartTotal = Convert.ToDouble(ShoppingCart.Items.ElementAt(0).Totals.ElementAt(0).CartTotal);
+                double cartTotal = Convert.ToDouble(ShoppingCart.Items.ElementAt(0).Totals.ElementAt(0).CartTotal, CultureInfo.InvariantCulture);
                 return CurrencyHelper.PriceToString(cartTotal);
                 
             }
@@ -240,7 +241,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
         {
             get
             {
-                double cartPostagageTotal = Convert.ToDouble(ShoppingCart.Items.ElementAt(0).Totals.ElementAt(0).CartPostage);
+                double cartPostagageTotal = Convert.ToDouble(ShoppingCart.Items.ElementAt(0).Totals.ElementAt(0).CartPostage, CultureInfo.InvariantCulture);
                 return CurrencyHelper.PriceToString(cartPostagageTotal);
                 
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Diagnostics;
 using System.Linq;
 using System.Collections.Generic;
@@ -269,7 +270,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                     double total = 0.0;
 
                     if (ShoppingCart != null && ShoppingCart.Items != null)
-                        total = Convert.ToDouble(ShoppingCart.Items.ElementAt(0).Totals.ElementAt(0).CartTotal);
+                        total = Convert.ToDouble(ShoppingCart.Items.ElementAt(0).Totals.ElementAt(0).CartTotal, CultureInfo.InvariantCulture);
                     
                     return CurrencyHelper.PriceToString(total);
                 }
@@ -292,7 +293,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                     double subTotal = 0.0;
 
                     if (ShoppingCart != null && ShoppingCart.Items != null)
-                        subTotal = Convert.ToDouble(ShoppingCart.Items.ElementAt(0).Totals.ElementAt(0).CartSubtotal);
+                        subTotal = Convert.ToDouble(ShoppingCart.Items.ElementAt(0).Totals.ElementAt(0).CartSubtotal, CultureInfo.InvariantCulture);
                     return CurrencyHelper.PriceToString(subTotal);
                 }
                 catch
@@ -314,7 +315,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                     double tax = 0.0;
 
                     if (ShoppingCart != null && ShoppingCart.Items != null)
-                        tax = Convert.ToDouble(ShoppingCart.Items.ElementAt(0).Totals.ElementAt(0).CartTax);
+                        tax = Convert.ToDouble(ShoppingCart.Items.ElementAt(0).Totals.ElementAt(0).CartTax, CultureInfo.InvariantCulture);
 
                     return CurrencyHelper.PriceToString(tax);
                 }
@@ -337,7 +338,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                     double postage = 0.0;
 
                     if (ShoppingCart != null && ShoppingCart.Items != null)
-                        postage = Convert.ToDouble(ShoppingCart.Items.ElementAt(0).Totals.ElementAt(0).CartPostage);
+                        postage = Convert.ToDouble(ShoppingCart.Items.ElementAt(0).Totals.ElementAt(0).CartPostage, CultureInfo.InvariantCulture);
 
                     return CurrencyHelper.PriceToString(postage);
                 }
