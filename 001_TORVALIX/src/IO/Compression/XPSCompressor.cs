@@ -281,7 +281,9 @@ namespace TORVALIX.IO.Compression
         {
             Stream in_stream = srcFont.GetStream();
             byte[] octets = new byte[in_stream.Length];
-            in_stream.Read(octets, 0, octets.Length);
+            int offset = 0, read;
+            while (offset < octets.Length && (read = in_stream.Read(octets, offset, octets.Length - offset)) > 0)
+                offset += read;
 
             if (srcFont.IsObfuscated)
             {

@@ -811,7 +811,9 @@ namespace TORVALIX.Data.Documents.Rendering.Epub
             {
                 // Copy the stream to a byte array then close the stream. The size of the byte array will be used by Awesomium.
                 var streamBuffer = new byte[stream.Length];
-                stream.Read(streamBuffer, 0, streamBuffer.Length);
+                int offset = 0, read;
+                while (offset < streamBuffer.Length && (read = stream.Read(streamBuffer, offset, streamBuffer.Length - offset)) > 0)
+                    offset += read;
                 stream.Dispose();
                 resourceRequest.ResourceResponse = new ResourceResponse(streamBuffer, mimeType);
             }
