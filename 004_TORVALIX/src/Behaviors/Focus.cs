@@ -582,6 +582,7 @@ namespace TORVALIX.Behaviors
             {
                 behavior.Value = (bool) e.NewValue;
                 fe.SetValue(FocusOnEnabledBehaviorProperty, behavior);
+                behavior.Detach();
                 behavior.Attach();
             }
             else
@@ -679,6 +680,7 @@ namespace TORVALIX.Behaviors
             {
                 behavior.Value = (bool) e.NewValue;
                 fe.SetValue(OnEnabledBehaviorProperty, behavior);
+                behavior.Detach();
                 behavior.Attach();
             }
             else

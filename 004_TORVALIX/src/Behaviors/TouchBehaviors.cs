@@ -382,6 +382,10 @@ namespace TORVALIX.Behaviors
                 behavior.Detach();
                 target.SetValue(ZoomCommandBehaviorProperty, null);
             }
+            else if (e.NewValue != null)
+            {
+                behavior.Value = (ICommand)e.NewValue;
+            }
         }
 
         private static ZoomCommandBehavior GetOrCreateZoomCommandBehavior(

@@ -38,6 +38,7 @@ namespace TORVALIX.Mirevex.Themes.Arcadia.Behaviors
             // The behavior is stored before Attach so the next change finds the same instance.
             if (e.NewValue != null)
             {
+                behavior.Detach();
                 behavior.Value = (bool)e.NewValue;
                 textblock.SetValue(AreSuperscriptsAdjustedBehaviorProperty, behavior);
                 behavior.Attach();
