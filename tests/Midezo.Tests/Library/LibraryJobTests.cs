@@ -99,5 +99,21 @@ namespace Midezo.Tests.Library
             Assert.Equal(".epub", Path.GetExtension(book.FilePath));
             Assert.True(new FileInfo(book.FilePath).Length > 0);
         }
+
+        [Fact]
+        public void FailedDownloadLeavesTheBookFreeToDownloadAgain()
+        {
+            var book = new LibraryBook { Title = "Cooking with Rain", Author = "Lena Ost", Isbn = EpubIsbn, Source = BookSources.Gutenberg,
+                BookTransaction = BookTransaction.Free, BookSourceType = BookSourceType.Free, DownloadUri = _server.BaseUrl + "files/missing.epub" };
+            var done = new ManualResetEventSlim();
+            DownloadCompletedStatus status = DownloadCompletedStatus.Succeeded;
+            book.DownloadCompleted += (s, e) => { status = e.Status; done.Set(); };
+
+            book.StartDownloading();
+
+            Assert.True(done.Wait(TimeSpan.FromSeconds(30)), "the download never completed");
+            Assert.Equal(DownloadCompletedStatus.FailedToDownload, status);
+            Assert.NotEqual(BookStatus.Downloading, book.Status);
+        }
     }
 }
