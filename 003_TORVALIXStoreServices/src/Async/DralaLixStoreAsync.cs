@@ -1,387 +1,329 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
-using System.Net.Cache;
+using System.Net;
 using System.Text;
+using System.Threading;
 using System.Xml.Linq;
-using TORVALIX.Store.Services.CatalogBrowse;
+using TORVALIX.Data;
+using TORVALIX.Store.Data;
 
 namespace TORVALIX.Store.Services.Async
 {
-	public class BtsResponse
-	{
-		/// <summary>
-		/// Static and shared by every response: it is set on the first reply that gets past the
-		/// early returns and is never recomputed afterwards.
-		/// </summary>
-		public static bool? IsBtsLocalized { get; protected set; }
+    /// <summary>
+    /// Client of the store gateway (Store.svc/processxml): account, cart, payment, shipping,
+    /// coupon, country and purchase calls. Each request is a plain XML document
+    /// &lt;Gateway&gt;&lt;State&gt;&lt;SessionId/&gt;&lt;/State&gt;&lt;Request&gt;&lt;Operation/&gt;&lt;InputData/&gt;&lt;/Request&gt;&lt;/Gateway&gt;
+    /// posted to the gateway; the reply is the gateway document that the BtsResponse parsers read.
+    /// </summary>
+    public class DralaLixStoreAsync
+    {
+        #region Fields
 
-		public XDocument Document { get; private set; }
+        private static string _sessionId;
+        private static string _lastErrorMsg;
+        private readonly string _url;
 
-		/// <summary>
-		/// Default empty response
-		/// </summary>
-		public BtsResponse() : this(null) { }
+        #endregion
 
-		public BtsCode Return = new BtsCode();
-		public List<BtsCode> Errors = new List<BtsCode>(4);
+        #region Constructors
 
-		public BtsResponse(XDocument xDocument)
-		{
-			Document = xDocument;
+        /// <summary>
+        /// A client of the gateway of the current environment.
+        /// </summary>
+        public DralaLixStoreAsync()
+        {
+        }
 
-			// A null document is read as a connection failure only when the device also reports no
-			// connection; otherwise it falls through to the generic unexpected-error code.
-			if (xDocument == null && !TORVALIX.Net.ConnectionHelper.IsConnected)
-			{
-				Return.Code = 9001;
-				Return.Message = "error_no_internet".Lookup();
-				return;
-			}
-			else if (xDocument == null || xDocument.Root.Element("Response") == null)
-			{
-				Return.Code = 9002;
-				Return.Message = "store_unexpected_error".Lookup();
-				return;
-			}
-			else if (xDocument != null && xDocument.Root.Element("Response") != null && xDocument.Root.Element("Response").Element("ReturnCode").Value == "86")
-			{
-				// Store unavailable error
-				Return.Code = 9003;
-				// For return code 86 the message comes from the store client rather than from the
-				// reply, and Errors stays empty, so GetErrorList shows this message with
-				// "(R9003)".
-				Return.Message = DralaLixStoreAsync.GetLastErrorMsg();
-				return;
-			}
+        /// <summary>
+        /// A client of the gateway at the given address.
+        /// </summary>
+        public DralaLixStoreAsync(string url)
+        {
+            _url = url;
+        }
 
-			if (xDocument != null)
-			{
-				// check if BTS supports the current reader's language
-				if (!IsBtsLocalized.HasValue)
-				{
-					var state = xDocument.Root.Element("State");
-					var btsLanguage = GetString(state, "ClientLanguage").ToLower();
-					var readerLanguage = Configuration.UserSettings.Instance.UICulture.Substring(0, 2).ToLower();
-					// Always false as written, so GetLocalizedMessage always tries the local
-					// "BTError" strings first.
-					IsBtsLocalized = false;
-				}
-			}
+        #endregion
 
-					XElement response = null;
+        #region Static Members
 
-			if (xDocument != null)
-			{
-			response = xDocument.Root.Element("Response");
-			}
-			// Return is read before Errors so that IgnoreThisErrorCode overrides can run against a
-			// response whose return code is already set.
-			ProcessReturn(response);
-			ProcessErrors(response);
-		}
+        /// <summary>
+        /// The message of the last request that failed to reach the gateway, or the store
+        /// unavailable message.
+        /// </summary>
+        public static string GetLastErrorMsg()
+        {
+            return _lastErrorMsg ?? "store_unavailable".Lookup();
+        }
 
-		void ProcessReturn(XElement response)
-		{
-			Return.Code = GetCode(response, "ReturnCode");
-			Return.Message = GetString(response, "ReturnMessage");
-		}
+        #endregion
 
-		public virtual bool IsOk
-		{
-			// Code 1 counts as success; IsOkButHasComment picks it out from a clean 0.
-			get { return Return.Code == 0 || Return.Code == 1; }
-		}
+        #region Account
 
-		public virtual bool IsOkButHasComment
-		{
-			get
-			{
-				return Return.Code == 1;
-			}
-		}
+        /// <summary>
+        /// Signs the user in to the store; the reply's Registration carries UserNum.
+        /// </summary>
+        public void Login(string userName, string password, EventHandler<DralaLixRequestCompleteArgs> callback)
+        {
+            ProcessAsync("Login", callback, new XElement("UserName", userName), new XElement("Password", password));
+        }
 
-		public virtual bool IsError
-		{
-			get { return !IsOk; }
-		}
+        /// <summary>
+        /// Creates a store account.
+        /// </summary>
+        public void CreateAccount(string userName, string password, string email, string firstName, string lastName, EventHandler<DralaLixRequestCompleteArgs> callback)
+        {
+            ProcessAsync("CreateAccount", callback,
+                new XElement("UserName", userName), new XElement("Password", password), new XElement("UserEmail", email),
+                new XElement("FirstName", firstName), new XElement("LastName", lastName));
+        }
 
-		public bool IsGatewayError
-		{
-			get
-			{
-				return Return.Code == 100;
-			}
-		}
+        /// <summary>
+        /// Asks the store to mail the password of the account with this e-mail address.
+        /// </summary>
+        public void ForgotPassword(string email, EventHandler<DralaLixRequestCompleteArgs> callback)
+        {
+            ProcessAsync("ForgotPassword", callback, new XElement("UserEmail", email));
+        }
 
-		public bool IsNotSignedInError
-		{
-			get
-			{
-				// Only error 134 reported under gateway return code 100 means the user is not
-				// signed in.
-				return IsGatewayError && ErrorsInclude(134);
-			}
-		}
+        /// <summary>
+        /// Changes the e-mail address and password of an account.
+        /// </summary>
+        public void UpdateAccount(string userName, string currentPassword, string email, string newPassword, EventHandler<DralaLixRequestCompleteArgs> callback)
+        {
+            ProcessAsync("UpdateAccount", callback,
+                new XElement("UserName", userName), new XElement("Password", currentPassword),
+                new XElement("UserEmail", email), new XElement("NewPassword", newPassword));
+        }
 
-		public string ErrorMessage
-		{
-			get
-			{
-				return GetErrorList();
-			}
-		}
+        #endregion
 
-		public virtual string GetErrorList()
-		{
-			// With no individual errors the return code is shown instead, tagged "R" so it can be
-			// told apart from "E" error codes.
-			if (Errors.Count == 0)
-				return GetLocalizedMessage(Return) + " (R" + Return.Code + ")\n";
+        #region Cart
 
-			var sb = new StringBuilder(80 * Errors.Count);
+        /// <summary>
+        /// Reads the cart.
+        /// </summary>
+        public XDocument DisplayCart()
+        {
+            return Process("DisplayCart");
+        }
 
-			foreach (var code in Errors)
-			{
-				// FYI TORVALIX.MHL.LocStrings.Languages is not initialized at this stage so we need to localize the message from the errOr object 
-				var msg = GetLocalizedMessage(code) + " (E" + code.Code + ")";
-				sb.AppendLine(msg);
-			}
+        /// <summary>
+        /// Adds a quantity of a product to the cart.
+        /// </summary>
+        public XDocument AddToCart(string isbn, string productTsn, int quantity)
+        {
+            return Process("AddToCart", new XElement("ISBN", isbn), new XElement("ProductTSN", productTsn), new XElement("Quantity", quantity));
+        }
 
-			return sb.ToString();
-		}
+        /// <summary>
+        /// Removes a product from the cart.
+        /// </summary>
+        public XDocument RemoveFromCart(string isbn)
+        {
+            return Process("RemoveFromCart", new XElement("ISBN", isbn));
+        }
 
-		public string GetLocalizedMessage(BtsCode btsCode)
-		{
-			// is the message already localized.?
-			if (IsBtsLocalized.HasValue && IsBtsLocalized.Value)
-			{
-				return btsCode.Message;
-			}
+        /// <summary>
+        /// Sets the quantity of a product of the cart.
+        /// </summary>
+        public XDocument UpdateCartQuantity(string isbn, int quantity)
+        {
+            return Process("UpdateCart", new XElement("ISBN", isbn), new XElement("Quantity", quantity));
+        }
 
-			// look into TORVALIX language file for the error message
-			var strErr = ("BTError" + btsCode.Code.ToString().Replace("-", "")).Lookup();
+        /// <summary>
+        /// Orders the cart with the stored payment and shipping information.
+        /// </summary>
+        public XDocument Checkout()
+        {
+            return Process("Checkout");
+        }
 
-			// if not found return standard BTS error
-			if ((!string.IsNullOrEmpty(strErr) && (strErr != "BTError" + btsCode.Code.ToString().Replace("-", ""))))
-			{
-				return strErr;
-			}
-			else
-			{
-				return btsCode.Message;
-			}
-		}
+        #endregion
 
-		void ProcessErrors(XElement response)
-		{
-			// Descendants finds Error elements at any depth under Response, not just direct
-			// children.
-			var errors = response.Descendants("Error");
-			foreach (var e in errors)
-			{
-				var error = new BtsCode
-				{
-					Code = GetCode(e, "ErrorCode"),
-					Message = GetString(e, "ErrorText"),
-					Error = e
-				};
+        #region Payment and shipping
 
-				// filter ignorable errors
-				if (!IgnoreThisErrorCode(error.Code))
-				{
-					Errors.Add(error);
-				}
-			}
-		}
+        /// <summary>
+        /// Reads the stored payment information.
+        /// </summary>
+        public XDocument GetPaymentInfo()
+        {
+            return Process("GetPaymentInfo");
+        }
 
-		protected virtual bool IgnoreThisErrorCode(int code)
-		{
-			return false;
-		}
+        /// <summary>
+        /// Stores the card and its billing address.
+        /// </summary>
+        public XDocument UpdatePaymentInfo(CreditCard card)
+        {
+            var input = card.ToXElements();
+            input.Add(new XElement("SecurityCode", card.SecurityCode));
+            return Process("UpdatePaymentInfo", input.ToArray());
+        }
 
-		protected bool ErrorsInclude(int code)
-		{
-			return Errors.Find(error => error.Code == code) != null;
-		}
+        /// <summary>
+        /// Removes the stored card.
+        /// </summary>
+        public XDocument ClearPaymentInfo()
+        {
+            return Process("ClearPaymentInfo");
+        }
 
-		/// <summary>
-		/// A missing or non-numeric element yields 0, which IsOk reads as success.
-		/// </summary>
-		static int GetCode(XElement parent, string name)
-		{
-			int code = 0;
+        /// <summary>
+        /// Stores the shipping address and method.
+        /// </summary>
+        public XDocument UpdateShippingInfo(string name, string address1, string address2, string city, string stateCode, string zip, string phone, string shipMethod, string countryCode)
+        {
+            return Process("UpdateShippingInfo",
+                new XElement("ShipName", name), new XElement("ShipAddress1", address1), new XElement("ShipAddress2", address2),
+                new XElement("ShipCity", city), new XElement("ShipState", stateCode), new XElement("ShipZip", zip),
+                new XElement("ShipTelephone", phone), new XElement("ShipMethod", shipMethod), new XElement("ShipCountryCode", countryCode));
+        }
 
-			var e = parent.Element(name);
-			if (e != null)
-			{
-				int.TryParse(e.Value, out code);
-			}
+        /// <summary>
+        /// Prices the products with a coupon code.
+        /// </summary>
+        public XDocument ValidateCoupon(string code, IEnumerable<string> productTsns)
+        {
+            var input = new List<XElement> { new XElement("CouponCode", code) };
+            input.AddRange(productTsns.Select(tsn => new XElement("ProductTSN", tsn)));
+            return Process("ValidateCoupon", input.ToArray());
+        }
 
-			return code;
-		}
+        /// <summary>
+        /// Lists the countries the store ships and bills to.
+        /// </summary>
+        public XDocument GetCountries()
+        {
+            return Process("GetCountries");
+        }
 
-		/// <summary>
-		/// Missing elements and lookup failures both give "", so callers can chain ToLower safely.
-		/// </summary>
-		static string GetString(XElement parent, string name)
-		{
-			XElement element = null;
+        /// <summary>
+        /// Lists the states of a country.
+        /// </summary>
+        public XDocument GetStates(string countryCode)
+        {
+            return Process("GetStates", new XElement("CountryCode", countryCode));
+        }
 
-			try
-			{
-				element = parent.Element(name);
+        #endregion
 
-				if (element == null)
-				{
-					return "";
-				}
-			}
-			catch
-			{
-				return "";
-			}
+        #region Purchase
 
-			return element.Value;
-		}
-	}
+        /// <summary>
+        /// Buys an e-book at once with the stored card; with validateOnly the gateway only checks
+        /// that the purchase would go through.
+        /// </summary>
+        public XDocument BuyNow(Book book, string couponCode, bool validateOnly)
+        {
+            return Process("BuyNow",
+                new XElement("ISBN", book.Isbn), new XElement("ProductTSN", book.ProductTSN),
+                new XElement("CouponCode", couponCode), new XElement("ValidateOnly", validateOnly ? "Y" : "N"));
+        }
 
-	public class BtsBuyNowResponse : BtsResponse
-	{
-		public bool IsAlreadyPurchased { get; protected set; }
-		public bool IsCreditCardError { get; protected set; }
-		public int CreditCardErrorCount { get; protected set; }
+        /// <summary>
+        /// Orders the free preview of an e-book.
+        /// </summary>
+        public XDocument Preview(Book book)
+        {
+            return Process("Preview", new XElement("ISBN", book.Isbn), new XElement("ProductTSN", book.ProductTSN));
+        }
 
-		public BtsBuyNowResponse(XDocument xDoc)
-			: base(xDoc)
-		{
-			foreach (var e in Errors)
-			{
-				// Errors in the card ranges 806-822 and 834-841 are counted, apart from 818 and
-				// 819, which IgnoreThisErrorCode has already dropped.
-				if (
-					(e.Code >= 806 && e.Code <= 822) ||
-					(e.Code >= 834 && e.Code <= 841)
-				)
-				{
-					IsCreditCardError = true;
-					CreditCardErrorCount++;
-				}
+        #endregion
 
-				if (e.Code == 827)
-				{
-					IsAlreadyPurchased = true;
-				}
-			}
-		}
+        #region Transport
 
-		protected override bool IgnoreThisErrorCode(int code)
-		{
-			return (code == 818) || (code == 819);	// card name and address 2 are optional
-		}
-	}
+        /// <summary>
+        /// Runs a request on a pool thread and hands the reply and its errors to the callback.
+        /// </summary>
+        public void ProcessAsync(string operation, EventHandler<DralaLixRequestCompleteArgs> callback, params XElement[] input)
+        {
+            ThreadPool.QueueUserWorkItem(state =>
+            {
+                var reply = Process(operation, input);
+                if (callback != null)
+                {
+                    callback(this, CreateArgs(reply));
+                }
+            });
+        }
 
-	public class BtsGetPaymentInfoResponse : BtsResponse
-	{
-		public BtsGetPaymentInfoResponse(XDocument xDoc)
-			: base(xDoc)
-		{
-		}
+        /// <summary>
+        /// The completion arguments of a reply: the document, its return code and its errors.
+        /// </summary>
+        public static DralaLixRequestCompleteArgs CreateArgs(XDocument reply)
+        {
+            var args = new DralaLixRequestCompleteArgs { Reply = reply };
+            var response = reply != null && reply.Root != null ? reply.Root.Element("Response") : null;
+            if (response != null)
+            {
+                int code;
+                int.TryParse((string)response.Element("ReturnCode"), out code);
+                args.ReturnCode = code;
+                var errors = response.Descendants("Error").Select(e => new ErrorsError
+                {
+                    ErrorCode = (string)e.Element("ErrorCode"),
+                    ErrorText = (string)e.Element("ErrorText")
+                }).ToList();
+                args.Errors = new Errors { count = errors.Count.ToString(), Error = errors };
+            }
+            else
+            {
+                // No reply: the gateway could not be reached, which is an error, not a success.
+                args.Errors = new Errors { count = "1", Error = new List<ErrorsError> { new ErrorsError { ErrorText = GetLastErrorMsg() } } };
+            }
+            return args;
+        }
 
-		public bool NoAccountOnFile()
-		{
-			// Both cases require return code 900; error 903 or 928 alone is not enough.
-			var noCreditOnFile = (
-				Return.Code == 900 && Errors.Any(error => error.Code == 903)
-			);
-			var noDefaultPayment = (
-				Return.Code == 900 && Errors.Any(error => error.Code == 928)
-			);
-			return noCreditOnFile || noDefaultPayment;
-		}
+        /// <summary>
+        /// Posts a request and returns the reply, or null when the gateway cannot be reached
+        /// (GetLastErrorMsg then tells why). The session of the reply is kept for the next
+        /// requests.
+        /// </summary>
+        public XDocument Process(string operation, params XElement[] input)
+        {
+            var request = new XDocument(new XElement("Gateway",
+                new XElement("State", new XElement("SessionId", _sessionId)),
+                new XElement("Request", new XElement("Operation", operation), new XElement("InputData", input))));
+            try
+            {
+                using (var client = new WebClient())
+                {
+                    client.Headers[HttpRequestHeader.ContentType] = "text/xml; charset=utf-8";
+                    client.Encoding = Encoding.UTF8;
+                    var text = client.UploadString(_url ?? EnvironmentUrl(), request.ToString());
+                    var reply = XDocument.Parse(text);
+                    var sessionId = (string)reply.Root.Element("State")?.Element("SessionId");
+                    if (!string.IsNullOrEmpty(sessionId))
+                    {
+                        _sessionId = sessionId;
+                        if (_url == null)
+                        {
+                            SetEnvironmentSession(sessionId);
+                        }
+                    }
+                    return reply;
+                }
+            }
+            catch (Exception e)
+            {
+                _lastErrorMsg = e.Message;
+                return null;
+            }
+        }
 
-		/// <summary>
-		/// Get Localized error message for no account on file
-		/// </summary>
-		/// <returns></returns>
-		public string NoAccountOnFileMessage()
-		{
-			string errorMessage = TORVALIX.Globalization.LocalizationHelper.GetLocalizedStringResource("no_card_on_file");
-			string confirmationMessage = TORVALIX.Globalization.LocalizationHelper.GetLocalizedStringResource("ask_if_update_account");
-			return errorMessage + "\n\n" + confirmationMessage;
+        private static string EnvironmentUrl()
+        {
+            return TORVALIX.Configuration.Platform.Instance.MirevexServicesUrls.EnvironmentUrls.GetStoreProcessRawXmlRequestUrl();
+        }
 
-		}
-	}
+        private static void SetEnvironmentSession(string sessionId)
+        {
+            TORVALIX.Configuration.Platform.Instance.MirevexServicesUrls.EnvironmentUrls.BTSessionId = sessionId;
+        }
 
-	public class BtsUpdatePaymentInfoResponse : BtsResponse
-	{
-		public bool IsCreditCardError { get; protected set; }
-		public int CreditCardErrorCount { get; protected set; }
-
-		public BtsUpdatePaymentInfoResponse(XDocument xDoc)
-			: base(xDoc)
-		{
-			foreach (var e in Errors)
-			{
-				// Card-field error ranges for a payment update; 914 falls outside both ranges and
-				// is not counted.
-				if (
-					(e.Code >= 904 && e.Code <= 913) ||
-					(e.Code >= 915 && e.Code <= 925)
-				)
-				{
-					IsCreditCardError = true;
-					CreditCardErrorCount++;
-				}
-			}
-		}
-	}
-
-	////////////////////////////////////////////////////////
-
-	public class BtsCreateAccountResponse : BtsResponse
-	{
-		public bool IsNewAccount { get; protected set; }
-		public bool IsAuthenticated { get; protected set; }
-		public string UserNum { get; protected set; }
-		public string UserName { get; protected set; }
-		public string UserEmail { get; protected set; }
-
-		public BtsCreateAccountResponse(XDocument xDoc)
-			: base(xDoc)
-		{
-			try
-			{
-				// Any missing element along this path throws and is swallowed, leaving every
-				// registration field at its default (null or false).
-				var el = xDoc.Root.Element("Response").Element("OutputData").Element("Registration");
-
-				UserNum = el.Element("UserNum").Value;
-				UserName = el.Element("UserName").Value;
-				UserEmail = el.Element("UserEmail").Value;
-				// Only the exact uppercase "YES" counts as true.
-				IsNewAccount = "YES" == el.Element("UserNewAccount").Value;
-				IsAuthenticated = "YES" == el.Element("UserAuthenticated").Value;
-			}
-			catch
-			{
-			}
-		}
-
-		protected override bool IgnoreThisErrorCode(int code)
-		{
-			// Every code below 310 except 10 is dropped, so these codes never make IsError true on
-			// their own.
-			return (code < 310 && code != 10);	// password policy errors are ok
-		}
-	}
-
-	////////////////////////////////////////////////////////
-	public class BtsCode
-	{
-		public int Code;
-		public string Message;
-		public XElement Error;
-	}
-
+        #endregion
+    }
 }
