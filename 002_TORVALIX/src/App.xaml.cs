@@ -143,7 +143,7 @@ namespace TORVALIX
 
             
             //Close the splash screen after everything is loaded. 
-            this.Startup += (param0, param1) => splash.Close(TimeSpan.FromMilliseconds(300));
+            this.Startup += (sender, e) => splash.Close(TimeSpan.FromMilliseconds(300));
 
             //Release resources for viewmodel.
             Exit += (s, e) => 

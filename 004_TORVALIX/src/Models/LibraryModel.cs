@@ -965,7 +965,7 @@ namespace TORVALIX.Models
 
             // Refresh makes blocking vault calls, so it runs off the thread that raised the login
             // event.
-            loginWorker.DoWork += (param0, param1) => Refresh();
+            loginWorker.DoWork += (s, args) => Refresh();
             
             loginWorker.RunWorkerAsync();
         }
@@ -1061,7 +1061,7 @@ namespace TORVALIX.Models
                 // While the worker is still running, the action is queued to run once it
                 // completes, and only then is cancellation requested. This way a new load never
                 // overlaps one that is still adding to Books.
-                _backgroundWorker.RunWorkerCompleted += (param0, param1) => action();
+                _backgroundWorker.RunWorkerCompleted += (sender, e) => action();
                 _backgroundWorker.CancelAsync();
             }
             else

@@ -282,7 +282,7 @@ namespace TORVALIX
                     // The delay gives the external rotation time to finish before the window is
                     // resized.
                     timer.Interval = new TimeSpan(0, 0, 5); // after 5 seconds
-                    timer.Tick += (param0, param1) =>
+                    timer.Tick += (sender, e) =>
                     {
                         // The timer is stopped first so the flip and resize run only once.
                         timer.Stop();

@@ -182,7 +182,7 @@ namespace TORVALIX.Windows.Views
                             var storyboard = state.Storyboard;
                             var stateNameFound = state.Name;
                             EventHandler completed = null;
-                            completed = (param0, param1) =>
+                            completed = (sender, e) =>
                             {
                                 storyboard.Completed -= completed;
                                 report(stateNameFound);

@@ -28,7 +28,7 @@ namespace TORVALIX.Windows.ViewModels {
 
 // ReSharper disable InconsistentNaming
         [SuppressMessage("Microsoft.Security", "CA2109:ReviewVisibleEventHandlers", Justification = "Required for ICommand interface.")]
-        public event EventHandler CanExecuteChanged = (param0, param1) => { };
+        public event EventHandler CanExecuteChanged = (sender, e) => { };
 // ReSharper restore InconsistentNaming
 
         public bool CanExecute(object parameter) {

@@ -649,7 +649,7 @@ namespace TORVALIX.Mirevex.Windows.Views.GetStarted
                 var worker = new BackgroundWorker();
                 // DoWork runs on a worker thread. Alerts are therefore marshalled to the UI thread
                 // through Execute.OnUIThread.
-                worker.DoWork += (param0, param1) =>
+                worker.DoWork += (sender, e) =>
                 {
                     try
                     {
@@ -661,7 +661,7 @@ namespace TORVALIX.Mirevex.Windows.Views.GetStarted
                         Execute.OnUIThread(() => MessageDialog.Alert(ex.Message));
                     }
                 };
-                worker.RunWorkerCompleted += (param0, param1) =>
+                worker.RunWorkerCompleted += (sender, e) =>
                 {
                 };
                 worker.RunWorkerAsync();
@@ -680,7 +680,7 @@ namespace TORVALIX.Mirevex.Windows.Views.GetStarted
                 NotifyStateChanged(LoadingStates.Loading);
                 Mouse.OverrideCursor = Cursors.Wait;
                 var worker = new BackgroundWorker();
-                worker.DoWork += (param0, param1) =>
+                worker.DoWork += (sender, e) =>
                 {
                     try
                     {
@@ -700,7 +700,7 @@ namespace TORVALIX.Mirevex.Windows.Views.GetStarted
                         });
                     }
                 };
-                worker.RunWorkerCompleted += (param0, param1) =>
+                worker.RunWorkerCompleted += (sender, e) =>
                 {
                     NotifyStateChanged(LoadingStates.Loaded);
                     Mouse.OverrideCursor = null;
@@ -721,7 +721,7 @@ namespace TORVALIX.Mirevex.Windows.Views.GetStarted
                 NotifyStateChanged(LoadingStates.Loading);
                 Mouse.OverrideCursor = Cursors.Wait;
                 var worker = new BackgroundWorker();
-                worker.DoWork += (param0, param1) =>
+                worker.DoWork += (sender, e) =>
                 {
                     try
                     {
@@ -743,7 +743,7 @@ namespace TORVALIX.Mirevex.Windows.Views.GetStarted
                         });
                     }
                 };
-                worker.RunWorkerCompleted += (param0, param1) =>
+                worker.RunWorkerCompleted += (sender, e) =>
                 {
                     NotifyStateChanged(LoadingStates.Loaded);
                     Mouse.OverrideCursor = null;
@@ -764,7 +764,7 @@ namespace TORVALIX.Mirevex.Windows.Views.GetStarted
                 NotifyStateChanged(LoadingStates.Loading);
                 Mouse.OverrideCursor = Cursors.Wait;
                 var worker = new BackgroundWorker();
-                worker.DoWork += (param0, param1) =>
+                worker.DoWork += (sender, e) =>
                 {
                     try
                     {
@@ -793,7 +793,7 @@ namespace TORVALIX.Mirevex.Windows.Views.GetStarted
                         });
                     }
                 };
-                worker.RunWorkerCompleted += (param0, param1) =>
+                worker.RunWorkerCompleted += (sender, e) =>
                 {
                     NotifyStateChanged(LoadingStates.Loaded);
                     Mouse.OverrideCursor = null;
@@ -842,7 +842,7 @@ namespace TORVALIX.Mirevex.Windows.Views.GetStarted
                     // IsBusy is cleared in RunWorkerCompleted, which also runs after a failed
                     // login.
                     ApplicationModel.Current.IsBusy = true;
-                    loginWorker.DoWork += (param0, param1) =>
+                    loginWorker.DoWork += (sender, e) =>
                     {
                         try
                         {
@@ -905,7 +905,7 @@ namespace TORVALIX.Mirevex.Windows.Views.GetStarted
                         }
                     };
 
-                    loginWorker.RunWorkerCompleted += (param0, param1) =>
+                    loginWorker.RunWorkerCompleted += (sender, e) =>
                     {
                         ApplicationModel.Current.IsBusy = false;
                         NotifyStateChanged(LoadingStates.Loaded);

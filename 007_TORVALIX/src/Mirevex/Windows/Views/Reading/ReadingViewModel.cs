@@ -1813,7 +1813,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading
             HideControls();
             // Open the book on a background worker to avoid Transport blockages.
             BackgroundWorker bgw = new BackgroundWorker();
-            bgw.DoWork += ((param0, param1) =>
+            bgw.DoWork += ((sender, e) =>
             {
                 try
                 {

@@ -103,15 +103,15 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared {
             BackgroundWorker worker = new BackgroundWorker();
             // The profile request runs off the UI thread. Only the name is stored before the
             // dialog closes.
-            worker.DoWork += (param0, param1) => {
+            worker.DoWork += (s, args) => {
                 dynamic me = client.Get("me");
                 UserSettings.Instance.FacebookUsername = me.name;
                 Execute.OnUIThread(() => DialogViewModel.Instance.NavigateBackOrClose());
             };
 
-            worker.RunWorkerCompleted += (param0, param1) => {
-                if (param1.Error != null) {
-                    TORVALIX.Diagnostics.LogHelper.WriteToLog(param1.Error);
+            worker.RunWorkerCompleted += (s, args) => {
+                if (args.Error != null) {
+                    TORVALIX.Diagnostics.LogHelper.WriteToLog(args.Error);
                     Execute.OnUIThread(() => DialogViewModel.Instance.NavigateBackOrClose());
                 }
             };

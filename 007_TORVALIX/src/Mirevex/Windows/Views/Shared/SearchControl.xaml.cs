@@ -41,7 +41,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
 
             // Set up the click and focus events
             this.ClearButton.Click +=
-                delegate(object param0, RoutedEventArgs param1)
+                delegate(object sender, RoutedEventArgs e)
                 {
                     // Clear the text
                     this.SearchBox.Clear();
@@ -49,20 +49,20 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
                     AnimationHelper.Delay(TimeSpan.FromMilliseconds(500), () => this.SearchBox.Focus());
                 };
             this.GotFocus +=
-                delegate(object param0, RoutedEventArgs param1)
+                delegate(object sender, RoutedEventArgs e)
                 {
                     DualScreenSwitchHelper.ShowHideSpecialKeyboard(true);
                 };
             // If we lose focus hide the keyboard
             this.LostFocus +=
-                delegate(object param0, RoutedEventArgs param1)
+                delegate(object sender, RoutedEventArgs e)
                 {
                     DualScreenSwitchHelper.ShowHideSpecialKeyboard(false);
                 };
             // searchTimer is assigned further down in this constructor. This handler relies on no
             // text change happening before that.
             this.SearchBox.TextChanged +=
-                delegate(object param0, TextChangedEventArgs param1)
+                delegate(object sender, TextChangedEventArgs e)
                 {
                     // Restart the timer
                     this.searchTimer.Stop();
@@ -98,7 +98,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
                 };
             // If the focus is gained via the keyboard select all the text
             this.SearchBox.GotKeyboardFocus +=
-                delegate(object param0, KeyboardFocusChangedEventArgs param1)
+                delegate(object sender, KeyboardFocusChangedEventArgs e)
                 {
                     if (this.SearchBox.Text.Length > 0)
                     {
@@ -108,7 +108,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
             this.searchTimer = new DispatcherTimer();
             this.searchTimer.Interval = TimeSpan.FromMilliseconds(500);
             this.searchTimer.Tick +=
-                delegate(object param0, EventArgs param1)
+                delegate(object sender, EventArgs e)
                 {
                     // Stopped on its first tick, so each pause in typing publishes FilterText
                     // once.

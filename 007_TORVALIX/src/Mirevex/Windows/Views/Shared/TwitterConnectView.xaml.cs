@@ -26,7 +26,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared {
             // UI thread.
             _service = new TwitterService(Platform.Instance.TwitterAppId, Platform.Instance.TwitterAppSecret);
             BackgroundWorker worker = new BackgroundWorker();
-            worker.DoWork += (param0, param1) => {
+            worker.DoWork += (sender, e) => {
                 try {
                     _requestToken = _service.GetRequestToken();
                 } catch (Exception ex) {
@@ -98,7 +98,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared {
                         NotifyStateChanged(LoadingStates.disabled, true);
 
                         BackgroundWorker worker = new BackgroundWorker();
-                        worker.DoWork += (param0, param1) => {
+                        worker.DoWork += (s, args) => {
                             // The token exchange runs off the UI thread; both token parts are
                             // stored before the dialog closes on the UI thread.
                             try {

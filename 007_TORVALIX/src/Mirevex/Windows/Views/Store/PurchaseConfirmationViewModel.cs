@@ -227,7 +227,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
         {
             var worker = new BackgroundWorker();
 
-            worker.DoWork += (param0, param1) =>
+            worker.DoWork += (sender, e) =>
             {
                 if (Platform.Instance.MirevexServicesUrls.UseMirevexServicesProxy)
                 {
@@ -321,7 +321,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
             NotifyStateChanged(LoadingStates.ApplyingChanges);
 
             var worker = new BackgroundWorker();
-            worker.DoWork += (param0, param1) =>
+            worker.DoWork += (sender, e) =>
             {
                 PurchaseRequest purchaseResult = null;
                 if (!Platform.Instance.MirevexServicesUrls.UseMirevexServicesProxy)

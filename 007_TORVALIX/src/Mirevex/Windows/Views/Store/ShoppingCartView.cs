@@ -90,7 +90,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
             _quantityTimer.Stop();
 
             var worker = new BackgroundWorker();
-            worker.DoWork += (param0, param1) =>
+            worker.DoWork += (s, args) =>
             {
                 // Only the first cart is searched, by ProductTSN. The store call is skipped when
                 // the store already has the typed quantity.
@@ -142,7 +142,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                     };
 
                     var worker = new BackgroundWorker();
-                    worker.DoWork += (param0, param1) =>
+                    worker.DoWork += (s, args) =>
                     {
                         if (_data.PrimaryKey != null)
                         {

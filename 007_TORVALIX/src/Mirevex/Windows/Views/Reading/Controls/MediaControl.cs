@@ -213,7 +213,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Controls
             var volumeButton = GetTemplateChild("PART_Volume") as Button;
             if (volumeButton != null)
             {
-                volumeButton.Click += (param0, param1) =>
+                volumeButton.Click += (sender, e) =>
                     {
                         var volumeSlider = GetTemplateChild("PART_VolumeSlider") as System.Windows.Controls.Primitives.Popup;
                         volumeSlider.IsOpen = true;
