@@ -283,8 +283,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Controls
         }
 
         /// <summary>
-        /// Setting IsPlaying resumes the paused storyboard through IsPlayingChanged, so opened
-        /// media starts playing at once.
+        /// The storyboard that Open left paused is resumed here, so opened media starts playing at
+        /// once even when IsPlaying was already true and raises no change.
         /// </summary>
         private void MediaElement_MediaOpened(object sender, RoutedEventArgs e)
         {
