@@ -131,10 +131,7 @@ namespace TORVALIX.Data.Documents.Settings
                     using (IsolatedStorageFileStream source = new IsolatedStorageFileStream(filename, FileMode.Open, FileAccess.Read, storage))
                     using (IsolatedStorageFileStream backup = new IsolatedStorageFileStream(filename + ".bak", FileMode.Create, FileAccess.Write, storage))
                     {
-                        byte[] buffer = new byte[4096];
-                        int read;
-                        while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
-                            backup.Write(buffer, 0, read);
+                        source.CopyTo(backup);
                     }
                 }
                 catch (Exception ) { }
