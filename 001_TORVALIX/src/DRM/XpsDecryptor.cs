@@ -82,9 +82,7 @@ namespace TORVALIX.DRM
         {
             // The whole part is held in memory, and the int cast limits a part to 2 GB.
             var encryptedBytes = new byte[stream.Length];
-            int offset = 0, read;
-            while (offset < encryptedBytes.Length && (read = stream.Read(encryptedBytes, offset, (int)stream.Length - offset)) > 0)
-                offset += read;
+            stream.CopyTo(new MemoryStream(encryptedBytes));
 
             var decryptor = LicenseStore.Instance.GetDecryptor(this.license);
             var decrypted = decryptor.DecryptBytes(encryptedBytes);

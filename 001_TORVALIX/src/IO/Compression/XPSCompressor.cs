@@ -281,9 +281,7 @@ namespace TORVALIX.IO.Compression
         {
             Stream in_stream = srcFont.GetStream();
             byte[] octets = new byte[in_stream.Length];
-            int offset = 0, read;
-            while (offset < octets.Length && (read = in_stream.Read(octets, offset, octets.Length - offset)) > 0)
-                offset += read;
+            in_stream.CopyTo(new MemoryStream(octets));
 
             if (srcFont.IsObfuscated)
             {

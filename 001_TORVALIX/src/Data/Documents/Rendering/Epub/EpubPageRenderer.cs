@@ -811,9 +811,7 @@ namespace TORVALIX.Data.Documents.Rendering.Epub
             {
                 // Copy the stream to a byte array then close the stream. The size of the byte array will be used by Awesomium.
                 var streamBuffer = new byte[stream.Length];
-                int offset = 0, read;
-                while (offset < streamBuffer.Length && (read = stream.Read(streamBuffer, offset, streamBuffer.Length - offset)) > 0)
-                    offset += read;
+                stream.CopyTo(new MemoryStream(streamBuffer));
                 stream.Dispose();
                 resourceRequest.ResourceResponse = new ResourceResponse(streamBuffer, mimeType);
             }
