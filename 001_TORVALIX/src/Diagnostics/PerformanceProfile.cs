@@ -158,7 +158,7 @@ namespace TORVALIX.Diagnostics
                 double monitorMegabytes = 0.99 * maxMonitorPixelCount / 1024 / 1024;
 
                 // For example, 1024x768 = 786,432 pixels gives 0.99 * 786432 / 1048576 ≈ 0.7425.
-                if (GamingScore >= 3.0)
+                if (GamingScore >= ModerateGamingScore)
                 {
                     if (monitorMegabytes < 0.5859375)
                     {
