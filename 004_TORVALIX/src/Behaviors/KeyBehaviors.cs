@@ -127,16 +127,8 @@ namespace TORVALIX.Behaviors
             var element = o as FrameworkElement;
 
             var behavior = GetOrCreateReturnCommandBehaviorBehavior(element);
-            if (e.NewValue != null)
-            {
-                behavior.Parameter = e.NewValue;
-                element.SetValue(ReturnCommandBehaviorBehaviorProperty, behavior);
-            }
-            else
-            {
-                behavior.Parameter = null;
-                element.SetValue(ReturnCommandBehaviorBehaviorProperty, behavior);
-            }
+            behavior.Parameter = e.NewValue;
+            element.SetValue(ReturnCommandBehaviorBehaviorProperty, behavior);
         }
 
         /// <summary>
