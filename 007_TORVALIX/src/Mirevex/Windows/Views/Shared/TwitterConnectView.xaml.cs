@@ -30,10 +30,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared {
                 try {
                     _requestToken = _service.GetRequestToken();
                 } catch (Exception ex) {
-                    Execute.OnUIThread(() => {
-                        MessageBox.Show(ex.Message);
-                        DialogViewModel.Instance.NavigateBackOrClose();
-                    });
+                    CloseWithError(ex);
                     return;
                 }
                 Execute.OnUIThread(() => {
@@ -81,6 +78,16 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared {
             }
         }
 
+        /// <summary>
+        /// A failed token request shows its message and closes the dialog, storing nothing.
+        /// </summary>
+        private static void CloseWithError(Exception ex) {
+            Execute.OnUIThread(() => {
+                MessageBox.Show(ex.Message);
+                DialogViewModel.Instance.NavigateBackOrClose();
+            });
+        }
+
         #region Event Handlers
         private void OnNavigated(object sender, NavigationEventArgs e) {
             if (e.Uri != null &&
@@ -106,10 +113,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared {
                                 UserSettings.Instance.TwitterAccessToken = accessToken.Token;
                                 UserSettings.Instance.TwitterTokenSecret = accessToken.TokenSecret;
                             } catch (Exception ex) {
-                                Execute.OnUIThread(() => {
-                                    MessageBox.Show(ex.Message);
-                                    DialogViewModel.Instance.NavigateBackOrClose();
-                                });
+                                CloseWithError(ex);
                                 return;
                             }
                             Execute.OnUIThread(() => DialogViewModel.Instance.NavigateBackOrClose());
