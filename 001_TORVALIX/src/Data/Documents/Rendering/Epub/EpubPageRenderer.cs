@@ -163,6 +163,12 @@ namespace TORVALIX.Data.Documents.Rendering.Epub
 
                 // Peek to see if this word needs joining to the next or previous.
                 string stylizedCapWord = currentLine;
+                if (index + 1 == lines.Length)
+                {
+                    // Not a match. No line follows to join.
+                    result.Add(stylizedCapWord);
+                    break;
+                }
                 currentLine = lines[index + 1];
                 if ("b" == currentLine || currentLine.StartsWith("a:") || currentLine.StartsWith("i:"))
                 {
