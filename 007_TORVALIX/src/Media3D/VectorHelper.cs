@@ -22,8 +22,8 @@ namespace TORVALIX.Media3D
                 return v2;
             }
 
-            // Equal or opposite vectors have a zero cross product and so no rotation axis. In both
-            // cases v1 is returned unchanged.
+            // Equal or opposite vectors, like any parallel pair, have a zero cross product and so
+            // no rotation axis. In each case v1 is returned unchanged.
             if (v1 == v2)
             {
                 return v1;
@@ -36,6 +36,10 @@ namespace TORVALIX.Media3D
 
             // quaternion SLERP
             Vector3D cross = Vector3D.CrossProduct(v1, v2);
+            if (cross.LengthSquared == 0.0)
+            {
+                return v1;
+            }
             double angle = t * Vector3D.AngleBetween(v1, v2);
 
             Quaternion q = new Quaternion(cross, angle);
