@@ -414,6 +414,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
             if (e.PropertyName.Equals("EnableAccessibleMode"))
             {
                 SwitchToListLayoutInAccessibleMode();
+                NotifyPropertyChanged(() => IsAccessibleMode);
             }
             else if (e.PropertyName.Equals("LibrarySorting"))
             {
