@@ -489,6 +489,9 @@ namespace TORVALIX.Mirevex.Windows.Views.Library
                     // changed while it is being enumerated.
                     foreach (LibraryBook item in e.OldItems)
                     {
+                        // The cache is dropped from too, or the next batch's refill shows the book
+                        // again.
+                        _bookViewModelsCache.RemoveAll(x => x.Book == item);
                         //find bookview model
                         var book = BookViewModels.Where(x => x.Book == item).FirstOrDefault();
                         if (book != null)
