@@ -110,6 +110,13 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
                     System.Windows.Application.Current.Exit -= Application_Exit;
                     _eventAggregator.Unsubscribe<InvalidateHighlightMessage>(this);
                     _eventAggregator.Unsubscribe<AddSelectionMessage>(this);
+                    // A player still shown goes with its helper, as when it is dismissed, so the
+                    // next arrange finds no control without media.
+                    if (_mediaControl != null)
+                    {
+                        PartCache.ResumeBackgroundProcessing();
+                        RemoveMediaControl();
+                    }
                     DisposeMediaHelper();
                 };
             Focusable = true;
