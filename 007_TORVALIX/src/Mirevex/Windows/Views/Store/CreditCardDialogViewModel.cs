@@ -467,7 +467,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                     }
                 }
 
-                if (incomeParameters[1].Equals(true))
+                if (incomeParameters.Length > 1 && incomeParameters[1].Equals(true))
                 {
                     UpdateContent = true;
                 }
