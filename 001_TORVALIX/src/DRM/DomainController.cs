@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Xml;
 
 namespace TORVALIX.DRM
@@ -97,8 +98,8 @@ namespace TORVALIX.DRM
 
 		private static void LoadDomainDataFromFile()
 		{
-			// A missing or unreadable file leaves the list empty. A malformed entry stops reading
-			// there and keeps the entries read before it.
+			// A missing file leaves the list empty. An unreadable or malformed file throws, so a
+			// caller never rewrites the file from a partial list.
 			currentDomains = new List<DomainData>();
 			XmlDocument doc = new XmlDocument();
 			doc.XmlResolver = null;
@@ -109,17 +110,17 @@ namespace TORVALIX.DRM
 				foreach (XmlNode n in nodeList)
 				{
 					DomainData domain = new DomainData();
-					// All five child elements must exist and hold text. An empty element has no
-					// FirstChild and ends the load at that entry.
-					domain.userName = n["username"].FirstChild.Value;
-                    domain.category = n["category"].FirstChild.Value;
-					domain.accountid = new Guid(n["accountid"].FirstChild.Value);
-					domain.serviceid = new Guid(n["serviceid"].FirstChild.Value);
-					domain.FriendlyName = n["friendlyname"].FirstChild.Value;
+					// All five child elements must exist. An empty one, as PersistDomainDataToFile
+					// writes an empty or null string, reads as an empty string.
+					domain.userName = n["username"].InnerText;
+                    domain.category = n["category"].InnerText;
+					domain.accountid = new Guid(n["accountid"].InnerText);
+					domain.serviceid = new Guid(n["serviceid"].InnerText);
+					domain.FriendlyName = n["friendlyname"].InnerText;
 					currentDomains.Add(domain);
 				}
 			}
-			catch (Exception)
+			catch (FileNotFoundException)
 			{
 				// Do nothing, there is no domain list
 			}
