@@ -480,8 +480,9 @@ namespace TORVALIX.Windows.Controls
                     break;
 
                 case MessageDialogButtons.YesNo:
-                    this.OkButtonText = "messaging_view_yes".Lookup();
-                    this.CancelButtonText = "messaging_view_no".Lookup();
+                    // Labels set before the call, as AlertStoreLibrary sets them, are kept.
+                    this.OkButtonText = _oktext ?? "messaging_view_yes".Lookup();
+                    this.CancelButtonText = _canceltext ?? "messaging_view_no".Lookup();
                     this.IsCancelVisible = true;
                     break;
 
