@@ -289,18 +289,25 @@ namespace TORVALIX.Models
         bgWorker.DoWork += (sender, args) => {
                            // login using user name and password passed in as credentials
                            // see the ApplicationModel.HandleCredentialsRequired() 
+                           // Login raises the completion itself before it throws, so it is raised
+                           // here only when Login was not reached.
+                           var isLoginCalled = false;
                            try
                            {
                              Current.CurrentUser.Username = UiState.Instance.Username;
                              Current.CurrentUser.Password = UiState.Instance.Password;
                              Current.CurrentUser.LibraryId = UiState.Instance.LibraryId;
+                             isLoginCalled = true;
                              Current.Login(Current.CurrentUser);
                            }
                            catch(Exception ex)
                            {
                              Execute.OnUIThread(() => {
                                                   ((Application.Current as IMirevexApplication)).Alert(ex.Message);
-                                                  LoginCore(null, null);
+                                                  if(!isLoginCalled)
+                                                  {
+                                                    LoginCore(null, null);
+                                                  }
                                                 });
                            }
                          };
