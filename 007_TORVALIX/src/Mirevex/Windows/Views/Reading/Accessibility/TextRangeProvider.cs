@@ -297,6 +297,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Accessibility
                         moved = forward ? nav.MoveToNextPage() : nav.MoveToPreviousPage();
                         break;
                     case TextUnit.Document:
+                        moved = forward ? nav.MoveToEndOfDocument() : nav.MoveToStartOfDocument();
                         break;
                 }
                 if (!moved) break;
