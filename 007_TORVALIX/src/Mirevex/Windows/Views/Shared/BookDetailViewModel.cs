@@ -1134,8 +1134,9 @@ namespace TORVALIX.Mirevex.Windows.Views.Shared
 
 				// A library book stays: Delete, Early return and Download act on it. It takes the
 				// store's price, which its purchase state reads (a price-0 library book is not sold).
+				// The default format goes back to _originalBook, so it takes the details too.
 				if (!(Book is LibraryBook))
-					this.Book = e.Book;
+					this.Book = _originalBook = e.Book;
 				else
 				{
 					Book.Price = e.Book.Price;
