@@ -592,6 +592,12 @@ namespace TORVALIX.Data.Documents.Rendering.Epub
                     Thread.Sleep(_millisecondsToSleep);
                 }
 
+                // An aborted pass records nothing: its part info is missing or an earlier part's.
+                if (_renderingAborted)
+                {
+                    return pageCount;
+                }
+
                 if (_paginatingPartInfo != null)
                 {
                     pageCount = _paginatingPartInfo.PageCount;
