@@ -811,7 +811,12 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Reader
                 // frame.
                 while (currentAudioTime >= wordSync.EndTime)
                 {
-                    _currentPosition = GetNextReadablePosition(_currentPosition);
+                    // Past the last timed word the position stays on it until the page's end
+                    // time stops reading above.
+                    var nextPosition = GetNextReadablePosition(_currentPosition);
+                    if (!nextPosition.IsValid)
+                        break;
+                    _currentPosition = nextPosition;
 
                     wordSync = audioPageSync.GetWordSyncByID(_currentPosition.PartIndex + "," + _currentPosition.BlockIndex + "," + _currentPosition.WordIndex);
                     if (wordSync == null)
