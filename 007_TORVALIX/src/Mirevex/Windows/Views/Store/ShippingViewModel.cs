@@ -261,8 +261,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
                         Instance_UpdateShippingInfoCompleted;
                     StoreModel.Instance.UpdateShippingInfo(Name, Address1, Address2,
                         City,
-                        State.StateCode, Zip, Phone,
-                        ShipMethod, Country.CountryCode.ToString());
+                        Card.BillToAddress.BillState, Zip, Phone,
+                        ShipMethod, Card.BillToAddress.BillCountryCode);
                 });
             }
         }
