@@ -480,7 +480,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
         private void Refresh()
         {
             // if there were items to change, the shopping cart would not be null
-            if (ShoppingCart != null && ShoppingCart.Items != null && ShoppingCart.Items.ElementAt(0).CartLineOut != null && ShoppingCart.Items.ElementAt(0).CartLineOut.Any())
+            if (ShoppingCart != null && ShoppingCart.Items != null && ShoppingCart.Items.Any() && ShoppingCart.Items.ElementAt(0).CartLineOut != null && ShoppingCart.Items.ElementAt(0).CartLineOut.Any())
             {
                 // add stuff in from the response that is not already in the collection
                 var foreignCartItems =
@@ -522,7 +522,8 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
             }
             else
             {
-                // A missing cart, missing Items or an empty first CartLineOut all count as empty.
+                // A missing cart, missing or empty Items or an empty first CartLineOut all count as
+                // empty.
                 ShoppingCartItems.Clear();
                 this.NotifyStateChanged(ShoppingCartStates.Empty, true);
                 this.NotifyStateChanged(LoadingStates.Loaded, true);
