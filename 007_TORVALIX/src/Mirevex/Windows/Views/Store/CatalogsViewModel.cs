@@ -458,7 +458,7 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
 		private void OnSpecialCollectionsChanged(object sender, EventArgs e)
 		{
 			// Only fills an empty selection, so a catalog the user chose is not replaced.
-			if (SelectedCatalog == null)
+			if (SelectedCatalog == null && StoreModel.Instance.SpecialCollections.FeaturedCollection != null)
 			{
 				SelectedCatalog = StoreModel.Instance.SpecialCollections.FeaturedCollection.Catalog;
 			}
