@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using TORVALIX.Data;
 using TORVALIX.Models;
 using TORVALIX.Navigation;
+using TORVALIX.Windows.Controls;
 using TORVALIX.Windows.Views;
 using Microsoft.Practices.ServiceLocation;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -274,6 +275,13 @@ namespace TORVALIX.Mirevex.Windows.Views.Store
             // The handler detaches itself, so each Next press navigates once per completion.
             StoreModel.Instance.UpdateShippingInfoCompleted -=
                 Instance_UpdateShippingInfoCompleted;
+
+            // A refused update keeps the form open and shows the store's message.
+            if (e.Error != null)
+            {
+                Dispatcher.Invoke(new Action(() => MessageDialog.Alert(e.Error.Message)));
+                return;
+            }
 
             // The completion may arrive off the UI thread, and navigation must run on the
             // dispatcher.
