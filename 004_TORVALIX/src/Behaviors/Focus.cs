@@ -496,14 +496,20 @@ namespace TORVALIX.Behaviors
 
             /// <summary>
             /// This runs whenever the current item of the Items view changes. It focuses the
-            /// control and, for a Selector, resets the selection to index 0.
+            /// control and, for a Selector, resets the selection to index 0, unless the current
+            /// item is the selected one: a selector synchronised with the current item moved it
+            /// itself, so the user's choice stands.
             /// </summary>
             private void OnCollectionChanged(object sender, EventArgs e)
             {
                 if (TargetElement != null && IsAttachedBehavior())
                 {
-                    TargetElement.Focus();
                     var itemsList = TargetElement as Selector;
+                    if (itemsList != null && itemsList.SelectedItem != null && Equals(itemsList.SelectedItem, itemsList.Items.CurrentItem))
+                    {
+                        return;
+                    }
+                    TargetElement.Focus();
                     if (itemsList != null)
                     {
                         itemsList.SelectedIndex = 0;
