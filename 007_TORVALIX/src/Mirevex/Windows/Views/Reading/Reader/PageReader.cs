@@ -505,7 +505,6 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Reader
 
                     _currentPosition.BlockIndex = wordSync.BlockId;
                     _currentPosition.WordIndex = wordSync.GetWordIndex();
-                    _currentAudioFileIndex = wordSync.AudioFileIndex;
                 }
 
                 // The rendering handler drives both the word highlight and the page turns during
