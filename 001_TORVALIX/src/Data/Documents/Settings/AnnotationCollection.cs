@@ -109,9 +109,11 @@ namespace TORVALIX.Data.Documents.Settings
                 TextPosition updateStart;
                 if (IsCompletelyOverlapping(annot, item))
                 {
-                    // The clone keeps Created, so it compares equal to annot. Items.Add and
-                    // Items.Remove write to the inner list and do not pass through InsertItem.
+                    // The clone is the first half and gets a Created that no other item has, so
+                    // the two halves do not compare equal. Items.Add and Items.Remove write to
+                    // the inner list and do not pass through InsertItem.
                     AnnotationInfo oldAnnot = annot.Clone();
+                    oldAnnot.Created = Items.Max(info => info.Created).AddTicks(1);
                     var newAnnot = annot;
                     updateStart = new TextPosition(item.TextRange.Start.PartIndex, item.TextRange.Start.BlockIndex,
                                                    item.TextRange.Start.WordIndex, 0);
