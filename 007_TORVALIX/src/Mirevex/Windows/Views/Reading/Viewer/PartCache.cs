@@ -401,9 +401,11 @@ namespace TORVALIX.Mirevex.Windows.Views.Reading.Viewer
 
 		protected virtual void OnPartPaginated(int partIndex, int partPageCount, Size paginatedPageSize, double paginatedScale, FlowRenderingSettings flowRenderingSettings)
 		{
-			// A zero page count leaves the part unpaginated, so it is picked again later. A part
-			// already paginated meanwhile has its memory released before being rebuilt.
-			if (partPageCount > 0)
+			// Only a pass cut short by stopping leaves the part unpaginated. Any other count, zero
+			// included, gives the part its page array, so a part without pages is not paginated
+			// again on every pass. A part already paginated meanwhile has its memory released
+			// before being rebuilt.
+			if (!_isStopping)
 			{
 				var partCacheItem = _partCacheItems[partIndex];
 
